@@ -1,0 +1,11 @@
+namespace LibEvremex.Database.Model
+{
+    /// <summary>
+    /// Up is 0, so a default ButtonState is Up.
+    /// </summary>
+    public enum ButtonState
+    {
+        Up,
+        Down
+    }
+}
