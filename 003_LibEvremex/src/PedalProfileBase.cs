@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using LibEvremex.Framework;
-using LibEvremex.Framework.Extension;
 
 namespace LibEvremex
 {

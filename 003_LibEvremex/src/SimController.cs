@@ -105,7 +105,7 @@ namespace LibEvremex
 				// before any device's bootloader receives it.
 				case EProductId.LegacyBootloader:
 					string bootloaderId;
-					using (var bootloader = new LegacyBootloader(serialPort.Open()))
+					using (var bootloader = new LegacyBootloader(SerialHelpers.Open(serialPort)))
 					{
 						bootloaderId = bootloader.BootloaderId;
 					}

@@ -34,6 +34,29 @@ namespace LibEvremex
     protected int _usbCommandIdVersionMinor;
     protected int _usbCommandIdVersionRevision;
 
+    protected UsbDeviceInformationBase(string deviceName, int supportedFirmwareApiNumber, int usbCommandIdRequestData, int usbCommandIdVersionMajorNumber, int usbCommandIdVersionMinor, int usbCommandIdVersionRevision, int usbCommandIdProductNumber, int usbCommandIdProductType)
+      : base(deviceName)
+    {
+      DeviceName = deviceName;
+      _supportedFirmwareApiNumber = supportedFirmwareApiNumber;
+      _usbCommandIdRequestData = usbCommandIdRequestData;
+      _usbCommandIdVersionMajorNumber = usbCommandIdVersionMajorNumber;
+      _usbCommandIdVersionMinor = usbCommandIdVersionMinor;
+      _usbCommandIdVersionRevision = usbCommandIdVersionRevision;
+      _usbCommandIdProductNumber = usbCommandIdProductNumber;
+      _usbCommandIdProductType = usbCommandIdProductType;
+
+      FirmwareVersionMajorNumberChanged = new EventWrapper<int>();
+      FirmwareVersionMinorNumberChanged = new EventWrapper<int>();
+      FirmwareVersionRevisionNumberChanged = new EventWrapper<int>();
+      ProductNumberChanged = new EventWrapper<int?>();
+      ProductTypeChanged = new EventWrapper<int?>();
+      DeviceStatusChanged = new EventWrapper<ESimDeviceStatus>();
+      FirmwareVersion = new ObservableValue<Version>();
+      Bootloader = new Bootloader();
+      SetDefaultSettings();
+    }
+
     public abstract DeviceSpec DeviceSpec { get; }
     public abstract object GetMyProfile(SimProfile simProfile);
     public abstract Guid GetMyProfileId(SimProfile simProfile);
@@ -195,10 +218,15 @@ namespace LibEvremex
       }
     }
 
+    public bool SetDeviceAsBootedToBootloader()
+    {
+      return SetDeviceStatus(ESimDeviceStatus.BootedToBootloader);
+    }
+
     /// <summary>
-    /// Allowed moves: NotConnected or Disconnected to Detected; Detected to Normal, Disconnected or
-    /// UnsupportedFirmwareDetected; Normal or UnsupportedFirmwareDetected to Disconnected. Anything
-    /// else, including the current status, returns false.
+    /// Only the transitions listed per current state are applied; any other request, including
+    /// the current status, leaves the status unchanged and returns false. Disconnected only
+    /// accepts Detected, so a device must be seen again before anything else.
     /// </summary>
     protected bool SetDeviceStatus(ESimDeviceStatus newStatus)
     {
@@ -207,6 +235,9 @@ namespace LibEvremex
       switch (DeviceStatus)
       {
         case ESimDeviceStatus.NotConnected:
+          allowStatusUpdate = newStatus == ESimDeviceStatus.Detected || newStatus == ESimDeviceStatus.FirmwareUpdateInProgress || newStatus == ESimDeviceStatus.BootedToBootloader;
+          break;
+
         case ESimDeviceStatus.Disconnected:
           allowStatusUpdate = newStatus == ESimDeviceStatus.Detected;
           break;
@@ -216,8 +247,30 @@ namespace LibEvremex
           break;
 
         case ESimDeviceStatus.Normal:
+          allowStatusUpdate = newStatus == ESimDeviceStatus.Disconnected || newStatus == ESimDeviceStatus.CalibrationInProgress || newStatus == ESimDeviceStatus.FirmwareUpdateInProgress;
+          break;
+
+        case ESimDeviceStatus.CalibrationInProgress:
+          allowStatusUpdate = newStatus == ESimDeviceStatus.Disconnected || newStatus == ESimDeviceStatus.Normal;
+          break;
+
+        case ESimDeviceStatus.FirmwareUpdateInProgress:
+          // During an update only the done or bootloader states are accepted, so a disconnect
+          // reported mid-update is ignored.
+          allowStatusUpdate = newStatus == ESimDeviceStatus.FirmwareUpdateDone || newStatus == ESimDeviceStatus.BootedToBootloader;
+          break;
+
+        case ESimDeviceStatus.FirmwareUpdateDone:
+          allowStatusUpdate = newStatus == ESimDeviceStatus.NotConnected || newStatus == ESimDeviceStatus.Disconnected || newStatus == ESimDeviceStatus.Detected || newStatus == ESimDeviceStatus.UnsupportedFirmwareDetected || newStatus == ESimDeviceStatus.BootedToBootloader;
+          break;
+
         case ESimDeviceStatus.UnsupportedFirmwareDetected:
-          allowStatusUpdate = newStatus == ESimDeviceStatus.Disconnected;
+          allowStatusUpdate = newStatus == ESimDeviceStatus.Disconnected || newStatus == ESimDeviceStatus.FirmwareUpdateInProgress;
+          break;
+
+        case ESimDeviceStatus.BootedToBootloader:
+          // From BootedToBootloader any state may follow.
+          allowStatusUpdate = true;
           break;
       }
 

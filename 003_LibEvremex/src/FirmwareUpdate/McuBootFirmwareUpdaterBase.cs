@@ -1,5 +1,6 @@
 using System;
 using System.CodeDom.Compiler;
+using System.Collections.Generic;
 using System.IO;
 using LibEvremex.FirmwareUpdate.Exceptions;
 using LibEvremex.FirmwareUpdate.Xml;
@@ -21,6 +22,25 @@ namespace LibEvremex.FirmwareUpdate
             _mcuMgrClient = new McuMgrClient();
         }
 
+        /// <summary>
+        /// Looks for the serial port of the device's bootloader by its vendor and product id; the
+        /// port found is the one firmware is uploaded through and the reset is sent to.
+        /// </summary>
+        public override bool TryAccessBootloader()
+        {
+            _port = null;
+            if (!SerialHelpers.TryGetSerialPorts(out List<Win32SerialPort> serialPorts)) { return false; }
+
+            foreach (Win32SerialPort serialPort in serialPorts)
+            {
+                if (serialPort.VID == DeviceSpec.Bootloader.VendorId && serialPort.PID == DeviceSpec.Bootloader.ProductId)
+                {
+                    _port = serialPort;
+                    return true;
+                }
+            }
+            return false;
+        }
 
         /// <summary>
         /// Without an open port this logs and returns instead of throwing, so it can run on any

@@ -1,9 +1,10 @@
-using System;
 using System.ComponentModel;
 using System.Linq;
 
 namespace LibEvremex.Framework
 {
+    using System;
+
     public static class EnumExtensions
     {
         /// <summary>

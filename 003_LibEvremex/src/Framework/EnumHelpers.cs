@@ -1,8 +1,9 @@
-using System;
 using System.Linq;
 
 namespace LibEvremex.Framework
 {
+    using System;
+
     /// <summary>
     /// Enum.GetValues orders by value, not declaration, and lists an aliased value once per name.
     /// </summary>

@@ -28,6 +28,28 @@ namespace LibEvremex.Framework
 
         private event Observer Event;
 
+        public T GetValue()
+        {
+            return _value;
+        }
+
+        /// <summary>
+        /// Stores the value and hands it to every observer.
+        /// </summary>
+        public void Update(in T value)
+        {
+            _value = value;
+            Event?.Invoke(in _value);
+        }
+
+        /// <summary>
+        /// The observer is called on each later Update, not with the value held now.
+        /// </summary>
+        public void Observe(in Observer observer)
+        {
+            Event += observer;
+        }
+
         public void RemoveObserver(in Observer observer)
         {
             Event -= observer;

@@ -1,8 +1,9 @@
-using System;
 using LibEvremex.Sim_Wheel_One.Enum;
 
 namespace LibEvremex.Framework
 {
+    using System;
+
     /// <summary>
     /// Tags an enum member with the input's type, action and display name.
     /// </summary>

@@ -5,7 +5,6 @@ using System.IO.Ports;
 using System.Management;
 using System.Text.RegularExpressions;
 using NLog;
-using LibEvremex.FrameworkExtensions;
 using System.Linq;
 
 namespace LibEvremex.Serial

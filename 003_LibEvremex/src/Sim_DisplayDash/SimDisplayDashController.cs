@@ -10,7 +10,6 @@ using LibEvremex.Model;
 using LibEvremex.Sim_DisplayDash.Protocol;
 using LibEvremex.Sim_DisplayDash.Protocol.Groups;
 using LibEvremex.Sim_DisplayDash.Protocol.Models;
-using LibEvremex.SimDashboard;
 using USBInterface;
 using Version = LibEvremex.Model.Version;
 
@@ -169,7 +168,7 @@ namespace LibEvremex.Sim_DisplayDash
     }
    }
 
-   var layer = _joystickInputReport.Layer;
+   int layer = _joystickInputReport.Layer;
    ActiveLayer.Update(in layer);
    
    // Handlers run on the thread pool, off the USB receive path. They get the shared report

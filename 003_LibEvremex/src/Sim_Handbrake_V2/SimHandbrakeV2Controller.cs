@@ -179,31 +179,31 @@ namespace LibEvremex.Sim_Handbrake_V2
                 // The maximum is converted from the 12-bit scale to kilograms, but the minimum is
                 // stored as the raw ADC value.
                 case HID_CMD_HANDBRAKE_CALIB_MAX:
-                    Brake.ActiveProfile.MaximumCalibratedForceInKilogram = data.TwelveBitToKiloGram(Brake.RAW_VALUE_IS_KILOGRAM);
+                    Brake.ActiveProfile.MaximumCalibratedForceInKilogram = Converter.TwelveBitToKiloGram(data, Brake.RAW_VALUE_IS_KILOGRAM);
                     break;
                 case HID_CMD_HANDBRAKE_CALIB_MIN:
                     Brake.MinimumRawAdc = data;
                     break;
                 case HID_CMD_HANDBRAKE_DEADZONE_MIN:
-                    Brake.ActiveProfile.DeadzoneBottomPercentage = data.TwelveBitToPercentage();
+                    Brake.ActiveProfile.DeadzoneBottomPercentage = Converter.TwelveBitToPercentage(data);
                     break;
                 case HID_CMD_HANDBRAKE_PROFILE_0:
-                    Brake.ActiveProfile.ZeroPercentage = data.TwelveBitToPercentage();
+                    Brake.ActiveProfile.ZeroPercentage = Converter.TwelveBitToPercentage(data);
                     break;
                 case HID_CMD_HANDBRAKE_PROFILE_20:
-                    Brake.ActiveProfile.TwentyPercentage = data.TwelveBitToPercentage();
+                    Brake.ActiveProfile.TwentyPercentage = Converter.TwelveBitToPercentage(data);
                     break;
                 case HID_CMD_HANDBRAKE_PROFILE_40:
-                    Brake.ActiveProfile.FourtyPercentage = data.TwelveBitToPercentage();
+                    Brake.ActiveProfile.FourtyPercentage = Converter.TwelveBitToPercentage(data);
                     break;
                 case HID_CMD_HANDBRAKE_PROFILE_60:
-                    Brake.ActiveProfile.SixtyPercentage = data.TwelveBitToPercentage();
+                    Brake.ActiveProfile.SixtyPercentage = Converter.TwelveBitToPercentage(data);
                     break;
                 case HID_CMD_HANDBRAKE_PROFILE_80:
-                    Brake.ActiveProfile.EightyPercentage = data.TwelveBitToPercentage();
+                    Brake.ActiveProfile.EightyPercentage = Converter.TwelveBitToPercentage(data);
                     break;
                 case HID_CMD_HANDBRAKE_PROFILE_100:
-                    Brake.ActiveProfile.HundredPercentage = data.TwelveBitToPercentage();
+                    Brake.ActiveProfile.HundredPercentage = Converter.TwelveBitToPercentage(data);
                     break;
             }
         }
@@ -235,7 +235,7 @@ namespace LibEvremex.Sim_Handbrake_V2
         {
             SendCommandSetProfileId(_simProfileController.LoadedProfile.Id);
             Brake.SaveProfileToEeprom(_simProfileController.LoadedProfile.SimHandbrakeV2.HandbrakeProfile);
-            SendCommand((int)HID_CMD_PROFILE_SAVE, 0);
+            SendCommand((int)HID_CMD_DEVICE_SETTINGS_SAVE, 0);
         }
 
         /// <summary>
@@ -287,13 +287,13 @@ namespace LibEvremex.Sim_Handbrake_V2
         public void CalibrationModeOn()
         {
             // The local flag is updated only after the command has been sent.
-            SendCommand((int)HID_CMD_IS_CALIBRATING, 1);
+            SendCommand((int)HID_CMD_CALIB_ENABLE, 1);
             IsCalibrating.Update(true);
         }
 
         public void CalibrationModeOff()
         {
-            SendCommand((int)HID_CMD_IS_CALIBRATING, 0);
+            SendCommand((int)HID_CMD_CALIB_ENABLE, 0);
             IsCalibrating.Update(false);
         }
 
@@ -328,7 +328,7 @@ namespace LibEvremex.Sim_Handbrake_V2
             // Same sequence as SaveLoadedProfileToEeprom, but for the given profile.
             SendCommandSetProfileId(simProfile.SimHandbrakeV2.ProfileId);
             Brake.SaveProfileToEeprom(simProfile.SimHandbrakeV2.HandbrakeProfile);
-            SendCommand((int)HID_CMD_PROFILE_SAVE, 0);
+            SendCommand((int)HID_CMD_DEVICE_SETTINGS_SAVE, 0);
         }
 
         #endregion Profile handling
@@ -354,9 +354,9 @@ namespace LibEvremex.Sim_Handbrake_V2
 
         int? IDeviceUnderTest.ThrottleDeadzoneBottemPercentage => null;
 
-        void IDeviceUnderTest.SendCommandCalibrate() => SendCommand((int)HID_CMD_IS_CALIBRATING, 1);
+        void IDeviceUnderTest.SendCommandCalibrate() => SendCommand((int)HID_CMD_CALIB_ENABLE, 1);
 
-        void IDeviceUnderTest.SendCommandCalibrateAdc() => SendCommand((int)HID_CMD_MIN_MAX_CALIBRATION_VALUE, 0xBEEF);
+        void IDeviceUnderTest.SendCommandCalibrateAdc() => SendCommand((int)HID_CMD_CALIB_ADC, 0xBEEF);
 
         void IDeviceUnderTest.SendCommandClutchDeadzoneMax(int value) { }
         /// <summary>

@@ -39,7 +39,7 @@ namespace LibEvremex.Sim_MagShift_Shared
         /// This starts in Press mode, while LoadDefaultSettings resets to Hold. The given value
         /// also becomes the one LoadDefaultSettings restores.
         /// </summary>
-        public InputConfiguration(ushort inputDeviceValueDefaultValue) : this(EMode.Press, EInputDeviceType.Gamepad,
+        public InputConfiguration(ushort inputDeviceValueDefaultValue) : this(EMode.Hold, EInputDeviceType.Gamepad,
             inputDeviceValueDefaultValue, EInputEvent.RisingEdge, PULSEDURATION_DEFAULT_VALUE,
             inputDeviceValueDefaultValue)
         {

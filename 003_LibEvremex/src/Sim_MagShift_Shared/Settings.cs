@@ -99,7 +99,7 @@ namespace LibEvremex.Sim_MagShift_Shared
             // Single function with 1000 as activation time, impulse mode on key down with 100 as
             // pulse length; the secondary output is a gamepad value 1 that Equals ignores because
             // the type is Single.
-            return new Settings(input, EFunction.Single, 1000, EMode.Impulse, deviceType, rawValue, EInputEvent.Down, 100, EMode.Impulse, EInputDeviceType.Gamepad, 1, EInputEvent.Down, 100);
+            return new Settings(input, EFunction.Single, 1000, EMode.Pulse, deviceType, rawValue, EInputEvent.RisingEdge, 100, EMode.Pulse, EInputDeviceType.Gamepad, 1, EInputEvent.RisingEdge, 100);
         }
 
         public static Settings SingleGamepadOutput(byte input, ushort buttonValue)

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using LibEvremex.Sim_MagShift_Shared.Enum;
 using USBInterface;
 using LibEvremex.Interface;
-using LibEvremex.Base;
 using LibEvremex.Enum;
 
 #endregion
@@ -350,7 +349,7 @@ namespace LibEvremex.Sim_MagShift_Shared
         }
 
         /// <summary>
-        /// Layout is [0] HID_OUTPUT, [1] SINGLE_COMMAND, [2] count 1, [3] command id, [4..5]
+        /// Layout is [0] CommandListHostToDevice, [1] COMMAND_LIST, [2] count 1, [3] command id, [4..5]
         /// big-endian value. Example: 0x0102 goes out as 01 02. Failures are logged, not thrown, so
         /// callers get no error.
         /// </summary>
@@ -364,10 +363,10 @@ namespace LibEvremex.Sim_MagShift_Shared
                 using var binaryWriter = new BinaryWriterBigEndian(memoryStream);
                 binaryWriter.BaseStreamPosition = HidReportIdOffset;
 
-                _ = binaryWriter.Write((byte)EReportId.HID_OUTPUT) ??
+                _ = binaryWriter.Write((byte)EReportId.CommandListHostToDevice) ??
                     throw new Exception("Failed to write the report id.");
 
-                _ = binaryWriter.Write((byte)EReportType.SINGLE_COMMAND) ??
+                _ = binaryWriter.Write((byte)EReportType.COMMAND_LIST) ??
                     throw new Exception("Failed to write the report type.");
 
                 _ = binaryWriter.Write((byte)PayloadSizeOfOne) ??
@@ -402,8 +401,8 @@ namespace LibEvremex.Sim_MagShift_Shared
                 using var binaryWriter = new BinaryWriterBigEndian(memoryStream);
                 binaryWriter.BaseStreamPosition = HidReportIdOffset;
 
-                _ = binaryWriter.Write((byte)EReportId.HID_OUTPUT) ?? throw new Exception("Failed to write the report id.");
-                _ = binaryWriter.Write((byte)EReportType.SINGLE_COMMAND) ??
+                _ = binaryWriter.Write((byte)EReportId.CommandListHostToDevice) ?? throw new Exception("Failed to write the report id.");
+                _ = binaryWriter.Write((byte)EReportType.COMMAND_LIST) ??
                     throw new Exception("Failed to write the report type.");
 
                 _ = binaryWriter.Write((byte)PayloadSizeOfEight) ??
@@ -441,8 +440,8 @@ namespace LibEvremex.Sim_MagShift_Shared
                 using var binaryWriter = new BinaryWriterBigEndian(memoryStream);
                 binaryWriter.BaseStreamPosition = HidReportIdOffset;
 
-                _ = binaryWriter.Write((byte)EReportId.HID_OUTPUT) ?? throw new Exception("Failed to write the report id.");
-                _ = binaryWriter.Write((byte)EReportType.SINGLE_COMMAND) ??
+                _ = binaryWriter.Write((byte)EReportId.CommandListHostToDevice) ?? throw new Exception("Failed to write the report id.");
+                _ = binaryWriter.Write((byte)EReportType.COMMAND_LIST) ??
                     throw new Exception("Failed to write the report type.");
 
                 _ = binaryWriter.Write((byte)PayloadSizeOfEight) ??
@@ -487,7 +486,7 @@ namespace LibEvremex.Sim_MagShift_Shared
                 using var binaryWriter = new BinaryWriter(memoryStream);
                 binaryWriter.BaseStream.Position = 0;
 
-                binaryWriter.Write((byte)EReportId.HID_OUTPUT);
+                binaryWriter.Write((byte)EReportId.CommandListHostToDevice);
                 binaryWriter.Write((byte)EReportType.MAGSHIFT_INPUT_SETTINGS);
 
                 binaryWriter.Write((byte)settings.InputId);

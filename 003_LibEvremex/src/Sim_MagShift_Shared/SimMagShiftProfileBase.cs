@@ -38,8 +38,8 @@ namespace LibEvremex.Sim_MagShift_Shared
         protected SimMagShiftProfileBase()
         {
             ProfileId = Guid.Empty;
-            _inputLeverPull = new Settings(EInputId.InputLeverPull);
-            _inputLeverPush = new Settings(EInputId.InputLeverPush);
+            _inputLeverPull = new Settings(EInputId.LeverPull);
+            _inputLeverPush = new Settings(EInputId.LeverPush);
         }
 
         protected SimMagShiftProfileBase(EventWrapper<object> profileChanged) : this()

@@ -4,7 +4,6 @@ using USBInterface;
 
 using LibEvremex.Enum;
 using LibEvremex.Framework;
-using LibEvremex.Broker;
 using LibEvremex.Interface;
 using LibEvremex.Model;
 using LibEvremex.Sim_Pedals_Racecenter.Enum;

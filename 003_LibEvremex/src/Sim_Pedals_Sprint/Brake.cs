@@ -106,7 +106,7 @@ namespace LibEvremex.Sim_Pedals_Sprint
             // Sleep(0) only yields the rest of the time slice between the two USB commands; it
             // adds no fixed delay.
             System.Threading.Thread.Sleep(0);
-            _usbController.SendCommand((int)Enum.SimPedalsSprintCommand.CMD_W_SEND_VALUES_TO_EEPROM, (int)_cmdDeadzoneMax); // deadzone_top
+            _usbController.SendCommand((int)_cmdSave, (int)_cmdDeadzoneMax); // deadzone_top
         }
 
         public override void SendUsbMessageSetDefaultSettings()

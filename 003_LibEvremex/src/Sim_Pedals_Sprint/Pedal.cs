@@ -1,5 +1,4 @@
 using LibEvremex.Sim_Pedals_Sprint.Enum;
-using LibEvremex.Sim_Pedals_Sprint.Exceptions;
 using System;
 
 

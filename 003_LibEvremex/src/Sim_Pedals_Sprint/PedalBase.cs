@@ -1,5 +1,4 @@
 using LibEvremex.Sim_Pedals_Sprint.Enum;
-using LibEvremex.Sim_Pedals_Sprint.Exceptions;
 using System;
 
 
@@ -133,7 +132,7 @@ namespace LibEvremex.Sim_Pedals_Sprint
     /// </summary>
     public void SendUsbMessageSaveSettingsToEeprom()
     {
-      _usbController.SendCommand((int)_cmdSave, value: 0);
+      _usbController.SendCommand((int)_cmdSave, messageValue: 0);
     }
 
 
@@ -142,7 +141,7 @@ namespace LibEvremex.Sim_Pedals_Sprint
     {
       // The settings are requested after the load command. The request then reports what the
       // device loaded rather than its earlier values.
-      _usbController.SendCommand((int)_cmdLoad, value: 0);
+      _usbController.SendCommand((int)_cmdLoad, messageValue: 0);
       // This gives the device 50 ms after the load command before the read requests follow.
       System.Threading.Thread.Sleep(50);
       SendUsbMessageRequestSettings();

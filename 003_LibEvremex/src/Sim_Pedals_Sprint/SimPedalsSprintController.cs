@@ -1,7 +1,7 @@
-using LibEvremex.Domain;
 using LibEvremex.Enum;
 using LibEvremex.Framework;
 using LibEvremex.Interface;
+using LibEvremex.Model;
 using LibEvremex.Sim_Pedals_Sprint.Enum;
 using NLog;
 using USBInterface;
@@ -26,6 +26,15 @@ namespace LibEvremex.Sim_Pedals_Sprint
 		public Pedal Clutch { get; }
 		public Brake Brake { get; }
 		public Pedal Throttle { get; }
+
+		public ObservableValue<bool> IsCalibrating { get; } = new(false);
+
+		public override DeviceSpec DeviceSpec => DeviceSpec.EvremexLegacy(DeviceName, (int)EProductId.Sprint, ProductNumber, ProductType);
+
+		public SimPedalsSprintController(SimProfileController simProfileController)
+			: this(simProfileController, 0x30B7, (int)EProductId.Sprint)
+		{
+		}
 
 		public SimPedalsSprintController(SimProfileController simProfileController, int usbVendorId, int usbProductId)
 			: base(DEVICE_NAME, SUPORTED_FIRMWARE_API_NUMBER, 16, 0, 1, 2, 3, 4)
@@ -318,19 +327,19 @@ namespace LibEvremex.Sim_Pedals_Sprint
 
 			// The global save comes last, after the ID and all three pedals have been sent, so
 			// everything is written to EEPROM together.
-			SendCommand((int)SimPedalsSprintCommand.HID_CMD_SAVE_TO_EEPROM, (int)SimPedalsSprintCommand.HID_CMD_SAVE_VALUE);
+			SendCommand((int)SimPedalsSprintCommand.HID_CMD_DEVICE_SETTINGS_SAVE, 0);
 		}
 
 		public void SendCommandRequestProfileId()
 		{
-			SendCommand((int)SimPedalsSprintCommand.HID_CMD_REQUEST_SETTINGS, (int)SimPedalsSprintCommand.HID_CMD_ID_0);
-			SendCommand((int)SimPedalsSprintCommand.HID_CMD_REQUEST_SETTINGS, (int)SimPedalsSprintCommand.HID_CMD_ID_1);
-			SendCommand((int)SimPedalsSprintCommand.HID_CMD_REQUEST_SETTINGS, (int)SimPedalsSprintCommand.HID_CMD_ID_2);
-			SendCommand((int)SimPedalsSprintCommand.HID_CMD_REQUEST_SETTINGS, (int)SimPedalsSprintCommand.HID_CMD_ID_3);
-			SendCommand((int)SimPedalsSprintCommand.HID_CMD_REQUEST_SETTINGS, (int)SimPedalsSprintCommand.HID_CMD_ID_4);
-			SendCommand((int)SimPedalsSprintCommand.HID_CMD_REQUEST_SETTINGS, (int)SimPedalsSprintCommand.HID_CMD_ID_5);
-			SendCommand((int)SimPedalsSprintCommand.HID_CMD_REQUEST_SETTINGS, (int)SimPedalsSprintCommand.HID_CMD_ID_6);
-			SendCommand((int)SimPedalsSprintCommand.HID_CMD_REQUEST_SETTINGS, (int)SimPedalsSprintCommand.HID_CMD_ID_7);
+			SendCommand((int)SimPedalsSprintCommand.HID_CMD_REQUEST_DATA, (int)SimPedalsSprintCommand.HID_CMD_ID_0);
+			SendCommand((int)SimPedalsSprintCommand.HID_CMD_REQUEST_DATA, (int)SimPedalsSprintCommand.HID_CMD_ID_1);
+			SendCommand((int)SimPedalsSprintCommand.HID_CMD_REQUEST_DATA, (int)SimPedalsSprintCommand.HID_CMD_ID_2);
+			SendCommand((int)SimPedalsSprintCommand.HID_CMD_REQUEST_DATA, (int)SimPedalsSprintCommand.HID_CMD_ID_3);
+			SendCommand((int)SimPedalsSprintCommand.HID_CMD_REQUEST_DATA, (int)SimPedalsSprintCommand.HID_CMD_ID_4);
+			SendCommand((int)SimPedalsSprintCommand.HID_CMD_REQUEST_DATA, (int)SimPedalsSprintCommand.HID_CMD_ID_5);
+			SendCommand((int)SimPedalsSprintCommand.HID_CMD_REQUEST_DATA, (int)SimPedalsSprintCommand.HID_CMD_ID_6);
+			SendCommand((int)SimPedalsSprintCommand.HID_CMD_REQUEST_DATA, (int)SimPedalsSprintCommand.HID_CMD_ID_7);
 		}
 
 		public void SendCommandSetProfileId(System.Guid profileId)
@@ -358,7 +367,8 @@ namespace LibEvremex.Sim_Pedals_Sprint
 			// change leaves the device as it was and returns false.
 			if (SetDeviceStatus(ESimDeviceStatus.CalibrationInProgress))
 			{
-				SendCommand((int)SimPedalsSprintCommand.HID_CMD_CALIB_MODE, (int)SimPedalsSprintCommand.HID_CMD_CALIB_ON);
+				SendCommand((int)SimPedalsSprintCommand.HID_CMD_CALIB_ENABLE, 1);
+				IsCalibrating.Update(true);
 				return true;
 			}
 			return false;
@@ -370,7 +380,8 @@ namespace LibEvremex.Sim_Pedals_Sprint
 			// status is accepted.
 			if (SetDeviceStatus(ESimDeviceStatus.Normal))
 			{
-				SendCommand((int)SimPedalsSprintCommand.HID_CMD_CALIB_MODE, (int)SimPedalsSprintCommand.HID_CMD_CALIB_OFF);
+				SendCommand((int)SimPedalsSprintCommand.HID_CMD_CALIB_ENABLE, 0);
+				IsCalibrating.Update(false);
 				return true;
 			}
 			return false;
@@ -424,7 +435,7 @@ namespace LibEvremex.Sim_Pedals_Sprint
 			Brake.SaveProfileToEeprom(simProfile.SimPedalsSprint.BrakeProfile);
 			Throttle.SaveProfileToEeprom(simProfile.SimPedalsSprint.ThrottleProfile);
 
-			SendCommand((int)SimPedalsSprintCommand.HID_CMD_SAVE_TO_EEPROM, (int)SimPedalsSprintCommand.HID_CMD_SAVE_VALUE);
+			SendCommand((int)SimPedalsSprintCommand.HID_CMD_DEVICE_SETTINGS_SAVE, 0);
 		}
 		#region IDeviceUnderTest
 		int? IDeviceUnderTest.ThrottleAdcOutputValue => Throttle.AdcOutputValue;
@@ -441,8 +452,8 @@ namespace LibEvremex.Sim_Pedals_Sprint
 		/// The test path sends the calibration command straight away, without changing the device
 		/// status as CalibrationModeOn does.
 		/// </summary>
-		void IDeviceUnderTest.SendCommandCalibrate() => SendCommand((int)SimPedalsSprintCommand.HID_CMD_CALIB_MODE, (int)SimPedalsSprintCommand.HID_CMD_CALIB_ON);
-		void IDeviceUnderTest.SendCommandCalibrateAdc() => SendCommand((int)SimPedalsSprintCommand.HID_CMD_CALIB_ADC_MINMAX_MODE, (int)SimPedalsSprintCommand.HID_CMD_CALIB_ADC_MINMAX_MODE_ON_VALUE);
+		void IDeviceUnderTest.SendCommandCalibrate() => SendCommand((int)SimPedalsSprintCommand.HID_CMD_CALIB_ENABLE, 1);
+		void IDeviceUnderTest.SendCommandCalibrateAdc() => SendCommand((int)SimPedalsSprintCommand.HID_CMD_CALIB_ADC, 0xBEEF);
 		void IDeviceUnderTest.SendCommandClutchDeadzoneMax(int value) => Clutch.SendUsbMessageDeadzoneTop(value);
 		void IDeviceUnderTest.SendCommandBrakeDeadzoneMax(int value) => Brake.SendUsbMessageDeadzoneTop(value);
 		void IDeviceUnderTest.SendCommandThrottleDeadzoneMax(int value) => Throttle.SendUsbMessageDeadzoneTop(value);
@@ -460,9 +471,9 @@ namespace LibEvremex.Sim_Pedals_Sprint
 
 		void IDeviceUnderTest.SendCommandRequestFirmwareVersion()
 		{
-			SendCommand((int)SimPedalsSprintCommand.HID_CMD_REQUEST_SETTINGS, (int)SimPedalsSprintCommand.HID_CMD_VERSION_MAJOR);
-			SendCommand((int)SimPedalsSprintCommand.HID_CMD_REQUEST_SETTINGS, (int)SimPedalsSprintCommand.HID_CMD_VERSION_MINOR);
-			SendCommand((int)SimPedalsSprintCommand.HID_CMD_REQUEST_SETTINGS, (int)SimPedalsSprintCommand.HID_CMD_VERSION_REV);
+			SendCommand((int)SimPedalsSprintCommand.HID_CMD_REQUEST_DATA, (int)SimPedalsSprintCommand.HID_CMD_VERSION_MAJOR);
+			SendCommand((int)SimPedalsSprintCommand.HID_CMD_REQUEST_DATA, (int)SimPedalsSprintCommand.HID_CMD_VERSION_MINOR);
+			SendCommand((int)SimPedalsSprintCommand.HID_CMD_REQUEST_DATA, (int)SimPedalsSprintCommand.HID_CMD_VERSION_REV);
 		}
 
 		void IDeviceUnderTest.SendCommandThrottleRequestSettings() => Throttle.SendUsbMessageRequestSettings();

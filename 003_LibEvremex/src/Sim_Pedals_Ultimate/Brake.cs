@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using LibEvremex.Sim_Pedals_Ultimate.Enum;
 using LibEvremex.Framework;
-using LibEvremex.Serialization;
 
 namespace LibEvremex.Sim_Pedals_Ultimate
 {
@@ -120,7 +119,7 @@ namespace LibEvremex.Sim_Pedals_Ultimate
         {
             // Brake defaults begin with an 80 kg maximum calibration; the brake has no top
             // deadzone default, unlike Pedal.
-            SendUsbMessageMaxCalibrationValue(LibEvremex.Framework.Converter.KiloGramToTwelveBit(DEFAULT_VALUE_FORCE_IN_KILOGRAM));
+            SendUsbMessageMaxCalibrationValue(LibEvremex.Framework.Converter.KiloGramToTwelveBit(DEFAULT_VALUE_FORCE_IN_KILOGRAM, (int)RAW_VALUE_IS_KILOGRAM));
             SendUsbMessageDeadzoneBottom(DEFAULT_VALUE_DEADZONE_BOTTOM_PERCENTAGE);
 
             SendUsbMessageOutputValueWhenInpuValueIsZeroProcent(DEFAULT_VALUE_PROFILE_ZERO_PERCENTAGE);
@@ -134,13 +133,13 @@ namespace LibEvremex.Sim_Pedals_Ultimate
         public void SetLoadedProfile(BrakeProfileBase brakeProfileBase)
         {
             // The maximum force is sent before the base applies the rest of the profile.
-            SendUsbMessageMaxCalibrationValue(LibEvremex.Framework.Converter.KiloGramToTwelveBit(brakeProfileBase.MaximumCalibratedForceInKilogram));
+            SendUsbMessageMaxCalibrationValue(LibEvremex.Framework.Converter.KiloGramToTwelveBit(brakeProfileBase.MaximumCalibratedForceInKilogram, (int)RAW_VALUE_IS_KILOGRAM));
             base.SetLoadedProfile(brakeProfileBase);
         }
 
         public void SaveProfileToEeprom(BrakeProfileBase brakeProfileBase)
         {
-            SendUsbMessageMaxCalibrationValue(LibEvremex.Framework.Converter.KiloGramToTwelveBit(brakeProfileBase.MaximumCalibratedForceInKilogram));
+            SendUsbMessageMaxCalibrationValue(LibEvremex.Framework.Converter.KiloGramToTwelveBit(brakeProfileBase.MaximumCalibratedForceInKilogram, (int)RAW_VALUE_IS_KILOGRAM));
             base.SaveProfileToEeprom(brakeProfileBase);
         }
 
@@ -155,17 +154,17 @@ namespace LibEvremex.Sim_Pedals_Ultimate
             // clamp wins for any request above it.
             if (requestedBrakeForceInKilogram >= MINIMUM_FORCE_IN_KILOGRAM && requestedBrakeForceInKilogram <= RubberMaximumForce)
             {
-                SendUsbMessageMaxCalibrationValue(LibEvremex.Framework.Converter.KiloGramToTwelveBit(requestedBrakeForceInKilogram));
+                SendUsbMessageMaxCalibrationValue(LibEvremex.Framework.Converter.KiloGramToTwelveBit(requestedBrakeForceInKilogram, (int)RAW_VALUE_IS_KILOGRAM));
                 return requestedBrakeForceInKilogram;
             }
             else
             {
                 if (requestedBrakeForceInKilogram > RubberMaximumForce)
                 {
-                    SendUsbMessageMaxCalibrationValue(LibEvremex.Framework.Converter.KiloGramToTwelveBit(RubberMaximumForce));
+                    SendUsbMessageMaxCalibrationValue(LibEvremex.Framework.Converter.KiloGramToTwelveBit(RubberMaximumForce, (int)RAW_VALUE_IS_KILOGRAM));
                     return RubberMaximumForce;
                 }
-                SendUsbMessageMaxCalibrationValue(LibEvremex.Framework.Converter.KiloGramToTwelveBit(MINIMUM_FORCE_IN_KILOGRAM));
+                SendUsbMessageMaxCalibrationValue(LibEvremex.Framework.Converter.KiloGramToTwelveBit(MINIMUM_FORCE_IN_KILOGRAM, (int)RAW_VALUE_IS_KILOGRAM));
                 return MINIMUM_FORCE_IN_KILOGRAM;
             }
         }

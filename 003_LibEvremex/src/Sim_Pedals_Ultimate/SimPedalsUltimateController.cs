@@ -3,6 +3,7 @@ using LibEvremex.Enum;
 using LibEvremex.Framework;
 using LibEvremex.Sim_Pedals_Ultimate.Enum;
 using LibEvremex.Interface;
+using LibEvremex.Model;
 using USBInterface;
 
 namespace LibEvremex.Sim_Pedals_Ultimate
@@ -32,12 +33,21 @@ namespace LibEvremex.Sim_Pedals_Ultimate
         public Brake Brake { get; }
         public Pedal Throttle { get; }
 
+        public ObservableValue<bool> IsCalibrating { get; } = new ObservableValue<bool>(false);
+
+        public override DeviceSpec DeviceSpec => DeviceSpec.EvremexLegacy(DeviceName, (int)EProductId.UltimatePlus, ProductNumber, ProductType);
+
 
 
         #endregion
 
         // Constructor
         //---------------------------------------------------
+        public SimPedalsUltimateController(SimProfileController simProfileController)
+            : this(simProfileController, 0x30B7, (int)EProductId.UltimatePlus)
+        {
+        }
+
         public SimPedalsUltimateController(SimProfileController simProfileController, int usbVendorId, int usbProductId) : base(DEVICE_NAME, SUPPORTED_FIRMWARE_API_NUMBER, 16, 0, 1, 2, 3, 4)
         {
             // Set input variables
@@ -427,6 +437,7 @@ namespace LibEvremex.Sim_Pedals_Ultimate
             if (this.SetDeviceStatus(ESimDeviceStatus.CalibrationInProgress))
             {
                 this.SendCommand((int)ESimPedalsUltimateCommand.HID_CMD_CALIB_ENABLE, (int)ESimPedalsUltimateCalibration.HID_CMD_CALIB_ENABLE);
+                this.IsCalibrating.Update(true);
                 return true;
             }
             return false;
@@ -439,6 +450,7 @@ namespace LibEvremex.Sim_Pedals_Ultimate
             if (this.SetDeviceStatus(ESimDeviceStatus.Normal))
             {
                 this.SendCommand((int)ESimPedalsUltimateCommand.HID_CMD_CALIB_ENABLE, (int)ESimPedalsUltimateCalibration.HID_CMD_CALIB_DISABLE);
+                this.IsCalibrating.Update(false);
                 return true;
             }
             return false;

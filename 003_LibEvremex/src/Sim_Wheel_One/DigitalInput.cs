@@ -81,7 +81,7 @@ namespace LibEvremex.Sim_Wheel_One
         {
             return new DigitalInput(inputId, ESecondaryFunctionType.Disabled, DefaultSecondaryFunctionDelay,
                 EActivationType.Hold, deviceType, rawValue, EActivationEdge.RisingEdge, 100,
-                EActivationType.Hold, EInputDeviceType.UnUsed, 1, EActivationEdge.RisingEdge, 100);
+                EActivationType.Hold, EInputDeviceType.None, 1, EActivationEdge.RisingEdge, 100);
         }
 
         public static DigitalInput SingleJoystickButtonOutput(EDigitalInputId inputId, ushort buttonValue)

@@ -29,12 +29,12 @@ namespace LibEvremex.Sim_Wheel_One
             }
 
             /// <summary>
-            /// Device types default to UnUsed and pulse duration to 20, so the given values are
+            /// Device types default to None and pulse duration to 20, so the given values are
             /// paired with an unused device type.
             /// </summary>
             public Defaults(ushort incrementInputDeviceValue, ushort decrementInputDeviceValue, bool active)
-                : this (EInputDeviceType.UnUsed, incrementInputDeviceValue, 
-                        EInputDeviceType.UnUsed, decrementInputDeviceValue, 
+                : this (EInputDeviceType.None, incrementInputDeviceValue, 
+                        EInputDeviceType.None, decrementInputDeviceValue, 
                         active, DEFAULT_PULSE_DURATION)
             {
             }

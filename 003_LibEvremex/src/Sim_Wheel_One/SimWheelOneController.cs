@@ -7,7 +7,6 @@ using System.Timers;
 using LibEvremex.Enum;
 using LibEvremex.Framework;
 using LibEvremex.Sim_Wheel_One.Enum;
-using LibEvremex.Sim_Wheel_One.Extensions;
 using LibEvremex.Sim_Wheel_One.Lib;
 using LibEvremex.Sim_Wheel_One.Protocol;
 using LibEvremex.Sim_Wheel_One.Protocol.Common;

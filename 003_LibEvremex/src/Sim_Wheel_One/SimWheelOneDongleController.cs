@@ -602,12 +602,13 @@ namespace LibEvremex.Sim_Wheel_One
                         break;
                     }
 
-                    case EParameterGroup.ClutchConfiguration:
-                    case EParameterGroup.EncoderConfiguration:
-                    case EParameterGroup.DigitalInputConfiguration:
-                    case EParameterGroup.SplineConfiguration:
-                    case EParameterGroup.SteerConfigurationDb:
-                    case EParameterGroup.LedConfiguration:
+                    case EParameterGroup.SteerConfig:
+                    case EParameterGroup.SteerConfigDigitalInput:
+                    case EParameterGroup.SteerConfigEncoder:
+                    case EParameterGroup.SteerConfigShifterCalibration:
+                    case EParameterGroup.SteerConfigClutchCalibration:
+                    case EParameterGroup.SteerConfigClutch:
+                    case EParameterGroup.SteerConfigSpline:
                     {
                         SteerConfigurationInterface.ReadReport(reader);
                         break;

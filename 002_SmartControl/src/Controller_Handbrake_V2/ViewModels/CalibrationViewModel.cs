@@ -1,6 +1,5 @@
 using LibEvremex.Framework;
 using LibEvremex.Sim_Handbrake_V2;
-using LibMvvm.Collection;
 using SmartControl.Controller_Handbrake_V2.Models;
 using SmartControl.Controller_Handbrake_V2.Models.Enums;
 using SmartControl.ViewModels;

@@ -1,5 +1,4 @@
 using LibEvremex.Sim_Pedals_Sprint;
-using LibMvvm.Observable;
 using SmartControl.Common.ViewModels;
 using SmartControl.Controller_Sprint_Pedal.Views;
 using SmartControl.Profile.Models;

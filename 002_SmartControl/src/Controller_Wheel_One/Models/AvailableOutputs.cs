@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LibEvremex.Sim_Wheel_One.Enum;
-using LibMvvm.Types;
 
 namespace SmartControl.Controller_Wheel_One.Models
 {

@@ -1,4 +1,3 @@
-using LibMvvm.Types;
 
 namespace SmartControl.Controller_Wheel_One.Models
 {

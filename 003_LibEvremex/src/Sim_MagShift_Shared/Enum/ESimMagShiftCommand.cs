@@ -32,6 +32,9 @@ namespace LibEvremex.Sim_MagShift_Shared.Enum
 		/// <summary>
 		/// 0xFF (255) is the same value as HID_CMD_NO_GET in the RaceCenter commands.
 		/// </summary>
+		HID_CMD_OK = 0xFC,
+		HID_CMD_ERR,
+		HID_CMD_VERSION_REQUEST,
 		HID_CMD_UNKNOWN = 0xFF
 	}
 }

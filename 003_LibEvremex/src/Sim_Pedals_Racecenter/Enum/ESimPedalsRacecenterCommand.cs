@@ -21,6 +21,7 @@ namespace LibEvremex.Sim_Pedals_Racecenter.Enum
         HID_CMD_ID_7,
         HID_CMD_DEVICE_SETTINGS_SAVE,
         HID_CMD_DEVICE_SETTINGS_LOAD,
+        HID_CMD_EMPTY,
         HID_CMD_REQUEST_DATA = 16,
         HID_CMD_CALIB_ENABLE,
         HID_CMD_CALIB_ADC,
@@ -28,6 +29,18 @@ namespace LibEvremex.Sim_Pedals_Racecenter.Enum
         /// Follows CALIB_ADC, so it is 19.
         /// </summary>
         HID_CMD_START_BOOTLOADER,
+        HID_CMD_UNDEFINED_20,
+        HID_CMD_UNDEFINED_21,
+        HID_CMD_UNDEFINED_22,
+        HID_CMD_UNDEFINED_23,
+        HID_CMD_UNDEFINED_24,
+        HID_CMD_UNDEFINED_25,
+        HID_CMD_UNDEFINED_26,
+        HID_CMD_UNDEFINED_27,
+        HID_CMD_UNDEFINED_28,
+        HID_CMD_UNDEFINED_29,
+        HID_CMD_UNDEFINED_30,
+        HID_CMD_UNDEFINED_31,
 
         /// <summary>
         /// Each pedal gets a block 32 wide: throttle 32, brake 64, clutch 96. Offsets repeat inside

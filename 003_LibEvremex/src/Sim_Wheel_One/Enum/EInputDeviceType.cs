@@ -13,5 +13,6 @@ public enum EInputDeviceType : byte
     Keyboard,
     Consumer,
     MouseButton,
-    MouseMove
+    MouseMove,
+    None
 }

@@ -10,7 +10,7 @@ public enum EReportId : byte
     ConsumerInput   = 0x03,
     MouseInput      = 0x04,
     DongleTx        = 0x05,
-    DongleRx        = 0x06,
+    DeviceRx        = 0x06,
     TelemetryTx     = 0x09,
     TelemetryRx     = 0x0A
 }

@@ -37,6 +37,8 @@ namespace LibEvremex.Sim_Wheel_One.Protocol
         /// every Request method.
         /// </summary>
         void RequestAll();
+        void RequestConfigDatabaseStatus();
+        void DisposePendingMessageConfirmations();
         void ShutdownToShippingMode();
 
         /// <summary>
@@ -107,6 +109,7 @@ namespace LibEvremex.Sim_Wheel_One.Protocol
     public interface ISteerGenericInterface : IDongleInterface, IDisposable
     {
         ObservableValue<BatteryInfo> BatteryInfo { get; }
+        ObservableValue<DeviceInformationMessage> DeviceInformation { get; }
         ObservableValue<bool> PrimaryOutputsDisabled { get; }
         ObservableValue<bool> SecondaryOutputsDisabled { get; }
 
@@ -114,6 +117,8 @@ namespace LibEvremex.Sim_Wheel_One.Protocol
         /// Read current battery capacity and status.
         /// </summary>
         void RequestBatteryInfo();
+
+        void RequestDeviceInformation();
 
         /// <summary>
         /// Request the current primary & secondary outputs enabled state.

@@ -6,8 +6,11 @@ namespace LibEvremex.Sim_Wheel_One.Protocol;
 /// </summary>
 public enum EProtocolVersion : uint
 {
-    Initial     = 0x00000100,
+    Initialize  = 0x00000100,
     Dev1        = 0x00010000,
     Dev2        = 0x00020000,
     Release     = 0x01000000,
+    ReleasePatch1 = 0x01000100,
+    ReleasePatch2 = 0x01000200,
+    ReleasePatch3 = 0x01000300,
 }

@@ -1,6 +1,5 @@
 using System;
 using LibEvremex.Framework;
-using LibEvremex.FrameworkExtensions;
 using LibEvremex.Sim_DisplayDash.Protocol.Models;
 
 namespace LibEvremex.Sim_DisplayDash.Protocol.Groups
@@ -12,6 +11,20 @@ namespace LibEvremex.Sim_DisplayDash.Protocol.Groups
     public class DeviceInfoGroup
     {
         private const byte GroupId = 0;
+
+        public enum Messages : byte
+        {
+            DeviceStatus = 0x0,
+            DeviceInfo = 0x1,
+            Reboot = 0x2,
+            Guid = 0x3,
+        }
+
+        public enum RebootCommand : byte
+        {
+            RebootWithoutWaiting = 0x0,
+            RebootIntoBootloader = 0x1,
+        }
         private readonly SimDisplayDashController _controller;
 
         public ObservableValue<Guid> ProfileId { get; }

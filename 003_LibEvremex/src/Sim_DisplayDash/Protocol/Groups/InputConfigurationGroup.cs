@@ -1,4 +1,3 @@
-using LibEvremex.FrameworkExtensions;
 
 namespace LibEvremex.Sim_DisplayDash.Protocol.Groups
 {

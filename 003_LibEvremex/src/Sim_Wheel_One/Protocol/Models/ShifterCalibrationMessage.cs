@@ -82,7 +82,7 @@ namespace LibEvremex.Sim_Wheel_One.Protocol.Models
 		/// </summary>
 		public override byte[] Serialize()
 		{
-			var bytes = ReportHelpers.CreateCommand((byte)EParameterGroup.ShifterXControl, report =>
+			var bytes = ReportHelpers.CreateCommand((byte)EParameterGroup.SteerConfigShifterCalibration, report =>
 			{
 				WriteHeader(report);
 				report.Write(PublishRawDataByte);

@@ -113,16 +113,18 @@ namespace LibEvremex.Sim_Wheel_One.Protocol.Versions
         /// stale cache overwrites the secondary state. The cache is updated right after sending,
         /// without waiting for a reply.
         /// </summary>
-        public void SetPrimaryOutputsDisabled(bool disablePrimaryOutput)
+        public ISteerGenericInterface SetPrimaryOutputsDisabled(bool disablePrimaryOutput)
         {
             WriteOutputsDisabled(disablePrimaryOutput, SecondaryOutputsDisabled.GetValue());
             PrimaryOutputsDisabled.Update(in disablePrimaryOutput);
+            return this;
         }
 
-        public void SetSecondaryOutputsDisabled(bool disableSecondaryOutput)
+        public ISteerGenericInterface SetSecondaryOutputsDisabled(bool disableSecondaryOutput)
         {
             WriteOutputsDisabled(PrimaryOutputsDisabled.GetValue(), disableSecondaryOutput);
             SecondaryOutputsDisabled.Update(in disableSecondaryOutput);
+            return this;
         }
 
         /// <summary>

@@ -1,0 +1,13 @@
+// A replacement for the third-party XModemProtocol sender over a SerialPort.
+// Written from its callers in 003_LibEvremex.
+using System;
+
+namespace XModemProtocol.EventData
+{
+    /// <summary>
+    /// The receiver acknowledged every block and the end of transmission.
+    /// </summary>
+    public class CompletedEventArgs : EventArgs
+    {
+    }
+}
