@@ -54,7 +54,6 @@ namespace LibEvremex
       DeviceStatusChanged = new EventWrapper<ESimDeviceStatus>();
       FirmwareVersion = new ObservableValue<Version>();
       Bootloader = new Bootloader();
-      SetDefaultSettings();
     }
 
     public abstract DeviceSpec DeviceSpec { get; }

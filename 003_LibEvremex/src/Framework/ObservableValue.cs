@@ -43,11 +43,12 @@ namespace LibEvremex.Framework
         }
 
         /// <summary>
-        /// The observer is called on each later Update, not with the value held now.
+        /// The observer is called at once with the value held now, then on each Update.
         /// </summary>
         public void Observe(in Observer observer)
         {
             Event += observer;
+            observer(in _value);
         }
 
         public void RemoveObserver(in Observer observer)

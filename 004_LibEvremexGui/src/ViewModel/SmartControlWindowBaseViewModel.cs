@@ -1,4 +1,3 @@
-using LibEvremex.Extensions;
 using LibEvremex.Framework;
 using LibMvvm;
 
@@ -79,7 +78,7 @@ namespace LibEvremexGui.ViewModel
         /// <summary>
         /// Enables the Blurring of the window and sets the overlay visibility 
         /// </summary>
-        protected void EnableWindowBlur()
+        public void EnableWindowBlur()
         {
             // A radius of 5 blurs the window behind the overlay. DisableWindowsBlur resets both
             // values in reverse order.
@@ -90,7 +89,7 @@ namespace LibEvremexGui.ViewModel
         /// <summary>
         /// Disables <see cref="EnableWindowBlur"/>
         /// </summary>
-        protected void DisableWindowsBlur()
+        public void DisableWindowsBlur()
         {
             OverlayVisibility = false;
             BlurRadius = 0;

@@ -1,0 +1,270 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using EvremexDevices;
+using LibEvremex;
+using LibEvremex.Enum;
+using LibEvremex.Sim_Handbrake_V2.Enum;
+using LibEvremex.Sim_MagShift.Enum;
+using LibEvremex.Sim_MagShift_Shared;
+using LibEvremex.Sim_MagShift_Shared.Enum;
+using LibEvremex.Sim_Pedals_Sprint.Enum;
+using LibEvremex.Sim_Pedals_Ultimate.Enum;
+using USBInterface;
+using Xunit;
+using Version = LibEvremex.Model.Version;
+
+namespace Tests.LibEvremex
+{
+    /// <summary>
+    /// Stand-ins are registered process-wide and every SimController scans for all of them, so
+    /// these tests never run side by side.
+    /// </summary>
+    [CollectionDefinition("Evremex devices", DisableParallelization = true)]
+    public class EvremexDevicesCollection
+    {
+    }
+
+    [Collection("Evremex devices")]
+    public class DeviceTests : IDisposable
+    {
+        private const ushort VendorId = 0x30B7;
+        private readonly SimController _sim = new SimController();
+        private readonly List<EProductId> _plugged = new List<EProductId>();
+
+        public void Dispose()
+        {
+            _sim.StopScanning();
+            _plugged.ForEach(id => HidStandIns.Unregister(VendorId, (ushort)id));
+        }
+
+        private T Plug<T>(EProductId productId, T device) where T : IHidStandIn
+        {
+            HidStandIns.Register(VendorId, (ushort)productId, device);
+            _plugged.Add(productId);
+            return device;
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(watch.ElapsedMilliseconds < 5000, "timed out");
+                Thread.Sleep(5);
+            }
+        }
+
+        [Fact]
+        public void SprintReachesNormalReportsPositionsAndItsBrakeForceReadsBack()
+        {
+            var device = Plug(EProductId.Sprint, new LegacyPedalDevice(1, 10, 3));
+            _sim.StartScanning();
+            var sprint = _sim.SimPedalsSprint;
+
+            WaitFor(() => sprint.DeviceStatus == ESimDeviceStatus.Normal);
+            Assert.Equal(new Version(1, 10, 3), sprint.FirmwareVersion.GetValue());
+
+            Assert.Equal(40, sprint.Brake.SetBrakeForce(40));
+            WaitFor(() => device[(int)SimPedalsSprintCommand.HID_CMD_BRAKE_DEADZONE_MAX] == 40 * 48);
+            sprint.Brake.SendUsbMessageRequestSettings();
+            WaitFor(() => sprint.Brake.ActiveProfile.MaximumCalibratedForceInKilogram == 40);
+
+            device.SendPosition(100, 2000, 4095);
+            WaitFor(() => sprint.Brake.AdcOutputValue == 2000 && sprint.Clutch.AdcOutputValue == 4095);
+        }
+
+        [Fact]
+        public void HandbrakeV2AndUltimatePlusReachNormalAndTheirBrakeForceReadsBack()
+        {
+            var handbrakeDevice = Plug(EProductId.HandbrakeV2, new LegacyPedalDevice());
+            var ultimateDevice = Plug(EProductId.UltimatePlus, new LegacyPedalDevice());
+            _sim.StartScanning();
+            var handbrake = _sim.SimHandbrakeV2;
+            var ultimate = _sim.SimPedalsUltimate;
+            WaitFor(() => handbrake.DeviceStatus == ESimDeviceStatus.Normal && ultimate.DeviceStatus == ESimDeviceStatus.Normal);
+
+            Assert.Equal(20, handbrake.Brake.SetBrakeForce(20));
+            ultimate.Brake.SendUsbMessageRubberMaxForce(100);
+            WaitFor(() => ultimate.Brake.RubberMaximumForce == 100);
+            Assert.Equal(80, ultimate.Brake.SetBrakeForce(80));
+            WaitFor(() => handbrakeDevice[(int)ESimHandbrakeV2Command.HID_CMD_HANDBRAKE_CALIB_MAX] == 20 * 115
+                          && ultimateDevice[(int)ESimPedalsUltimateCommand.HID_CMD_BRAKE_CALIB_MAX] == 80 * 25);
+
+            handbrake.Brake.SendUsbMessageRequestSettings();
+            ultimate.Brake.SendUsbMessageRequestSettings();
+            WaitFor(() => handbrake.Brake.ActiveProfile.MaximumCalibratedForceInKilogram == 20
+                          && ultimate.Brake.ActiveProfile.MaximumCalibratedForceInKilogram == 80);
+        }
+
+        [Fact]
+        public void MagShiftReportsButtonsAndItsInputSettingsReadBack()
+        {
+            var device = Plug(EProductId.MagShift, new MagShiftDevice());
+            _sim.StartScanning();
+            var magShift = _sim.SimMagShift;
+            WaitFor(() => magShift.DeviceStatus == ESimDeviceStatus.Normal);
+            BitArray buttons = null;
+            magShift.ButtonInputReportReceived.Subscribe(b => buttons = b);
+            device.SendButtons(new byte[] { 0x02 });
+            WaitFor(() => buttons != null && buttons[1]);
+
+            var settings = new Settings((byte)EInputId.LeftButton, EFunction.Or, 250,
+                EMode.Pulse, EInputDeviceType.Keyboard, 0x1234, EInputEvent.FallingEdge, 80,
+                EMode.Hold, EInputDeviceType.ConsumerMedia, 0xE9, EInputEvent.RisingEdge, 120);
+            magShift.SendCommandSetInputSettings(settings);
+            magShift.SendCommandGetSettings(EGetInputSetting.LeftButton);
+
+            WaitFor(() => settings.Equals(magShift.ActiveProfile.InputLeftButton));
+        }
+
+        [Fact]
+        public void ProfileIdIsWrittenToTheDeviceAndReadBack()
+        {
+            Plug(EProductId.HandbrakeV2, new LegacyPedalDevice());
+            _sim.StartScanning();
+            var handbrake = _sim.SimHandbrakeV2;
+            WaitFor(() => handbrake.DeviceStatus == ESimDeviceStatus.Normal);
+            var profileId = Guid.NewGuid();
+
+            handbrake.SendCommandSetProfileId(profileId);
+            handbrake.SendCommandRequestProfileId();
+
+            WaitFor(() => handbrake.GetMyProfileId(_sim.SimProfileController.ActiveProfile) == profileId);
+        }
+
+        [Fact]
+        public void UnpluggingSetsDisconnected()
+        {
+            Plug(EProductId.Sprint, new LegacyPedalDevice());
+            _sim.StartScanning();
+            WaitFor(() => _sim.SimPedalsSprint.DeviceStatus == ESimDeviceStatus.Normal && _sim.SimPedalsSprint.AmountOfMessagesInTransmitQueue == 0);
+
+            HidStandIns.Unregister(VendorId, (ushort)EProductId.Sprint);
+
+            WaitFor(() => _sim.SimPedalsSprint.DeviceStatus == ESimDeviceStatus.Disconnected);
+        }
+
+        /// <summary>
+        /// Both go Normal on detection and then ask for their device information; the dongle then
+        /// follows its wheel (peer Connected, configuration database Ready), whose settings are
+        /// confirmed by correlation id.
+        /// </summary>
+        [Fact]
+        public void WheelOneDongleAndDisplayDashReportTheirFirmwareAndTheWheelTakesAProfileId()
+        {
+            Plug(EProductId.OneDongleApp, new WheelOneDongleDevice(2, 1, 0));
+            Plug(EProductId.DisplayDashApp, new DisplayDashDevice(1, 4, 2));
+            _sim.StartScanning();
+            var dongle = _sim.SimWheelOneDongle;
+            WaitFor(() => dongle.FirmwareVersion.GetValue() == new Version(2, 1, 0)
+                          && _sim.SimDisplayDash.FirmwareVersion.GetValue() == new Version(1, 4, 2));
+            Assert.Equal(ESimDeviceStatus.Normal, _sim.SimDisplayDash.DeviceStatus);
+            WaitFor(() => dongle.IsTransmissionToWheelPossible);
+
+            var profileId = Guid.NewGuid();
+            dongle.SteerConfigurationInterface.SetGuid(profileId);
+            dongle.SteerConfigurationInterface.RequestGuid();
+
+            WaitFor(() => dongle.SteerConfigurationInterface.Guid.GetValue() == profileId);
+        }
+
+        /// <summary>
+        /// Legacy devices need major 1 and at least 1.9.2; MagShifts any major from their API number
+        /// (1) up.
+        /// </summary>
+        [Theory]
+        [InlineData(EProductId.Sprint, 2, 0, 0)]
+        [InlineData(EProductId.Sprint, 1, 9, 1)]
+        [InlineData(EProductId.MagShift, 0, 9, 9)]
+        public void FirmwareOutsideTheSupportedRangeIsReportedUnsupported(EProductId productId, int major, int minor, int revision)
+        {
+            UsbDeviceInformationBase controller;
+            if (productId == EProductId.MagShift)
+            {
+                Plug(productId, new MagShiftDevice((ushort)major, (ushort)minor, (ushort)revision));
+                controller = _sim.SimMagShift;
+            }
+            else
+            {
+                Plug(productId, new LegacyPedalDevice((ushort)major, (ushort)minor, (ushort)revision));
+                controller = _sim.SimPedalsSprint;
+            }
+
+            _sim.StartScanning();
+
+            WaitFor(() => controller.DeviceStatus == ESimDeviceStatus.UnsupportedFirmwareDetected);
+            Assert.Equal(new Version(major, minor, revision), controller.FirmwareVersion.GetValue());
+        }
+
+        /// <summary>
+        /// Single commands (Legacy mode, before the firmware is accepted) go out as 7 bytes: 0x02,
+        /// command, value high byte, low byte. Command lists (Normal mode) go out as 64 bytes: 0x05,
+        /// type 0x01, count, then command and big-endian value per entry, at most 20 per report.
+        /// </summary>
+        [Fact]
+        public void CommandsGoOutAsSingleReportsThenAsListsOfAtMostTwenty()
+        {
+            var device = Plug(EProductId.Sprint, new RecordingDevice());
+            _sim.StartScanning();
+            var sprint = _sim.SimPedalsSprint;
+            WaitFor(() => sprint.DeviceStatus == ESimDeviceStatus.Normal);
+            Assert.Equal(new byte[] { 0x02, 16, 0, 0, 0, 0, 0 }, device.Reports[0]);
+
+            sprint.SendCommand(200, 0);
+            WaitFor(() => device[200] == 0);
+            device.Hold.Reset();
+            sprint.SendCommand(201, 0);
+            WaitFor(() => device.Holding);
+            for (var i = 0; i < 25; i++)
+            {
+                sprint.SendCommand(100 + i, 0x1234 + i);
+            }
+
+            device.Hold.Set();
+            WaitFor(() => device[124] == 0x1234 + 24);
+
+            var reports = device.Reports.FindAll(r => r[0] == 0x05 && r[3] >= 100 && r[3] < 125);
+            Assert.Equal(new[] { 20, 5 }, reports.ConvertAll(r => (int)r[2]));
+            Assert.All(reports, r => Assert.Equal(64, r.Length));
+            Assert.Equal(new byte[] { 0x05, 0x01, 20, 100, 0x12, 0x34, 101, 0x12, 0x35 }, reports[0].Take(9));
+            Assert.Equal(new byte[] { 119, 0x12, 0x47, 0 }, reports[0].Skip(60));
+        }
+
+        /// <summary>
+        /// Records every report the host sends and can hold the host's sending thread.
+        /// </summary>
+        private sealed class RecordingDevice : IHidStandIn
+        {
+            private readonly LegacyPedalDevice _device = new LegacyPedalDevice();
+
+            public readonly ManualResetEventSlim Hold = new ManualResetEventSlim(true);
+            public readonly List<byte[]> Reports = new List<byte[]>();
+            public volatile bool Holding;
+
+            public event Action<byte[]> InputReport
+            {
+                add => _device.InputReport += value;
+                remove => _device.InputReport -= value;
+            }
+
+            public ushort? this[int commandId] => _device[commandId];
+
+            public void ReceiveFeatureReport(byte[] report)
+            {
+                lock (Reports)
+                {
+                    Reports.Add(report);
+                }
+
+                Holding = !Hold.IsSet;
+                Hold.Wait();
+                Holding = false;
+                _device.ReceiveFeatureReport(report);
+            }
+        }
+    }
+}
