@@ -33,12 +33,17 @@ namespace SmartControlLive
             _rawInput.AddMessageFilter();
             _rawInput.KeyPressed += OnKeyPressed1;
 
-            // Raw input starts disabled; it only delivers key events after it is enabled
-            // elsewhere.
+            // Raw input starts disabled; it only delivers key events after Enable, which the
+            // application context calls once the executor listens to this listener.
             _rawInput.Disable();
 
             OnKeyboardShurtcutPressed = new EventWrapper<KeyboardShortcut>();
             OnKeyboardKeyDown = new EventWrapper<string>();
+        }
+
+        public void Enable()
+        {
+            _rawInput.Enable();
         }
 
         private void OnKeyPressed(object sender, RawInputEventArg e)

@@ -6,6 +6,7 @@ using SmartControlLive.View;
 using SmartControlLive.Model;
 using SmartControlLive.ViewModel;
 using System;
+using System.IO;
 using System.Windows;
 using System.Windows.Forms.Integration;
 
@@ -39,11 +40,13 @@ namespace SmartControlLive
             _setting = new Setting();
             // Settings must be loaded first, because the database path and the notification flags
             // are read from them.
-            _setting.LoadSettingsFromFile();
+            _setting.LoadFromDiskOrCreateFileIfNotExists();
 
             // The path has to be set before Initialization runs, and a failure exits the process
-            // inside HandleDatabaseInitialization.
-            DatabaseAccess.DatabasePath = _setting.SmartControlLiveSettings.DatabasePath;
+            // inside HandleDatabaseInitialization. Initialization creates no folder for a path it
+            // is given, so the database folder is created here when missing.
+            DatabaseAccess.DatabasePath = _setting.SmartControlLive.DatabasePath;
+            Directory.CreateDirectory(Path.GetDirectoryName(DatabaseAccess.DatabasePath));
             HandleDatabaseInitialization(DatabaseAccess.Initialization(out string initializationMessage), initializationMessage);
 
             _simController = new SimController();
@@ -56,9 +59,18 @@ namespace SmartControlLive
             _keyboardListener = new LowLevelKeyboardListener(_smartControlLiveWindow);
             _inputDeviceListener = new InputDeviceListener(_userBindings);
             _executor = new UserBindingsExecutor(_setting, _userBindings, _keyboardListener, _inputDeviceListener, _simController);
+            // From here on the executor runs the shortcuts, and the dialogs record keys through
+            // the same listener.
+            _keyboardListener.Enable();
 
             _userNotification = new UserNotification(_setting.Notification.Visual, _setting.Notification.Audio);
             _trayViewManger = new TrayViewManager(_setting, _userNotification, _smartControlLiveWindow);
+            // A pause chosen in the tray menu is saved, and it applies again from the start: the
+            // tray shows it and the executor drops its bindings.
+            if (_setting.SmartControlLive.IsSmartControlDisabled)
+            {
+                SystemEvents.GetInstance.DisableUserEvents.Raise(new object());
+            }
             _mainViewModel = new MainViewModel(_setting, _userNotification, _userBindings, _keyboardListener, _inputDeviceListener, _simController, _trayViewManger);
 
             // Closing the window only hides it; the application keeps running in the tray.
@@ -73,7 +85,7 @@ namespace SmartControlLive
 
             // When the window starts minimised it is never shown here, and the tray click shows it
             // later.
-            if (!_setting.SmartControlLiveSettings.IsWindowMinimized)
+            if (!_setting.SmartControlLive.IsWindowMinimized)
             {
                 _smartControlLiveWindow.Show();
                 _smartControlLiveWindow.Focus();
@@ -92,13 +104,13 @@ namespace SmartControlLive
         }
 
         /// <summary>
-        /// Any status other than Successful shows the description and the exception message, then
+        /// Any status other than Ok shows the description and the exception message, then
         /// exits, so the constructor never continues past it.
         /// </summary>
         private void HandleDatabaseInitialization
             (EDatabaseInitializationStatus databaseInitializationStatus, string initializationMessage)
         {
-            if (databaseInitializationStatus != EDatabaseInitializationStatus.Successful)
+            if (databaseInitializationStatus != EDatabaseInitializationStatus.Ok)
             {
                 var dialogResult = MessageBox.Show($"{databaseInitializationStatus.GetDescription()} \r\n\r\nException message:\r\n{initializationMessage}",
                                     $"SmartControl Live", 
@@ -133,13 +145,14 @@ namespace SmartControlLive
 
         /// <summary>
         /// Settings are saved before anything is torn down. Environment.Exit ends the process
-        /// without returning to the message loop.
+        /// without returning to the message loop. After a failed database initialization the view
+        /// model and the controllers do not exist yet, so they are skipped.
         /// </summary>
         public void HandleCloseApplication(object o)
         {
-            _setting.SaveSettingsToFile(new object());
+            _setting.SaveSettingsToFile();
             _mainViewModel?.UnsubscribeFromEvents();
-            _simController.StopScanning();
+            _simController?.StopScanning();
             Notification.CloseNofication();
             Environment.Exit(0);
         }

@@ -63,8 +63,8 @@ namespace SmartControlLive
                 Visible = true
             };
 
-            _userNotification.Visual.Setting.SettingsChanged.Subscribe(HandleVisualNotificationSettingsChangedEvent);
-            _userNotification.Audio.Setting.SettingsChanged.Subscribe(HandleAudioNotificationSettingsChangedEvent);
+            _userNotification.Visual.Setting.Changed.Subscribe(HandleVisualNotificationSettingsChangedEvent);
+            _userNotification.Audio.Setting.Changed.Subscribe(HandleAudioNotificationSettingsChangedEvent);
             SystemEvents.GetInstance.RunOnStartUpChanged.Subscribe(HandleRunOnStartUpChanged);
             SystemEvents.GetInstance.EnableUserEvents.Subscribe(HandelEnalbeUserEvens);
             SystemEvents.GetInstance.DisableUserEvents.Subscribe(HandelDisableUserEvents);
@@ -126,7 +126,7 @@ namespace SmartControlLive
         #endregion
 
         #region HandleEvents
-        private void HandleVisualNotificationSettingsChangedEvent(Object o)
+        private void HandleVisualNotificationSettingsChangedEvent()
         {
             // The menu items do not exist until the menu is first opened, so the setting changes
             // before that are ignored here.
@@ -139,7 +139,7 @@ namespace SmartControlLive
             }
         }
 
-        private void HandleAudioNotificationSettingsChangedEvent(Object o)
+        private void HandleAudioNotificationSettingsChangedEvent()
         {
             if(_enableDisableAudioNotificationsMenuItem != null)
             {
@@ -237,7 +237,7 @@ namespace SmartControlLive
             {
                 _enableDisableSmartControlLiveMenuItem.Text = "Enable SmartControl Live";
                 _isSmartControlLiveEnabled = false;
-                _setting.SmartControlLiveSettings.IsSmartControlDisabled = true;
+                _setting.SmartControlLive.IsSmartControlDisabled = true;
                 if (ShowWarningSign)
                 {
                     _notifyIcon.Icon = Properties.Resources.SmartControl_Live_disabled_warning;
@@ -253,7 +253,7 @@ namespace SmartControlLive
             {
                 _enableDisableSmartControlLiveMenuItem.Text = "Disable SmartControl Live";
                 _isSmartControlLiveEnabled = true;
-                _setting.SmartControlLiveSettings.IsSmartControlDisabled = false;
+                _setting.SmartControlLive.IsSmartControlDisabled = false;
                 if (ShowWarningSign)
                 {
                     _notifyIcon.Icon = Properties.Resources.SmartControl_Live_warning;
@@ -275,7 +275,7 @@ namespace SmartControlLive
         private void HandelEnalbeUserEvens(Object o)
         {
             // Only enable SmartControl Live if it is not disabled by the user, otherwise stay disabled
-            if(_setting.SmartControlLiveSettings.IsSmartControlDisabled == false)
+            if(_setting.SmartControlLive.IsSmartControlDisabled == false)
             {
                 if(_enableDisableSmartControlLiveMenuItem != null)
                     _enableDisableSmartControlLiveMenuItem.Text = "Disable SmartControl Live";

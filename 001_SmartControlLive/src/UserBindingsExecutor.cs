@@ -1,4 +1,5 @@
 using LibEvremex;
+using LibEvremex.Interface;
 using LibEvremex.Database;
 using LibEvremex.Database.Model;
 using LibEvremex.Database.Enum;
@@ -51,6 +52,10 @@ namespace SmartControlLive
             _keyboardListener.OnKeyboardShurtcutPressed.Subscribe(OnKeyboardShortcutPressed);
             _inputDeviceListener.ButtonStateChangedFromInputDevice.Subscribe(OnButtonPressed);
             SystemEvents.GetInstance.KeyboardBindingChanged.Subscribe(UpdatekeyboardShortcutToAction);
+            // A controller added or removed rebuilds the device lists, and a button binding saved,
+            // changed or deleted reloads its device's list; either way the new lists are mapped.
+            _userBindings.InputDeviceBindingsChanged.Subscribe(UpdatekeyboardShortcutToAction);
+            SystemEvents.GetInstance.InputDeviceBindingChanged.Subscribe(UpdatekeyboardShortcutToAction);
             SystemEvents.GetInstance.EnableUserEvents.Subscribe(UpdatekeyboardShortcutToAction);
             SystemEvents.GetInstance.DisableUserEvents.Subscribe(DisableUserEvents);
             SystemEvents.GetInstance.ActiveSmartControlLiveProfileChanged.Subscribe(UpdatekeyboardShortcutToAction);
@@ -89,7 +94,7 @@ namespace SmartControlLive
             {
                 foreach (KeyboardBinding bindning in inputDevice.Bindings)
                 {
-                    if (bindning.Action.Type == EActionType.ActivateMomentaryProfile)
+                    if (bindning.Action.Type == EActionType.ActivateProfileWhilePressingButton)
                     {
                         // Momentary bindings store the button with a state arrow; the arrow is
                         // stripped so the activator keys on the bare button name, because it
@@ -137,22 +142,22 @@ namespace SmartControlLive
                 case EActionType.SetProfile:
                     keyboardBinding.Action.Event.Subscribe(SetProfile);
                     break;
-                case EActionType.SetBrakeforceSimPedalsSprint:
+                case EActionType.SetBrakeForceSimPedalsSprint:
                     keyboardBinding.Action.Event.Subscribe(SetBrakeForceSimPedalsSprint);
                     break;
-                case EActionType.IncreaseBrakeforceSimPedalsSprint:
+                case EActionType.IncreaseBrakeForceSimPedalsSprint:
                     keyboardBinding.Action.Event.Subscribe(IncreaseBrakeForceSimPedalsSprint);
                     break;
-                case EActionType.DecreaseBrakeforceSimPedalsSprint:
+                case EActionType.DecreaseBrakeForceSimPedalsSprint:
                     keyboardBinding.Action.Event.Subscribe(DecreaseBrakeForceSimPedalsSprint);
                     break;
-                case EActionType.SetBrakeforceSimHandbrakeV2:
+                case EActionType.SetBrakeForceSimHandbrakeV2:
                     keyboardBinding.Action.Event.Subscribe(SetBrakeForceSimHandbrakeV2);
                     break;
-                case EActionType.IncreaseBrakeforceSimHandbrakeV2:
+                case EActionType.IncreaseBrakeForceSimHandbrakeV2:
                     keyboardBinding.Action.Event.Subscribe(IncreaseBrakeForceSimHandbrakeV2);
                     break;
-                case EActionType.DecreaseBrakeforceSimHandbrakeV2:
+                case EActionType.DecreaseBrakeForceSimHandbrakeV2:
                     keyboardBinding.Action.Event.Subscribe(DecreaseBrakeForceSimHandbrakeV2);
                     break;
                 case EActionType.SetBrakeForceSimPedalsUltimate:
@@ -161,16 +166,16 @@ namespace SmartControlLive
                 case EActionType.IncreaseBrakeForceSimPedalsUltimate:
                     keyboardBinding.Action.Event.Subscribe(IncreaseBrakeForceSimPedalsUltimate);
                     break;
-                case EActionType.DecreateBrakeForceSimPedalsUltimate:
+                case EActionType.DecreaseBrakeForceSimPedalsUltimate:
                     keyboardBinding.Action.Event.Subscribe(DecreaseBrakeForceSimPedalsUltimate);
                     break;
                 case EActionType.SetBrakeForceSimPedalsRacecenter:
                     keyboardBinding.Action.Event.Subscribe(SetBrakeForceSimPedalsRacecenter);
                     break;
-                case EActionType.IncreaseBrakeforceSimPedalsRacecenter:
+                case EActionType.IncreaseBrakeForceSimPedalsRacecenter:
                     keyboardBinding.Action.Event.Subscribe(IncreaseBrakeForceSimPedalsRacecenter);
                     break;
-                case EActionType.DecreaseBrakeforceSimPedalsRacecenter:
+                case EActionType.DecreaseBrakeForceSimPedalsRacecenter:
                     keyboardBinding.Action.Event.Subscribe(DecreaseBrakeForceSimPedalsRacecenter);
                     break;
             }
@@ -201,22 +206,22 @@ namespace SmartControlLive
                 case EActionType.SetProfile:
                     keyboardBinding.Action.Event.Unsubscribe(SetProfile);
                     break;
-                case EActionType.SetBrakeforceSimPedalsSprint:
+                case EActionType.SetBrakeForceSimPedalsSprint:
                     keyboardBinding.Action.Event.Unsubscribe(SetBrakeForceSimPedalsSprint);
                     break;
-                case EActionType.IncreaseBrakeforceSimPedalsSprint:
+                case EActionType.IncreaseBrakeForceSimPedalsSprint:
                     keyboardBinding.Action.Event.Unsubscribe(IncreaseBrakeForceSimPedalsSprint);
                     break;
-                case EActionType.DecreaseBrakeforceSimPedalsSprint:
+                case EActionType.DecreaseBrakeForceSimPedalsSprint:
                     keyboardBinding.Action.Event.Unsubscribe(DecreaseBrakeForceSimPedalsSprint);
                     break;
-                case EActionType.SetBrakeforceSimHandbrakeV2:
+                case EActionType.SetBrakeForceSimHandbrakeV2:
                     keyboardBinding.Action.Event.Unsubscribe(SetBrakeForceSimHandbrakeV2);
                     break;
-                case EActionType.IncreaseBrakeforceSimHandbrakeV2:
+                case EActionType.IncreaseBrakeForceSimHandbrakeV2:
                     keyboardBinding.Action.Event.Unsubscribe(IncreaseBrakeForceSimHandbrakeV2);
                     break;
-                case EActionType.DecreaseBrakeforceSimHandbrakeV2:
+                case EActionType.DecreaseBrakeForceSimHandbrakeV2:
                     keyboardBinding.Action.Event.Unsubscribe(DecreaseBrakeForceSimHandbrakeV2);
                     break;
                 case EActionType.SetBrakeForceSimPedalsUltimate:
@@ -225,16 +230,16 @@ namespace SmartControlLive
                 case EActionType.IncreaseBrakeForceSimPedalsUltimate:
                     keyboardBinding.Action.Event.Unsubscribe(IncreaseBrakeForceSimPedalsUltimate);
                     break;
-                case EActionType.DecreateBrakeForceSimPedalsUltimate:
+                case EActionType.DecreaseBrakeForceSimPedalsUltimate:
                     keyboardBinding.Action.Event.Unsubscribe(DecreaseBrakeForceSimPedalsUltimate);
                     break;
                 case EActionType.SetBrakeForceSimPedalsRacecenter:
                     keyboardBinding.Action.Event.Unsubscribe(SetBrakeForceSimPedalsRacecenter);
                     break;
-                case EActionType.IncreaseBrakeforceSimPedalsRacecenter:
+                case EActionType.IncreaseBrakeForceSimPedalsRacecenter:
                     keyboardBinding.Action.Event.Unsubscribe(IncreaseBrakeForceSimPedalsRacecenter);
                     break;
-                case EActionType.DecreaseBrakeforceSimPedalsRacecenter:
+                case EActionType.DecreaseBrakeForceSimPedalsRacecenter:
                     keyboardBinding.Action.Event.Unsubscribe(DecreaseBrakeForceSimPedalsRacecenter);
                     break;
             }
@@ -245,8 +250,14 @@ namespace SmartControlLive
             // Unmapping before mapping keeps each handler subscribed once per binding; mapping
             // alone would add a second subscription and run the action twice per press.
             UnmapkeyboardShortcutToAction();
-            MapkeyboardShortcutToAction();
             UnmapSmartControlLiveProvileShortcutFromAction();
+            // While SmartControl Live is paused from the tray the bindings stay unmapped, also
+            // after a preset or binding change.
+            if (_setting.SmartControlLive.IsSmartControlDisabled)
+            {
+                return;
+            }
+            MapkeyboardShortcutToAction();
             MapSmartControlLiveProfileShortcutToAction();
         }
 
@@ -298,10 +309,10 @@ namespace SmartControlLive
             {
                 return;
             }
-            // The suffix marks the button state, " 🡇" when IsFirstKeyUp is Released and " 🡅"
+            // The suffix marks the button state, " 🡇" when IsFirstKeyUp is Up (released) and " 🡅"
             // otherwise, so "A 🡇" and "A 🡅" are distinct binding ids and each can trigger its own
             // action.
-            string buttonAsString = button.FirstKey + (button.IsFirstKeyUp == ButtonState.Released ? " 🡇" : " 🡅");
+            string buttonAsString = button.FirstKey + (button.IsFirstKeyUp == ButtonState.Up ? " 🡇" : " 🡅");
             foreach (InputDeviceBindings inputDeviceBindings in _userBindings.InputDeviceBindings)
             {
                 if (InputDeviceMatchesBindingsDevice(inputDevice, inputDeviceBindings))
@@ -332,7 +343,7 @@ namespace SmartControlLive
 
         private void SetProfile(string profileId)
         {
-            if (_setting.IsSmartControlDisabled)
+            if (_setting.SmartControlLive.IsSmartControlDisabled)
             {
                 _instrumentation.NotChangingProfileOnDevicesBecauseSmartControlLiveIsDisabled();
                 return;

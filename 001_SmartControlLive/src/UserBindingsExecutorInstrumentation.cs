@@ -1,4 +1,5 @@
 using LibEvremex;
+using LibEvremex.Interface;
 using LibEvremex.Instrumentation;
 
 namespace SmartControlLive

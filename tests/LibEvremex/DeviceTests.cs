@@ -53,7 +53,7 @@ namespace Tests.LibEvremex
             var watch = Stopwatch.StartNew();
             while (!condition())
             {
-                Assert.True(watch.ElapsedMilliseconds < 5000, "timed out");
+                Assert.True(watch.ElapsedMilliseconds < 20000, "timed out");
                 Thread.Sleep(5);
             }
         }

@@ -25,12 +25,6 @@ namespace SmartControlLive.Model
 
         public SmartControlLiveSettings SmartControlLive { get; private set; }
 
-        /// <summary>
-        /// This is separate from SmartControlLive.IsSmartControlDisabled, and it is not written to
-        /// the file because only SmartControlLive is serialized.
-        /// </summary>
-        public bool IsSmartControlDisabled { get; set; }
-
         public NotificationSetting Notification => SmartControlLive.Notification;
 
         public override void LoadFromDiskOrCreateFileIfNotExists()

@@ -42,11 +42,12 @@ namespace SmartControlLive.Model
 
         private void RemoveSmartControlLiveProfile(SmartControlLiveProfile smartControlLiveProfile)
         {
-            // The active id is reset to -1 whichever profile is removed.
-            // ActiveSmartControlLiveProfileChanged is not raised here.
+            // The active id is reset to -1 whichever profile is removed, and the change is
+            // raised so the bindings, the device listeners and the executor drop the old preset.
             SmartControlLiveProfile.ActiveProfileId = -1;
             DatabaseAccess.DeleteSmartcontrolLiveProfile(smartControlLiveProfile);
             this.GetAllSmartControlLiveProfiles();
+            SystemEvents.GetInstance.ActiveSmartControlLiveProfileChanged.Raise(new object());
         }
         
         private void AddSmartControlLiveProfile(SmartControlLiveProfile smartControlLiveProfile)

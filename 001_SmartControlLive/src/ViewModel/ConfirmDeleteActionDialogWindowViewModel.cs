@@ -2,6 +2,7 @@ using System.Windows.Input;
 using LibEvremex.Database.Model;
 using LibMvvm;
 using SmartControlLive.Model;
+using InputDevice = SmartControlLive.Model.InputDevice;
 
 namespace SmartControlLive.ViewModel {
     /// <summary>

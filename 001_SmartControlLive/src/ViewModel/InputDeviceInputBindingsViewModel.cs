@@ -2,6 +2,7 @@ using LibEvremex.Database.Model;
 using LibEvremex.Framework;
 using LibMvvm;
 using SmartControlLive.Model;
+using InputDevice = SmartControlLive.Model.InputDevice;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;

@@ -252,16 +252,24 @@ namespace SmartControlLive.ViewModel
             EnableWindowBlur();
         }
 
+        /// <summary>
+        /// These dialogs are opened from the input-bindings dialog and replace it, so closing them
+        /// closes it too and turns profile key listening back on as its own close does.
+        /// </summary>
         private void HandleCloseAddKeyboardBindingDialogWindow(Object o)
         {
             Content = null;
             DisableWindowBlur();
+
+            _systemEvents.ListenToKeyBoardKeysForSmartControlLiveProfile.Raise(true);
         }
 
         private void HandleCloseAddInputDeviceDialogWindow(Object o)
         {
             Content = null;
             DisableWindowBlur();
+
+            _systemEvents.ListenToKeyBoardKeysForSmartControlLiveProfile.Raise(true);
         }
 
         private void HandleShowConfirmDeleteActionDialogWindow(SmartControlLiveProfile smartControlLiveProfile)
@@ -270,10 +278,16 @@ namespace SmartControlLive.ViewModel
             EnableWindowBlur();
         }
 
+        /// <summary>
+        /// Also closes the confirmation for a game controller, which replaced the input-bindings
+        /// dialog.
+        /// </summary>
         private void HandleCloseConfirmDeleteActionDialogWindow(Object o)
         {
             Content = null;
             DisableWindowBlur();
+
+            _systemEvents.ListenToKeyBoardKeysForSmartControlLiveProfile.Raise(true);
         }
 
         private void HandleShowConfirmDeleteActionForInputDeviceDialogWindow(InputDevice inputDevice)

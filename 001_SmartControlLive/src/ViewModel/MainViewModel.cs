@@ -144,21 +144,21 @@ namespace SmartControlLive.ViewModel
             {
                 // Only these two statuses produce a user notification, carrying the device name in
                 // the text.
-                case ESimDeviceStatus.DISCONNECTED:
+                case ESimDeviceStatus.Disconnected:
                     SystemEvents.GetInstance.SendNotification.Raise($"{deviceName} disconnected.");
                     break;
-                case ESimDeviceStatus.FIRMWARE_UNSUPPORTED:
+                case ESimDeviceStatus.UnsupportedFirmwareDetected:
                     SystemEvents.GetInstance.SendNotification.Raise($"Unsupported firmware on {deviceName} .");
                     break;
-                case ESimDeviceStatus.CONNECTING:
-                case ESimDeviceStatus.CONNECTED:
+                case ESimDeviceStatus.Detected:
+                case ESimDeviceStatus.Normal:
                 // Other statuses send no notification but still fall through to the tab refresh
                 // below.
                 default:
                     break;
             }
 
-            // Raised for every status, including CONNECTING and CONNECTED, so the tab label and
+            // Raised for every status, including Detected and Normal, so the tab label and
             // tray sign clear again once a device recovers, not only when one fails.
             RaisePropertyChangedEvent(nameof(DashboardTabContent));
         }
@@ -178,9 +178,10 @@ namespace SmartControlLive.ViewModel
 
         private bool IsDeviceNormal(IProfileDevice deviceInformation)
         {
-            // CONNECTING counts as normal so no warning shows while a device is still coming up;
-            // DISCONNECTED, FIRMWARE_UNSUPPORTED and any other status count as needing attention.
-            return deviceInformation.DeviceStatus == ESimDeviceStatus.CONNECTED || deviceInformation.DeviceStatus == ESimDeviceStatus.CONNECTING;
+            // Detected counts as normal so no warning shows while a device is still coming up, and
+            // NotConnected so a device that was never plugged in shows none; Disconnected,
+            // UnsupportedFirmwareDetected and any other status count as needing attention.
+            return deviceInformation.DeviceStatus == ESimDeviceStatus.Normal || deviceInformation.DeviceStatus == ESimDeviceStatus.Detected || deviceInformation.DeviceStatus == ESimDeviceStatus.NotConnected;
         }
 
         #endregion

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows;
 using LibEvremex;
-using LibEvremex.Controller_DisplayDash;
+using LibEvremex.Sim_DisplayDash;
 using LibEvremex.Database;
 using LibEvremex.Database.Enum;
 using LibEvremex.Enum;
@@ -23,6 +23,8 @@ using SmartControl.Models;
 using SmartControl.Profile.Models;
 using SmartControl.Profile.ViewModels;
 using SmartControl.ViewModels.Framework;
+using LibEvremexGui.ViewModel;
+using ProfileViewModel = SmartControl.Profile.ViewModels.ProfileViewModel;
 
 namespace SmartControl.ViewModels
 {
@@ -699,7 +701,7 @@ namespace SmartControl.ViewModels
         /// </summary>
         private void HandleDatabaseInitialization(EDatabaseInitializationStatus databaseInitializationStatus, string initializationMessage)
         {
-            if (databaseInitializationStatus == EDatabaseInitializationStatus.Initialized)
+            if (databaseInitializationStatus == EDatabaseInitializationStatus.Ok)
             {
                 return;
             }

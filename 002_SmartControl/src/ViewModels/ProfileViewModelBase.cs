@@ -1,7 +1,6 @@
 using System.Windows.Input;
 using System.Timers;
 using LibEvremex.Database;
-using LibEvremex.Database.Entities;
 using LibEvremex.Interface;
 using SmartControl.Profile.Models;
 using SmartControl.ViewModels.Framework;

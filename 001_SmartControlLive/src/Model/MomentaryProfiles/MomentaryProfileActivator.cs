@@ -356,7 +356,7 @@ namespace SmartControlLive.Model.MomentaryProfiles
                 return false;
             }
 
-            // Input configuration of type other than ButtonState are not supported in this functionality.
+            // Input configuration of type other than Gamepad (a button) are not supported in this functionality.
             return InputConfigurationContainsButton( settings.PrimaryInputConfiguration, buttonValue ) ||
                    InputConfigurationContainsButton( settings.SecondaryInputConfiguration, buttonValue );
         }
@@ -365,8 +365,8 @@ namespace SmartControlLive.Model.MomentaryProfiles
             LibEvremex.Sim_MagShift_Shared.InputConfiguration configuration,
             byte buttonValue )
         {
-            // Only ButtonState inputs whose value equals the button number match.
-            return configuration.InputDeviceType == LibEvremex.Sim_MagShift_Shared.Enum.EInputDeviceType.InputButtonState
+            // Only Gamepad (button) inputs whose value equals the button number match.
+            return configuration.InputDeviceType == LibEvremex.Sim_MagShift_Shared.Enum.EInputDeviceType.Gamepad
                 && configuration.InputDeviceValue == buttonValue;
         }
     }

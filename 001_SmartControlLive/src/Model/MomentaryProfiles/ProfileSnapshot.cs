@@ -58,6 +58,7 @@ internal class ProfileSnapshot
     private HandbrakeSnapshotProfile? SimHandbrakeV2Snapshot;
     private PedalSetSnapshotProfile? SimPedalsSprintSnapshot, SimPedalsUltimateSnapshot, SimPedalsRacecenterSnapshot;
     private MagShiftSnapshotProfile? SimMagShiftSnapshot;
+    private MagShiftMiniSnapshotProfile? SimMagShiftMiniSnapshot;
 
     /// <summary>
     /// Private, so instances come only from Take and every device snapshot field is always set.
@@ -121,6 +122,14 @@ internal class ProfileSnapshot
                     LeftButton = (Settings)simController.SimMagShift.ActiveProfile.InputLeftButton.Clone(),
                     MiddleButton = (Settings)simController.SimMagShift.ActiveProfile.InputMiddleButton.Clone(),
                     RightButton = (Settings)simController.SimMagShift.ActiveProfile.InputRightButton.Clone()
+                },
+                SimMagShiftMiniSnapshot = new MagShiftMiniSnapshotProfile
+                {
+                    DeviceWasConnectedWhenSnapshotWasTaken = simController.SimMagShiftMini.IsNormallyAvailable,
+                    ProfileId = simController.SimProfileController.ActiveProfile.SimMagShiftMini.ProfileId,
+
+                    LeverPull = (Settings)simController.SimMagShiftMini.ActiveProfile.InputLeverPull.Clone(),
+                    LeverPush = (Settings)simController.SimMagShiftMini.ActiveProfile.InputLeverPush.Clone()
                 }
             };
         }
@@ -133,6 +142,14 @@ internal class ProfileSnapshot
     private class MagShiftSnapshotProfile : SnapshotProfileBase
     {
         public Settings? LeverPull, LeverPush, LeftButton, MiddleButton, RightButton;
+    }
+
+    /// <summary>
+    /// The MagShift Mini has only the two lever directions.
+    /// </summary>
+    private class MagShiftMiniSnapshotProfile : SnapshotProfileBase
+    {
+        public Settings? LeverPull, LeverPush;
     }
 
     /// <summary>
@@ -197,6 +214,14 @@ internal class ProfileSnapshot
                 simController.SimMagShift.SendCommandSetInputSettings(SimMagShiftSnapshot.LeftButton);
                 simController.SimMagShift.SendCommandSetInputSettings(SimMagShiftSnapshot.MiddleButton);
                 simController.SimMagShift.SendCommandSetInputSettings(SimMagShiftSnapshot.RightButton);
+            }
+
+            if (SimMagShiftMiniSnapshot.DeviceWasConnectedWhenSnapshotWasTaken
+                && simController.SimMagShiftMini.IsNormallyAvailable)
+            {
+                simController.SimMagShiftMini.SendCommandSetProfileId(SimMagShiftMiniSnapshot.ProfileId);
+                simController.SimMagShiftMini.SendCommandSetInputSettings(SimMagShiftMiniSnapshot.LeverPull);
+                simController.SimMagShiftMini.SendCommandSetInputSettings(SimMagShiftMiniSnapshot.LeverPush);
             }
         }
     }

@@ -322,8 +322,8 @@ namespace SmartControl.Common.ViewModels
             var mouseX = (int)coordinates.X;
             var mouseY = (int)coordinates.Y;
 
-            mouseX = mouseX.Clamp(0, 100);
-            mouseY = mouseY.Clamp(0, 100);
+            mouseX = MathUtil.Clamp(mouseX, 0, 100);
+            mouseY = MathUtil.Clamp(mouseY, 0, 100);
 
 
             _grabbedIndex = GrabbedIndexNone;
@@ -386,8 +386,8 @@ namespace SmartControl.Common.ViewModels
             var mouseX = (int)coordinates.X;
             var mouseY = (int)coordinates.Y;
 
-            mouseX = mouseX.Clamp(0, 100);
-            mouseY = mouseY.Clamp(0, 100);
+            mouseX = MathUtil.Clamp(mouseX, 0, 100);
+            mouseY = MathUtil.Clamp(mouseY, 0, 100);
 
             if (!_shouldFollowMouse)    // Mouse is not held down
             {

@@ -426,21 +426,21 @@ namespace SmartControl.Controller_Handbrake_V2.ViewModels
     }
 
     /// <summary>
-    /// OK enables the controls and clears any dialog. Communication errors disable the controls
-    /// without a dialog. Unsupported firmware shows a warning over a blurred window. Both failure
-    /// cases end a running calibration. Any other status leaves the page unchanged.
+    /// Normal enables the controls and clears any dialog. Disconnected and Detected disable the
+    /// controls without a dialog. Unsupported firmware shows a warning over a blurred window. Both
+    /// failure cases end a running calibration. Any other status leaves the page unchanged.
     /// </summary>
     private void HandleDeviceStatusChanged()
     {
       switch (_controller.DeviceStatus)
       {
-        case LibEvremex.Enum.ESimDeviceStatus.DEVICE_STATUS_OK:
+        case LibEvremex.Enum.ESimDeviceStatus.Normal:
           IsControlsEnabled = true;
           DisableWindowsBlur();
           Content = null;
           break;
-        case LibEvremex.Enum.ESimDeviceStatus.DEVICE_STATUS_COMMUNICATION_ERROR:
-        case LibEvremex.Enum.ESimDeviceStatus.DEVICE_STATUS_NOT_RESPONDING:
+        case LibEvremex.Enum.ESimDeviceStatus.Disconnected:
+        case LibEvremex.Enum.ESimDeviceStatus.Detected:
           IsControlsEnabled = false;
           DisableWindowsBlur();
           Content = null;
@@ -449,7 +449,7 @@ namespace SmartControl.Controller_Handbrake_V2.ViewModels
             StopCalibration();
           }
           break;
-        case LibEvremex.Enum.ESimDeviceStatus.DEVICE_STATUS_UNSUPPORTED_FIRMWARE:
+        case LibEvremex.Enum.ESimDeviceStatus.UnsupportedFirmwareDetected:
           IsControlsEnabled = false;
           Content = new WarningDialogViewModel(EWarningDialogType.UnsupportedFirmware, LibEvremex.Sim_Handbrake_V2.SimHandbrakeV2Controller.DEVICE_NAME);
           EnableWindowBlur();

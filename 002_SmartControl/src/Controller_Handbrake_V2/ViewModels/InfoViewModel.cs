@@ -178,56 +178,50 @@ namespace SmartControl.Controller_Handbrake_V2.ViewModels
 
     private void HandleDeviceStatusChanged()
     {
-      // Only OnlyFirmwareUpdate and Calibrating show an overlay with blur; every other status
-      // clears both. Controls stay enabled during reconnect, configuration transfer and the
-      // default case.
+      // Only BootedToBootloader and CalibrationInProgress show an overlay with blur; every other
+      // status clears both. Controls stay enabled while connecting, during and after an update and
+      // in the default case.
       switch (_simHandbrakeV2Controller.DeviceStatus)
       {
-        // Device status information received, but no previous information received. 
-        // The SmartControl is reconnecting with the controller.
-        case ESimDeviceStatus.DeviceReconnecting:
+        // The device is seen, but its settings have not come yet: SmartControl is connecting.
+        case ESimDeviceStatus.Detected:
           IsControlsEnabled = true;
           DisableWindowsBlur();
           Content = null;
           break;
 
-        // No information regarding the device status received.
-        case ESimDeviceStatus.NoInformation:
-        // Waiting for response from controller.
-        case ESimDeviceStatus.WaitingForResponse:
+        // No device.
+        case ESimDeviceStatus.NotConnected:
+        case ESimDeviceStatus.Disconnected:
           IsControlsEnabled = false;
           DisableWindowsBlur();
           Content = null;
           break;
 
-        // Device is only using a firmware update. The device status is available, 
-        // but the wizard window is not opened.
-        case ESimDeviceStatus.OnlyFirmwareUpdate:
+        // The device runs only its bootloader, waiting for a firmware update.
+        case ESimDeviceStatus.BootedToBootloader:
           IsControlsEnabled = false;
           Content = ViewModelFirmwareUpdateWizard;
           EnableWindowBlur();
           break;
         // Controller is calibrating.
-        case ESimDeviceStatus.Calibrating:
+        case ESimDeviceStatus.CalibrationInProgress:
           IsControlsEnabled = false;
           Content = new WarningDialogViewModel(EWarningDialogType.CalibrationInProgress,
                                                SimHandbrakeV2Controller.DEVICE_NAME);
           EnableWindowBlur();
           break;
 
-        // Controller is receiving configuration from SmartControl.
-        case ESimDeviceStatus.ReceivingConfiguration:
-        // SendingConfiguration shares this branch, so controls stay usable while settings move in
-        // either direction.
-        case ESimDeviceStatus.SendingConfiguration:
+        // Controls stay usable while an update runs and after it is done.
+        case ESimDeviceStatus.FirmwareUpdateInProgress:
+        case ESimDeviceStatus.FirmwareUpdateDone:
           IsControlsEnabled = true;
           DisableWindowsBlur();
           Content = null;
           break;
 
-        // No settings received, because there is no accelerometer detection,
-        // only occures in MagShift.
-        case ESimDeviceStatus.NoAccelerometerDetected:
+        // The firmware is not supported: controls are locked.
+        case ESimDeviceStatus.UnsupportedFirmwareDetected:
           IsControlsEnabled = false;
           DisableWindowsBlur();
           Content = null;

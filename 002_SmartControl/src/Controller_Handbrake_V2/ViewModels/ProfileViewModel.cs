@@ -97,18 +97,18 @@ namespace SmartControl.Controller_Handbrake_V2.ViewModels
     {
       switch (_simHandbrakeV2Controller.DeviceStatus)
       {
-        case LibEvremex.Enum.ESimDeviceStatus.DEVICE_STATUS_OK:
+        case LibEvremex.Enum.ESimDeviceStatus.Normal:
           IsControlsEnabled = true;
           DisableWindowsBlur();
           Content = null;
           break;
-        case LibEvremex.Enum.ESimDeviceStatus.DEVICE_STATUS_COMMUNICATION_ERROR:
-        case LibEvremex.Enum.ESimDeviceStatus.DEVICE_STATUS_NOT_RESPONDING:
+        case LibEvremex.Enum.ESimDeviceStatus.Disconnected:
+        case LibEvremex.Enum.ESimDeviceStatus.Detected:
           IsControlsEnabled = false;
           DisableWindowsBlur();
           Content = null;
           break;
-        case LibEvremex.Enum.ESimDeviceStatus.DEVICE_STATUS_UNSUPPORTED_FIRMWARE:
+        case LibEvremex.Enum.ESimDeviceStatus.UnsupportedFirmwareDetected:
           IsControlsEnabled = false;
           Content = null;
           Content = new WarningDialogViewModel(EWarningDialogType.UnsupportedFirmware, SimHandbrakeV2Controller.DEVICE_NAME);

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using LibEvremex.Framework;
 using LibEvremex.Sim_MagShift;
+using LibEvremex.Sim_MagShift.Enum;
 using LibEvremex.Sim_MagShift_Shared.Enum;
 using SmartControl.Controller_MagShift_Shared.ViewModels;
 using SmartControl.Controller_MagShift_Shared.ViewModels.Controls;
@@ -195,12 +196,12 @@ namespace SmartControl.Controller_MagShift.ViewModels
         #region Overridden Methods
 
         /// <summary>
-        /// Asks for the firmware output state first and then for the full settings.
+        /// Turns both outputs on first (the disable flags go back to off) and then asks for the full settings.
         /// </summary>
         protected override void RequestDeviceSettings()
         {
-            _controller.SendCommandRequestOutputDisabled(EOutputState.Firmware);
-            _controller.SendCommandGetSettings();
+            _controller.SendCommandRequestOutputDisabled(EOutputState.PrimaryAndSecondaryOutputEnabled);
+            _controller.SendCommandGetSettings(EGetInputSetting.AllInputs);
         }
 
         #endregion
@@ -217,8 +218,8 @@ namespace SmartControl.Controller_MagShift.ViewModels
         {
             _magShiftPresetSelectionWindowViewModel.CloseWindow();
             userSelectedMagShiftPreset.Settings.ForEach(_controller.SendCommandSetInputSettings);
-            // Asks for the firmware output state again after the preset has been written.
-            _controller.SendCommandRequestOutputDisabled(EOutputState.Firmware);
+            // Turns both outputs on again after the preset has been written.
+            _controller.SendCommandRequestOutputDisabled(EOutputState.PrimaryAndSecondaryOutputEnabled);
         }
 
         private void SyncToDevice(

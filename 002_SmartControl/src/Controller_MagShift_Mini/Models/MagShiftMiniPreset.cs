@@ -3,7 +3,6 @@ using System.Linq;
 using LibEvremex.Sim_MagShift_Mini;
 using LibEvremex.Sim_MagShift_Shared.Enum;
 using SmartControl.Controller_MagShift_Shared.Models;
-using SmartControl.Enum.Extensions;
 
 namespace SmartControl.Controller_MagShift_Mini.Models
 {

@@ -50,34 +50,34 @@ We have added Button 3 and 4 for you, but feel free to play around.",
                         new Settings(
                             (byte) EInputId.LeverPull,
 
-                            EFunction.ChangeOutput,
+                            EFunction.And,
                             750,
                             EMode.Pulse,
-                            EInputDeviceType.GamePad,
+                            EInputDeviceType.Gamepad,
                             1,
-                            EInputEvent.Button,
+                            EInputEvent.RisingEdge,
                             50,
 
                             EMode.Pulse,
-                            EInputDeviceType.GamePad,
+                            EInputDeviceType.Gamepad,
                             3,
-                            EInputEvent.Button,
+                            EInputEvent.RisingEdge,
                             50),
                         new Settings(
                             (byte) EInputId.LeverPush,
 
-                            EFunction.ChangeOutput,
+                            EFunction.And,
                             750,
                             EMode.Pulse,
-                            EInputDeviceType.GamePad,
+                            EInputDeviceType.Gamepad,
                             2,
-                            EInputEvent.Button,
+                            EInputEvent.RisingEdge,
                             50,
 
                             EMode.Pulse,
-                            EInputDeviceType.GamePad,
+                            EInputDeviceType.Gamepad,
                             4,
-                            EInputEvent.Button,
+                            EInputEvent.RisingEdge,
                             50)
                     }),
 
@@ -93,34 +93,34 @@ The same goes for pushing the lever, except this one pulses Button 2 and starts 
                         new Settings(
                             (byte) EInputId.LeverPull,
 
-                            EFunction.ChangeOutput,
+                            EFunction.And,
                             650,
                             EMode.Pulse,
-                            EInputDeviceType.GamePad,
+                            EInputDeviceType.Gamepad,
                             1,
-                            EInputEvent.Button,
+                            EInputEvent.RisingEdge,
                             50,
 
                             EMode.Hold,
-                            EInputDeviceType.GamePad,
+                            EInputDeviceType.Gamepad,
                             3,
-                            EInputEvent.Button,
+                            EInputEvent.RisingEdge,
                             100),
                         new Settings(
                             (byte) EInputId.LeverPush,
 
-                            EFunction.ChangeOutput,
+                            EFunction.And,
                             650,
                             EMode.Pulse,
-                            EInputDeviceType.GamePad,
+                            EInputDeviceType.Gamepad,
                             2,
-                            EInputEvent.Button,
+                            EInputEvent.RisingEdge,
                             50,
 
                             EMode.Hold,
-                            EInputDeviceType.GamePad,
+                            EInputDeviceType.Gamepad,
                             4,
-                            EInputEvent.Button,
+                            EInputEvent.RisingEdge,
                             100)
                     }),
                 new MagShiftMiniPreset(
@@ -134,38 +134,38 @@ Pull the lever quickly to Play/Pause, or keep pulling it to lower the volume. Pu
                         new Settings(
                             (byte) EInputId.LeverPull,
 
-                            EFunction.ShortLongPress,
+                            EFunction.Or,
                             750,
                             // Play Pause when pulling quickly
                             EMode.Pulse,
-                            EInputDeviceType.ConsumerControl,
+                            EInputDeviceType.ConsumerMedia,
                             (ushort) ConsumerControlUsageCodes.PlayPause,
-                            EInputEvent.KeyDown,
+                            EInputEvent.RisingEdge,
                             40,
 
                             // Volume down when holding after 750ms
                             EMode.Hold,
-                            EInputDeviceType.ConsumerControl,
+                            EInputDeviceType.ConsumerMedia,
                             (ushort) ConsumerControlUsageCodes.VolumeDecrement,
-                            EInputEvent.Button,
+                            EInputEvent.RisingEdge,
                             1000),
                         new Settings(
                             (byte) EInputId.LeverPush,
 
-                            EFunction.ShortLongPress,
+                            EFunction.Or,
                             750,
                             // Skip when pushing quickly
                             EMode.Pulse,
-                            EInputDeviceType.ConsumerControl,
+                            EInputDeviceType.ConsumerMedia,
                             (ushort) ConsumerControlUsageCodes.ScanNextTrack,
-                            EInputEvent.KeyDown,
+                            EInputEvent.RisingEdge,
                             40,
 
                             // Volume up when holding
                             EMode.Hold,
-                            EInputDeviceType.ConsumerControl,
+                            EInputDeviceType.ConsumerMedia,
                             (ushort) ConsumerControlUsageCodes.VolumeIncrement,
-                            EInputEvent.Button,
+                            EInputEvent.RisingEdge,
                             1000)
                     }),
                 new MagShiftMiniPreset(
@@ -179,38 +179,38 @@ Push the lever to press the spacebar, hold it to press End.",
                         new Settings(
                             (byte) EInputId.LeverPull,
 
-                            EFunction.ShortLongPress,
+                            EFunction.Or,
                             500,
                             // Press enter when pulling quickly
                             EMode.Pulse,
                             EInputDeviceType.Keyboard,
                             (ushort) KeyUsageCodes.Return,
-                            EInputEvent.KeyDown,
+                            EInputEvent.RisingEdge,
                             50,
 
                             // Press Home when holding
                             EMode.Hold,
                             EInputDeviceType.Keyboard,
                             (ushort) KeyUsageCodes.Home,
-                            EInputEvent.Button,
+                            EInputEvent.RisingEdge,
                             100),
                         new Settings(
                             (byte) EInputId.LeverPush,
 
-                            EFunction.ShortLongPress,
+                            EFunction.Or,
                             500,
                             // Press spacebar when pushing quickly
                             EMode.Pulse,
                             EInputDeviceType.Keyboard,
                             (ushort) KeyUsageCodes.Spacebar,
-                            EInputEvent.KeyDown,
+                            EInputEvent.RisingEdge,
                             50,
 
                             // Press End when holding
                             EMode.Hold,
                             EInputDeviceType.Keyboard,
                             (ushort) KeyUsageCodes.End,
-                            EInputEvent.Button,
+                            EInputEvent.RisingEdge,
                             100)
                     }),
                 new MagShiftMiniPreset(
@@ -221,9 +221,9 @@ Pulling the lever closes your active window (Alt + F4, be careful!). Pushing it 
                     new List<Settings>
                     {
                         Settings.SingleKeyboardOutput((byte) EInputId.LeverPull,
-                            KeyboardOutput.KeyCodeOf((byte) KeyUsageCodes.F4, EModifierMasks.Alt)),
+                            KeyboardOutput.KeyCodeOf((byte) KeyUsageCodes.F4, EModifierMasks.LeftAlt)),
                         Settings.SingleKeyboardOutput((byte) EInputId.LeverPush,
-                            KeyboardOutput.KeyCodeOf((byte) KeyUsageCodes.Escape, EModifierMasks.Control | EModifierMasks.Shift)),
+                            KeyboardOutput.KeyCodeOf((byte) KeyUsageCodes.Escape, EModifierMasks.LeftCtrl | EModifierMasks.LeftShift)),
                     })
             };
     }

@@ -3,7 +3,6 @@ using LibEvremex.Sim_MagShift_Mini;
 using SmartControl.Common.ViewModels;
 using SmartControl.Controller_MagShift.ViewModels;
 using SmartControl.Controller_MagShift_Mini.Models;
-using SmartControl.Controller_MagShift_Mini.Models.Output;
 using SmartControl.Models;
 using SmartControl.Profile.Models;
 

@@ -7,7 +7,6 @@ using LibEvremex.Sim_MagShift_Shared.Enum;
 using SmartControl.Controller_MagShift_Mini.Models;
 using SmartControl.Controller_MagShift_Shared.ViewModels;
 using SmartControl.Controller_MagShift_Shared.ViewModels.Controls;
-using SmartControl.Enum;
 using SmartControl.Profile.Models;
 
 namespace SmartControl.Controller_MagShift_Mini.ViewModels
@@ -124,13 +123,13 @@ namespace SmartControl.Controller_MagShift_Mini.ViewModels
         protected override ProfileRowViewModel[] ProfileRowViewModels { get; }
 
         /// <summary>
-        /// Asks for the output-disabled state of every output, then for the settings of every
-        /// input.
+        /// Turns every output on (the disable flags go back to off), then asks for the settings of
+        /// every input.
         /// </summary>
         protected override void RequestDeviceSettings()
         {
-            _controller.SendCommandRequestOutputDisabled(EOutputState.All);
-            _controller.SendCommandGetSettings(EGetInputSetting.All);
+            _controller.SendCommandRequestOutputDisabled(EOutputState.PrimaryAndSecondaryOutputEnabled);
+            _controller.SendCommandGetSettings(EGetInputSetting.AllInputs);
         }
 
         private void ApplyMagShiftMiniPresetButtonClickedHandler(
@@ -140,9 +139,9 @@ namespace SmartControl.Controller_MagShift_Mini.ViewModels
             // preset does not list get no command at all.
             _magShiftMiniPresetSelectionWindowViewModel.CloseWindow();
             userSelectedMagShiftPreset.Settings.ForEach(_controller.SendCommandSetInputSettings);
-            // The output-disabled state is requested again only after all the preset settings have
+            // Every output is turned on again only after all the preset settings have
             // been sent.
-            _controller.SendCommandRequestOutputDisabled(EOutputState.All);
+            _controller.SendCommandRequestOutputDisabled(EOutputState.PrimaryAndSecondaryOutputEnabled);
         }
         
         private void InputSettingsChangedHandler(ProfileRowViewModel profileRowViewModel, EInputId inputId)

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using SmartControl.Models.Keyboard;
 
 namespace SmartControl.Controller_MagShift_Shared.Models
 {

@@ -134,62 +134,44 @@ namespace SmartControl.Controller_MagShift_Shared.ViewModels
     {
       // Unlike the pedal and handbrake pages, this page sends the bootloader start command before
       // switching on update mode.
-      _controller.SendCommandStartBootloader();
+      _controller.RebootIntoBootloader();
       _controller.FirmwareUpdateModeOn();
       IsFirmwarePackageSelected = false;
     }
 
     private void HandleDeviceStatusChanged()
     {
-      // Only OnlyFirmwareUpdate shows an overlay with blur here; all other handled statuses clear
+      // Only BootedToBootloader shows an overlay with blur here; all other handled statuses clear
       // it.
       switch (_controller.DeviceStatus)
       {
-        // Device status information received, but no previous information received. 
-        // The SmartControl is reconnecting with the controller.
-        case ESimDeviceStatus.DeviceReconnecting:
+        // The device is connected again, its firmware not yet checked.
+        case ESimDeviceStatus.Detected:
           IsControlsEnabled = true;
           DisableWindowsBlur();
           Content = null;
           break;
 
-        // No information regarding the device status received.
-        case ESimDeviceStatus.NoInformation:
-        // Waiting for response from controller.
-        case ESimDeviceStatus.WaitingForResponse:
+        // The device has not been connected yet, or has gone.
+        case ESimDeviceStatus.NotConnected:
+        case ESimDeviceStatus.Disconnected:
           IsControlsEnabled = false;
           DisableWindowsBlur();
           Content = null;
           break;
 
         // Controller is calibrating.
-        case ESimDeviceStatus.Calibrating:
+        case ESimDeviceStatus.CalibrationInProgress:
           // Calibrating changes nothing: controls, blur and overlay keep whatever the previous
           // status set.
           break;
 
-        // Device is only using a firmware update. The device status is available, 
-        // but the wizard window is not opened.
-        case ESimDeviceStatus.OnlyFirmwareUpdate:
+        // The device runs only its bootloader, so a firmware update is all it can take; the
+        // wizard is shown.
+        case ESimDeviceStatus.BootedToBootloader:
           IsControlsEnabled = false;
           Content = ViewModelFirmwareUpdateWizard;
           EnableWindowBlur();
-          break;
-
-        // Controller is receiving configuration from SmartControl.
-        case ESimDeviceStatus.ReceivingConfiguration:
-        case ESimDeviceStatus.SendingConfiguration:
-          IsControlsEnabled = true;
-          DisableWindowsBlur();
-          Content = null;
-          break;
-
-        // No settings received, because there is no accelerometer detection,
-        // only occures in MagShift.
-        case ESimDeviceStatus.NoAccelerometerDetected:
-          IsControlsEnabled = false;
-          DisableWindowsBlur();
-          Content = null;
           break;
 
         // Normal controller behavior.

@@ -77,22 +77,22 @@ namespace SmartControl.Controller_MagShift_Shared.ViewModels
         {
             switch (_controller.DeviceStatus)
             {
-                case ESimDeviceStatus.Ready:
+                case ESimDeviceStatus.Normal:
                     // Settings are requested from the device before the controls are enabled.
                     RequestDeviceSettings();
                     IsControlsEnabled = true;
                     DisableWindowsBlur();
                     Content = null;
                     break;
-                // Off and Busy disable the controls and drop any dialog without requesting
+                // Disconnected and Detected disable the controls and drop any dialog without requesting
                 // settings; statuses not listed here leave the view unchanged.
-                case ESimDeviceStatus.Off:
-                case ESimDeviceStatus.Busy:
+                case ESimDeviceStatus.Disconnected:
+                case ESimDeviceStatus.Detected:
                     IsControlsEnabled = false;
                     DisableWindowsBlur();
                     Content = null;
                     break;
-                case ESimDeviceStatus.UnknownFirmware:
+                case ESimDeviceStatus.UnsupportedFirmwareDetected:
                     IsControlsEnabled = false;
                     // Cleared first, so bindings see a change even when a warning dialog is
                     // already shown.

@@ -225,7 +225,7 @@ namespace SmartControl.Controller_Racecenter.ViewModels
         {
             get
             {
-                return _brake.ActiveProfile.DeadzoneBottomPercentage / 100;
+                return _brake.ActiveProfile.DeadzoneBottomPercentage / 100.0;
             }
             set
             {

@@ -8,9 +8,6 @@ using LibEvremex.Framework;
 using LibEvremex.Sim_Pedals_Racecenter;
 using SmartControl.Controller_Racecenter.Models;
 using SmartControl.Controller_Racecenter.Models.Enums;
-using SmartControl.Controls.Racecenter;
-using SmartControl.Controls.Shared;
-using SmartControl.ExtensionMethods;
 using SmartControl.ViewModels;
 using SmartControl.ViewModels.Enum;
 using SmartControl.ViewModels.Framework;
@@ -775,15 +772,15 @@ namespace SmartControl.Controller_Racecenter.ViewModels
         {
             switch (_simPedalsRacecenterController.DeviceStatus)
             {
-                case ESimDeviceStatus.UpToDate:
+                case ESimDeviceStatus.Normal:
                     IsControlsEnabled = true;
                     DisableWindowsBlur();
                     Content = null;
                     break;
 
                 // These statuses disable the controls but show no warning overlay.
-                case ESimDeviceStatus.FirmwareUpdateRequired:
-                case ESimDeviceStatus.SoftwareInitialized:
+                case ESimDeviceStatus.Disconnected:
+                case ESimDeviceStatus.Detected:
                     IsControlsEnabled = false;
                     DisableWindowsBlur();
                     Content = null;
@@ -791,7 +788,7 @@ namespace SmartControl.Controller_Racecenter.ViewModels
                     break;
 
                 // Only this status shows the unsupported-firmware warning over a blurred window.
-                case ESimDeviceStatus.NormalFirmwareRequired:
+                case ESimDeviceStatus.UnsupportedFirmwareDetected:
                     IsControlsEnabled = false;
                     Content = new WarningDialogViewModel(EWarningDialogType.UnsupportedFirmware,
                         SimPedalsRacecenterController.DEVICE_NAME);

@@ -112,31 +112,31 @@ namespace SmartControl.Controller_Racecenter.ViewModels
         }
         private void HandleDeviceStatusChanged()
         {
-            // Online, sleep, shutdown and any unlisted status leave the controls enabled;
-            // Connected, Detected and None lock them with no overlay.
+            // Normal, an update running or done and any unlisted status leave the controls enabled;
+            // Disconnected, Detected and NotConnected lock them with no overlay.
             switch (_simPedalsRacecenterController.DeviceStatus)
             {
-                case ESimDeviceStatus.Online:
+                case ESimDeviceStatus.Normal:
                     this.IsControlsEnabled = true;
                     DisableWindowsBlur();
                     this.Content = null;
                     break;
 
 
-                case ESimDeviceStatus.Connected:
+                case ESimDeviceStatus.Disconnected:
                 case ESimDeviceStatus.Detected:
                     this.IsControlsEnabled = false;
                     DisableWindowsBlur();
                     this.Content = null;
                     break;
 
-                case ESimDeviceStatus.CalibrationMode:
+                case ESimDeviceStatus.CalibrationInProgress:
                     this.IsControlsEnabled = false;
                     this.Content = new WarningDialogViewModel(EWarningDialogType.CalibrationInProgress, SimPedalsRacecenterController.DEVICE_NAME);
                     EnableWindowBlur();
                     break;
 
-                case ESimDeviceStatus.FirmwareUpdateMode:
+                case ESimDeviceStatus.BootedToBootloader:
                     this.IsControlsEnabled = false;
                     // The getter builds a new wizard on each call, so every switch into this state
                     // gets a fresh wizard.
@@ -144,14 +144,14 @@ namespace SmartControl.Controller_Racecenter.ViewModels
                     EnableWindowBlur();
                     break;
 
-                case ESimDeviceStatus.SleepMode:
-                case ESimDeviceStatus.ShutDownMode:
+                case ESimDeviceStatus.FirmwareUpdateInProgress:
+                case ESimDeviceStatus.FirmwareUpdateDone:
                     this.IsControlsEnabled = true;
                     DisableWindowsBlur();
                     this.Content = null;
                     break;
 
-                case ESimDeviceStatus.None:
+                case ESimDeviceStatus.NotConnected:
                     this.IsControlsEnabled = false;
                     DisableWindowsBlur();
                     this.Content = null;

@@ -5,6 +5,7 @@ using System.Windows.Input;
 using LibEvremex.Enum;
 using LibEvremex.Framework;
 using LibEvremex.Sim_Pedals_Racecenter;
+using LibEvremex.Sim_Pedals_Racecenter.Enum;
 
 using SmartControl.Profile.Models;
 using SmartControl.ViewModels;
@@ -94,7 +95,7 @@ namespace SmartControl.Controller_Racecenter.ViewModels
 
 		public void StartAdcCalibration()
 		{
-			_simPedalsRacecenterController.SendCommand((int)ECommonProperty.ACTIVATE_ADC_CALIBRATION_PROCEDURE, 0xBEEF);
+			_simPedalsRacecenterController.SendCommand((int)ESimPedalsRacecenterCommand.HID_CMD_CALIB_ADC, 0xBEEF);
 		}
 
 		#endregion Private methods
@@ -135,7 +136,7 @@ namespace SmartControl.Controller_Racecenter.ViewModels
 			// Any status not listed here leaves controls, blur and content as they were.
 			switch (_simPedalsRacecenterController.DeviceStatus)
 			{
-				case ESimDeviceStatus.ESDS_READY:
+				case ESimDeviceStatus.Normal:
 					// Device connected
 					IsControlsEnabled = true;
 					DisableWindowsBlur();
@@ -143,8 +144,8 @@ namespace SmartControl.Controller_Racecenter.ViewModels
 					break;
 
 				// The device is seen but not ready, so controls stay off with no warning or blur.
-				case ESimDeviceStatus.ESDS_DETECTED:
-				case ESimDeviceStatus.ESDS_PARTIALLY_DETECTED:
+				case ESimDeviceStatus.Detected:
+				case ESimDeviceStatus.Disconnected:
 				{
 					IsControlsEnabled = false;
 					DisableWindowsBlur();
@@ -152,7 +153,7 @@ namespace SmartControl.Controller_Racecenter.ViewModels
 					break;
 				}
 
-				case ESimDeviceStatus.ESDS_UNSUPPORTED_ERROR:
+				case ESimDeviceStatus.UnsupportedFirmwareDetected:
 					IsControlsEnabled = false;
 					Content = null;
 					Content = new WarningDialogViewModel(EWarningDialogType.UnsupportedFirmware, SimPedalsRacecenterController.DEVICE_NAME);

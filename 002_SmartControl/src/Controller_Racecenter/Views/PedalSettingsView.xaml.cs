@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using SmartControl.Controller_Racecenter.ViewModels;
-using SmartControl.CustomControls;
 
 namespace SmartControl.Controller_Racecenter.Views
 {

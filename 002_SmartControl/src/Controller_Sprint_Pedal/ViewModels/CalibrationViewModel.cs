@@ -849,14 +849,14 @@ namespace SmartControl.Controller_Sprint_Pedal.ViewModels
         {
             switch (_simPedalsSprintController.DeviceStatus)
             {
-                case ESimDeviceStatus.Connected:
+                case ESimDeviceStatus.Normal:
                     IsControlsEnabled = true;
                     DisableWindowsBlur();
                     Content = null;
                     break;
 
                 case ESimDeviceStatus.Disconnected:
-                case ESimDeviceStatus.Attending:
+                case ESimDeviceStatus.Detected:
                     IsControlsEnabled = false;
                     DisableWindowsBlur();
                     Content = null;
@@ -868,7 +868,7 @@ namespace SmartControl.Controller_Sprint_Pedal.ViewModels
 
                     break;
 
-                case ESimDeviceStatus.FirmwareIncompatible:
+                case ESimDeviceStatus.UnsupportedFirmwareDetected:
                     IsControlsEnabled = false;
 
                     Content = new WarningDialogViewModel(EWarningDialogType.UnsupportedFirmware, SimPedalsSprintController.DEVICE_NAME);

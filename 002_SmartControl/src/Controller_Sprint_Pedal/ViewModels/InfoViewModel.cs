@@ -176,57 +176,51 @@ namespace SmartControl.Controller_Sprint_Pedal.ViewModels
 
     private void HandleDeviceStatusChanged()
     {
-      // Only Calibrating and OnlyFirmwareUpdate show an overlay with blur; every other status
-      // clears both. Controls stay enabled during reconnect, configuration transfer and the
-      // default case.
+      // Only CalibrationInProgress and BootedToBootloader show an overlay with blur; every other
+      // status clears both. Controls stay enabled while connecting, during and after an update and
+      // in the default case.
       switch (_simPedalsSprintController.DeviceStatus)
       {
-      // Device status information received, but no previous information received. 
-      // The SmartControl is reconnecting with the controller.
-      case ESimDeviceStatus.DeviceReconnecting:
+      // The device is seen, but its settings have not come yet: SmartControl is connecting.
+      case ESimDeviceStatus.Detected:
         IsControlsEnabled = true;
         DisableWindowsBlur();
         Content = null;
         break;
 
-      // No information regarding the device status received.
-      case ESimDeviceStatus.NoInformation:
-      // Waiting for response from controller.
-      case ESimDeviceStatus.WaitingForResponse:
+      // No device.
+      case ESimDeviceStatus.NotConnected:
+      case ESimDeviceStatus.Disconnected:
         IsControlsEnabled = false;
         DisableWindowsBlur();
         Content = null;
         break;
 
       // Controller is calibrating.
-      case ESimDeviceStatus.Calibrating:
+      case ESimDeviceStatus.CalibrationInProgress:
         IsControlsEnabled = false;
         Content = new WarningDialogViewModel(EWarningDialogType.CalibrationInProgress,
                                              SimPedalsSprintController.DEVICE_NAME);
         EnableWindowBlur();
         break;
 
-      // Device is only using a firmware update. The device status is available, 
-      // but the wizard window is not opened.
-      case ESimDeviceStatus.OnlyFirmwareUpdate:
+      // The device runs only its bootloader, waiting for a firmware update.
+      case ESimDeviceStatus.BootedToBootloader:
         IsControlsEnabled = false;
         Content = ViewModelFirmwareUpdateWizard;
         EnableWindowBlur();
         break;
 
-      // Controller is receiving configuration from SmartControl.
-      case ESimDeviceStatus.ReceivingConfiguration:
-      // SendingConfiguration shares this branch, so controls stay usable while settings move in
-      // either direction.
-      case ESimDeviceStatus.SendingConfiguration:
+      // Controls stay usable while an update runs and after it is done.
+      case ESimDeviceStatus.FirmwareUpdateInProgress:
+      case ESimDeviceStatus.FirmwareUpdateDone:
         IsControlsEnabled = true;
         DisableWindowsBlur();
         Content = null;
         break;
 
-      // No settings received, because there is no accelerometer detection,
-      // only occures in MagShift.
-      case ESimDeviceStatus.NoAccelerometerDetected:
+      // The firmware is not supported: controls are locked.
+      case ESimDeviceStatus.UnsupportedFirmwareDetected:
         IsControlsEnabled = false;
         DisableWindowsBlur();
         Content = null;

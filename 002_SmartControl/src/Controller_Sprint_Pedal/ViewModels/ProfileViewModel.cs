@@ -4,6 +4,7 @@ using System.Windows.Input;
 using LibEvremex.Enum;
 using LibEvremex.Framework;
 using LibEvremex.Sim_Pedals_Sprint;
+using LibEvremex.Sim_Pedals_Sprint.Enum;
 using SmartControl.Profile.Models;
 using SmartControl.ViewModels;
 using SmartControl.ViewModels.Framework;
@@ -75,7 +76,7 @@ public class ProfileViewModel : ProfileViewModelBase
       
     public void StartAdcCalibration()
     {
-        _simPedalsSprintController.SendCommand(ECommand.startCalibration, 0xBEEF);
+        _simPedalsSprintController.SendCommand((int)SimPedalsSprintCommand.HID_CMD_CALIB_ADC, 0xBEEF);
     }
 
     protected override void OnPageLoaded()
@@ -104,19 +105,19 @@ public class ProfileViewModel : ProfileViewModelBase
         // Statuses other than these four leave controls, blur and content as they are.
         switch (_simPedalsSprintController.DeviceStatus)
         {
-            case ESimDeviceStatus.Connected:
+            case ESimDeviceStatus.Normal:
                 IsControlsEnabled = true;
                 DisableWindowsBlur();
                 Content = null;
                 break;
             // Locked without a warning dialog or blur.
-            case ESimDeviceStatus.NotFound:
+            case ESimDeviceStatus.Disconnected:
             case ESimDeviceStatus.NotConnected:
                 IsControlsEnabled = false;
                 DisableWindowsBlur();
                 Content = null;
                 break;
-            case ESimDeviceStatus.IncompatibleFirmware:
+            case ESimDeviceStatus.UnsupportedFirmwareDetected:
                 IsControlsEnabled = false;
                 Content = null;
                 Content = new WarningDialogViewModel(

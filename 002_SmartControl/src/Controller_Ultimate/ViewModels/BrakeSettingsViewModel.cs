@@ -48,9 +48,9 @@ namespace SmartControl.Controller_Ultimate.ViewModels
 				updateGraph = true;
 			}
 
-			if (this._oldDeadzoneBottomValueInPercentage != base.DeadzoneBottomValueInPercentage)
+			if (this._oldDeadzoneBottomValueInPercentage != this.DeadzoneBottomValueInPercentage)
 			{
-				this._oldDeadzoneBottomValueInPercentage = base.DeadzoneBottomValueInPercentage;
+				this._oldDeadzoneBottomValueInPercentage = this.DeadzoneBottomValueInPercentage;
 				base.RaisePropertyChangedEvent("DeadzoneBottomValueInPercentage");
 				updateGraph = true;
 			}

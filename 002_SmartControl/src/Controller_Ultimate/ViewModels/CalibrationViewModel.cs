@@ -902,8 +902,8 @@ namespace SmartControl.Controller_Ultimate.ViewModels
                     this.Content = null;
                     break;
 
-                case ESimDeviceStatus.UnsupportedMode:
-                case ESimDeviceStatus.MissingDevice:
+                case ESimDeviceStatus.Detected:
+                case ESimDeviceStatus.Disconnected:
                     // No device is connected, firmware is to old show missing device screen.
                     IsControlsEnabled = false;
                     DisableWindowsBlur();
@@ -914,7 +914,7 @@ namespace SmartControl.Controller_Ultimate.ViewModels
                         StopCalibration();
 
                     break;
-                case ESimDeviceStatus.UnsupportedFirmware:
+                case ESimDeviceStatus.UnsupportedFirmwareDetected:
                     // Firmware we know of is connected, but it is to old anyway, it is time to update.
                     IsControlsEnabled = false;
                     // The warning dialog covers the blurred page. Controls stay disabled until the

@@ -127,41 +127,41 @@ namespace SmartControl.Controller_Ultimate.ViewModels
 
         void HandleDeviceStatusChanged()
         {
-            // Only CALIBRATING and FIRMWARE_UPDATE_MODE show an overlay with blur. Every other
-            // status clears the overlay and removes blur.
+            // Only CalibrationInProgress and BootedToBootloader show an overlay with blur. Every
+            // other status clears the overlay and removes blur.
             switch (_simPedalsUltimateController.DeviceStatus)
             {
-                case LibEvremex.Enum.ESimDeviceStatus.NORMAL:
+                case LibEvremex.Enum.ESimDeviceStatus.Normal:
                     IsControlsEnabled = true;
                     DisableWindowsBlur();
                     Content = null;
                     break;
-                case LibEvremex.Enum.ESimDeviceStatus.CONNECT_ERROR:
-                case LibEvremex.Enum.ESimDeviceStatus.FIRMWARE_UPGRADE_FAILED:
+                case LibEvremex.Enum.ESimDeviceStatus.Disconnected:
+                case LibEvremex.Enum.ESimDeviceStatus.NotConnected:
                     IsControlsEnabled = false;
                     DisableWindowsBlur();
                     Content = null;
                     break;
-                case LibEvremex.Enum.ESimDeviceStatus.CALIBRATING:
+                case LibEvremex.Enum.ESimDeviceStatus.CalibrationInProgress:
                     IsControlsEnabled = false;
                     Content = new WarningDialogViewModel(EWarningDialogType.CalibrationInProgress,
                                                          SimPedalsUltimateController.DEVICE_NAME);
                     EnableWindowBlur();
                     break;
-                case LibEvremex.Enum.ESimDeviceStatus.FIRMWARE_UPDATE_MODE:
+                case LibEvremex.Enum.ESimDeviceStatus.BootedToBootloader:
                     IsControlsEnabled = false;
                     Content = ViewModelFirmwareUpdateWizard;
                     EnableWindowBlur();
                     break;
-                case LibEvremex.Enum.ESimDeviceStatus.FIRMWARE_UPGRADING:
-                case LibEvremex.Enum.ESimDeviceStatus.FIRMWARE_UPGRADED:
-                    // Controls stay enabled while upgrading and after an upgrade, unlike connect
-                    // errors or IDLE.
+                case LibEvremex.Enum.ESimDeviceStatus.FirmwareUpdateInProgress:
+                case LibEvremex.Enum.ESimDeviceStatus.FirmwareUpdateDone:
+                    // Controls stay enabled while upgrading and after an upgrade, unlike Disconnected,
+                    // NotConnected or Detected.
                     IsControlsEnabled = true;
                     DisableWindowsBlur();
                     Content = null;
                     break;
-                case LibEvremex.Enum.ESimDeviceStatus.IDLE:
+                case LibEvremex.Enum.ESimDeviceStatus.Detected:
                     IsControlsEnabled = false;
                     DisableWindowsBlur();
                     Content = null;

@@ -1,6 +1,7 @@
 using LibEvremex.Enum;
 using LibEvremex.Framework;
 using LibEvremex.Sim_Pedals_Ultimate;
+using LibEvremex.Sim_Pedals_Ultimate.Enum;
 using SmartControl.Profile.Models;
 using SmartControl.ViewModels;
 using SmartControl.ViewModels.Enum;
@@ -115,7 +116,7 @@ namespace SmartControl.Controller_Ultimate.ViewModels
         {
             // This only sends the request. The controls are locked only when the device reports
             // IsCalibrating.
-            this._simPedalsUltimateController.SendCommand((byte)ECommandTag.RequestStartADCCalibration, 0xBEEF);
+            this._simPedalsUltimateController.SendCommand((byte)ESimPedalsUltimateCommand.HID_CMD_CALIB_ADC, 0xBEEF);
         }
 
         #endregion
@@ -155,19 +156,19 @@ namespace SmartControl.Controller_Ultimate.ViewModels
             // Any status not listed here leaves the controls and the content as they are.
             switch (this._simPedalsUltimateController.DeviceStatus)
             {
-                case ESimDeviceStatus.SUCCESS:
+                case ESimDeviceStatus.Normal:
                     this.IsControlsEnabled = true;
                     this.DisableWindowsBlur();
                     this.Content = null;
                     break;
-                case ESimDeviceStatus.Downloading:
+                case ESimDeviceStatus.Detected:
                 // The controls are locked without a dialog or blur.
-                case ESimDeviceStatus.InSetupWizard:
+                case ESimDeviceStatus.Disconnected:
                     this.IsControlsEnabled = false;
                     this.DisableWindowsBlur();
                     this.Content = null;
                     break;
-                case ESimDeviceStatus.UnsupportedFirmware:
+                case ESimDeviceStatus.UnsupportedFirmwareDetected:
                     this.IsControlsEnabled = false;
                     this.Content = null;
                     this.Content = new WarningDialogViewModel(EWarningDialogType.UnsupportedFirmware, SimPedalsUltimateController.DEVICE_NAME);

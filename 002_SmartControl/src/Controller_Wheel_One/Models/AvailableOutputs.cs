@@ -34,22 +34,22 @@ namespace SmartControl.Controller_Wheel_One.Models
             /// </summary>
             public static List<HatSwitchOutput> HatSwitches => new List<HatSwitchOutput>
             {
-                new HatSwitchOutput(EHatSwitchId.HatSwitch00, EHatswitchDirection.North),
-                new HatSwitchOutput(EHatSwitchId.HatSwitch00, EHatswitchDirection.East),
-                new HatSwitchOutput(EHatSwitchId.HatSwitch00, EHatswitchDirection.South),
-                new HatSwitchOutput(EHatSwitchId.HatSwitch00, EHatswitchDirection.West),
-                new HatSwitchOutput(EHatSwitchId.HatSwitch01, EHatswitchDirection.North),
-                new HatSwitchOutput(EHatSwitchId.HatSwitch01, EHatswitchDirection.East),
-                new HatSwitchOutput(EHatSwitchId.HatSwitch01, EHatswitchDirection.South),
-                new HatSwitchOutput(EHatSwitchId.HatSwitch01, EHatswitchDirection.West),
-                new HatSwitchOutput(EHatSwitchId.HatSwitch02, EHatswitchDirection.North),
-                new HatSwitchOutput(EHatSwitchId.HatSwitch02, EHatswitchDirection.East),
-                new HatSwitchOutput(EHatSwitchId.HatSwitch02, EHatswitchDirection.South),
-                new HatSwitchOutput(EHatSwitchId.HatSwitch02, EHatswitchDirection.West),
-                new HatSwitchOutput(EHatSwitchId.HatSwitch03, EHatswitchDirection.North),
-                new HatSwitchOutput(EHatSwitchId.HatSwitch03, EHatswitchDirection.East),
-                new HatSwitchOutput(EHatSwitchId.HatSwitch03, EHatswitchDirection.South),
-                new HatSwitchOutput(EHatSwitchId.HatSwitch03, EHatswitchDirection.West),
+                new HatSwitchOutput(EHatSwitchId.First, EHatswitchDirection.Up),
+                new HatSwitchOutput(EHatSwitchId.First, EHatswitchDirection.Right),
+                new HatSwitchOutput(EHatSwitchId.First, EHatswitchDirection.Down),
+                new HatSwitchOutput(EHatSwitchId.First, EHatswitchDirection.Left),
+                new HatSwitchOutput(EHatSwitchId.Second, EHatswitchDirection.Up),
+                new HatSwitchOutput(EHatSwitchId.Second, EHatswitchDirection.Right),
+                new HatSwitchOutput(EHatSwitchId.Second, EHatswitchDirection.Down),
+                new HatSwitchOutput(EHatSwitchId.Second, EHatswitchDirection.Left),
+                new HatSwitchOutput(EHatSwitchId.Third, EHatswitchDirection.Up),
+                new HatSwitchOutput(EHatSwitchId.Third, EHatswitchDirection.Right),
+                new HatSwitchOutput(EHatSwitchId.Third, EHatswitchDirection.Down),
+                new HatSwitchOutput(EHatSwitchId.Third, EHatswitchDirection.Left),
+                new HatSwitchOutput(EHatSwitchId.Fourth, EHatswitchDirection.Up),
+                new HatSwitchOutput(EHatSwitchId.Fourth, EHatswitchDirection.Right),
+                new HatSwitchOutput(EHatSwitchId.Fourth, EHatswitchDirection.Down),
+                new HatSwitchOutput(EHatSwitchId.Fourth, EHatswitchDirection.Left),
             };
             
         }
@@ -158,9 +158,9 @@ namespace SmartControl.Controller_Wheel_One.Models
             /// </summary>
             public static List<MouseButtonOutput> Buttons => new List<MouseButtonOutput>
             {
-                new MouseButtonOutput(EMouseButton.Button1),
-                new MouseButtonOutput(EMouseButton.Button2),
-                new MouseButtonOutput(EMouseButton.Button3)
+                new MouseButtonOutput(EMouseButton.Primary),
+                new MouseButtonOutput(EMouseButton.Secondary),
+                new MouseButtonOutput(EMouseButton.Middle)
             };
         }
     }

@@ -19,6 +19,11 @@ namespace SmartControl.Controller_Wheel_One.Models
 
         public virtual ushort ValueForComparison => Value;
 
+        /// <summary>
+        /// The output shown when the stored type and value cannot be read back: joystick button 1.
+        /// </summary>
+        public static Output DefaultButton => new ButtonOutput(0);
+
         public override bool Equals(object maybeOtherOutput)
         {
             var otherOutput = maybeOtherOutput as Output;
@@ -34,13 +39,13 @@ namespace SmartControl.Controller_Wheel_One.Models
         {
             switch (type)
             {
-                case EInputDeviceType.DeviceButton:      return new ButtonOutput((byte) value);
+                case EInputDeviceType.JoystickButton:      return new ButtonOutput((byte) value);
                 // Only the low 4 bits are taken as the direction.
-                case EInputDeviceType.HatSwitch:         return new HatSwitchOutput((EHatSwitchId) (byte) (value >> 8), (EHatswitchDirection) (byte) (value & 0xf));
+                case EInputDeviceType.JoystickHatswitch:         return new HatSwitchOutput((EHatSwitchId) (byte) (value >> 8), (EHatswitchDirection) (byte) (value & 0xf));
                 case EInputDeviceType.Keyboard:          return new KeyboardOutput(value);
-                case EInputDeviceType.ConsumerControl:   return new ConsumerMediaOutput((ConsumerMediaOutput.EConsumerKey) (byte) value);
+                case EInputDeviceType.Consumer:   return new ConsumerMediaOutput((ConsumerMediaOutput.EConsumerKey) (byte) value);
                 case EInputDeviceType.MouseButton:       return new MouseButtonOutput((EMouseButton) (byte) value);
-                case EInputDeviceType.MouseAxis:         return new MouseMoveOutput((EMouseAxis) (byte) (value >> 8), (MouseMoveOutput.ESpeed) (sbyte) (value & 0xff));
+                case EInputDeviceType.MouseMove:         return new MouseMoveOutput((EMouseAxis) (byte) (value >> 8), (MouseMoveOutput.ESpeed) (sbyte) (value & 0xff));
                 default: throw new ArgumentOutOfRangeException(nameof(type), type, null);
             }
         }
@@ -48,7 +53,7 @@ namespace SmartControl.Controller_Wheel_One.Models
 
     public class ButtonOutput : Output
     {
-        public override EInputDeviceType Type => EInputDeviceType.DeviceButton;
+        public override EInputDeviceType Type => EInputDeviceType.JoystickButton;
 
         public ButtonOutput(byte button) => Value = button;
 
@@ -63,7 +68,7 @@ namespace SmartControl.Controller_Wheel_One.Models
         private readonly EHatSwitchId _hatSwitch;
         private readonly EHatswitchDirection _direction;
 
-        public override EInputDeviceType Type => EInputDeviceType.HatSwitch;
+        public override EInputDeviceType Type => EInputDeviceType.JoystickHatswitch;
 
         public HatSwitchOutput(EHatSwitchId hatSwitch, EHatswitchDirection direction)
         {
@@ -105,7 +110,7 @@ namespace SmartControl.Controller_Wheel_One.Models
         private readonly EMouseAxis _axis;
         private readonly string _name;
 
-        public override EInputDeviceType Type => EInputDeviceType.MouseAxis;
+        public override EInputDeviceType Type => EInputDeviceType.MouseMove;
 
         public MouseMoveOutput(EMouseAxis axis, ESpeed speed)
         {
@@ -187,7 +192,7 @@ namespace SmartControl.Controller_Wheel_One.Models
         private const byte Offset = 48;
         private readonly EConsumerKey _key;
 
-        public override EInputDeviceType Type => EInputDeviceType.ConsumerControl;
+        public override EInputDeviceType Type => EInputDeviceType.Consumer;
 
         public ConsumerMediaOutput(EConsumerKey key)
         {

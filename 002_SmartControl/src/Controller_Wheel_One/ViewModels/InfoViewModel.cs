@@ -97,16 +97,16 @@ namespace SmartControl.Controller_Wheel_One.ViewModels
         {
             switch (value)
             {
-                case ESteerConfigDbStatus.NONE:
+                case ESteerConfigDbStatus.NotInitialized:
                     ConfigDbStatusText = "-";
                     break;
-                case ESteerConfigDbStatus.IN_PROGRESS:
+                case ESteerConfigDbStatus.Busy:
                     ConfigDbStatusText = "Syncing...";
                     break;
-                case ESteerConfigDbStatus.SUCCESS:
+                case ESteerConfigDbStatus.Ready:
                     ConfigDbStatusText = "Config synced.";
                     break;
-                case ESteerConfigDbStatus.ERROR:
+                case ESteerConfigDbStatus.Error:
                     ConfigDbStatusText = "(!) Error";
                     break;
                 default:
@@ -141,7 +141,7 @@ namespace SmartControl.Controller_Wheel_One.ViewModels
         private void HandlePeerDiscoveryStatusChanged(in EPeerDiscoveryStatus peerDiscoveryStatus)
         {
             // Only CONNECTED counts as having a wheel. CONNECTING and DISCONNECTING show none.
-            HasWheel = peerDiscoveryStatus == EPeerDiscoveryStatus.CONNECTED;
+            HasWheel = peerDiscoveryStatus == EPeerDiscoveryStatus.Connected;
             RaisePropertyChangedEvent("HasWheel");
         }
 

@@ -25,7 +25,7 @@ namespace SmartControl.Controller_Wheel_One.ViewModels
     /// the dongle. Most bound flags come from the last EPeerDiscoveryStatus received, and several
     /// also need the dongle to be normally available.
     /// </summary>
-    public class PeerManagementViewModel : WarningDialogWindowLayerViewModel, INotifyPropertyChanged
+    public class PeerManagementViewModel : WarningDialogWindowLayerViewModel
     {
         private const int    InitialListCapacity        = 4;
         /// <summary>
@@ -125,67 +125,67 @@ namespace SmartControl.Controller_Wheel_One.ViewModels
 
         public bool IsDiscoverButtonEnabled
         {
-            get => _discoveryStatus                 == EPeerDiscoveryStatus.READY ||
-                   _discoveryStatus                 == EPeerDiscoveryStatus.DISCONNECTED_STATE;
+            get => _discoveryStatus                 == EPeerDiscoveryStatus.Idle ||
+                   _discoveryStatus                 == EPeerDiscoveryStatus.Disconnected;
         }
 
         public bool IsDisconnectButtonEnabled
         {
-            get => _discoveryStatus                 == EPeerDiscoveryStatus.CONNECTED ||
-                   _discoveryStatus                 == EPeerDiscoveryStatus.DISCONNECTING ||
-                   _discoveryStatus                 == EPeerDiscoveryStatus.CONNECTING;
+            get => _discoveryStatus                 == EPeerDiscoveryStatus.Connected ||
+                   _discoveryStatus                 == EPeerDiscoveryStatus.Disconnecting ||
+                   _discoveryStatus                 == EPeerDiscoveryStatus.Connecting;
         }
 
         public bool IsConnectButtonEnabled
         {
             // Connecting is also allowed while discovery is running. ConnectCommand stops
             // discovery first.
-            get => (_discoveryStatus                == EPeerDiscoveryStatus.DISCOVERING ||
-                    _discoveryStatus                == EPeerDiscoveryStatus.READY)       &&
+            get => (_discoveryStatus                == EPeerDiscoveryStatus.DiscoveryRunning ||
+                    _discoveryStatus                == EPeerDiscoveryStatus.Idle)       &&
                     SelectedDevice                  != null;
         }
 
-        public bool IsConnected           => _discoveryStatus == EPeerDiscoveryStatus.CONNECTED;
+        public bool IsConnected           => _discoveryStatus == EPeerDiscoveryStatus.Connected;
 
         public bool IsNotConnected
         {
             // False during the transitional and unavailable states, so the connected and
             // not-connected views can both be hidden at once.
-            get => _discoveryStatus != EPeerDiscoveryStatus.CONNECTED &&
-                   _discoveryStatus != EPeerDiscoveryStatus.NOT_AVAILABLE &&
-                   _discoveryStatus != EPeerDiscoveryStatus.WEAK_BATTERY &&
-                   _discoveryStatus != EPeerDiscoveryStatus.STARTING &&
-                   _discoveryStatus != EPeerDiscoveryStatus.CONNECTING &&
-                   _discoveryStatus != EPeerDiscoveryStatus.DISCONNECTING;
+            get => _discoveryStatus != EPeerDiscoveryStatus.Connected &&
+                   _discoveryStatus != EPeerDiscoveryStatus.Unknown &&
+                   _discoveryStatus != EPeerDiscoveryStatus.Error &&
+                   _discoveryStatus != EPeerDiscoveryStatus.DirectScanActive &&
+                   _discoveryStatus != EPeerDiscoveryStatus.Connecting &&
+                   _discoveryStatus != EPeerDiscoveryStatus.Disconnecting;
         }
 
         public bool IsLookingForPairedPeer
         {
             get => _dongleController.IsNormallyAvailable &&
-                   (_discoveryStatus == EPeerDiscoveryStatus.CONNECTING ||
-                    _discoveryStatus == EPeerDiscoveryStatus.DISCONNECTING);
+                   (_discoveryStatus == EPeerDiscoveryStatus.Connecting ||
+                    _discoveryStatus == EPeerDiscoveryStatus.Disconnecting);
         }
 
         public bool IsSearchingForDevicesIndicatorVisible
         {
             get => _dongleController.IsNormallyAvailable &&
-                   (_discoveryStatus == EPeerDiscoveryStatus.STARTING         ||
-                    _discoveryStatus == EPeerDiscoveryStatus.DISCOVERING    ||
-                    _discoveryStatus == EPeerDiscoveryStatus.UNINITIALIZED ||
-                    _discoveryStatus == EPeerDiscoveryStatus.NOT_AVAILABLE ||
-                    _discoveryStatus == EPeerDiscoveryStatus.DISCONNECTING);
+                   (_discoveryStatus == EPeerDiscoveryStatus.DirectScanActive         ||
+                    _discoveryStatus == EPeerDiscoveryStatus.DiscoveryRunning    ||
+                    _discoveryStatus == EPeerDiscoveryStatus.Initialize ||
+                    _discoveryStatus == EPeerDiscoveryStatus.Unknown ||
+                    _discoveryStatus == EPeerDiscoveryStatus.Disconnecting);
         }
 
         public bool IsStopDiscoveryButtonVisible
         {
             get => _dongleController.IsNormallyAvailable &&
-                   _discoveryStatus == EPeerDiscoveryStatus.DISCOVERING;
+                   _discoveryStatus == EPeerDiscoveryStatus.DiscoveryRunning;
         }
 
         public bool IsStartDiscoveryButtonVisible
         {
-            get => _discoveryStatus == EPeerDiscoveryStatus.READY ||
-                   _discoveryStatus == EPeerDiscoveryStatus.DISCONNECTED_STATE;
+            get => _discoveryStatus == EPeerDiscoveryStatus.Idle ||
+                   _discoveryStatus == EPeerDiscoveryStatus.Disconnected;
         }
 
         public ObservableCollection<BluetoothDeviceViewModel> AvailableDevices { get; }
@@ -314,11 +314,9 @@ namespace SmartControl.Controller_Wheel_One.ViewModels
 
         #region INotifyPropertyChanged
 
-        public event PropertyChangedEventHandler PropertyChanged;
-
         private void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            RaisePropertyChangedEvent(propertyName);
         }
 
         #endregion
@@ -327,7 +325,7 @@ namespace SmartControl.Controller_Wheel_One.ViewModels
         {
             _discoveryStatus = status;
 
-            if (_discoveryStatus == EPeerDiscoveryStatus.CONNECTED)
+            if (_discoveryStatus == EPeerDiscoveryStatus.Connected)
             {
                 // Once connected, the list of discovered devices is emptied. The copy is needed
                 // because RemoveBluetoothDevice removes from AvailableDevices, and changing the

@@ -97,46 +97,46 @@ namespace SmartControl.Controller_Wheel_One.ViewModels
             ClickableRectangle.Factory dualPositionSwitchFactory = new ClickableRectangle.Factory(ShifterClickWidth, ShifterClickHeight, EUserSelectableInputType.Shifter);
 
             List<IClickableInput> inputs = new List<IClickableInput>();
-            inputs.Add(buttonFactory.Create(imageFilename: "btn00.png", inputId: 0, left: 34, top: 33));
-            inputs.Add(buttonFactory.Create(imageFilename: "btn01.png", inputId: 1, left: 74, top: 36));
-            inputs.Add(buttonFactory.Create(imageFilename: "btn02.png", inputId: 2, left: 110, top: 48));
-            inputs.Add(buttonFactory.Create(imageFilename: "btn03.png", inputId: 3, left: 48, top: 73));
-            inputs.Add(buttonFactory.Create(imageFilename: "btn04.png", inputId: 4, left: 85, top: 78));
+            inputs.Add(buttonFactory.Create(overlayImageFilename: "btn00.png", inputId: 0, x: 34, y: 33));
+            inputs.Add(buttonFactory.Create(overlayImageFilename: "btn01.png", inputId: 1, x: 74, y: 36));
+            inputs.Add(buttonFactory.Create(overlayImageFilename: "btn02.png", inputId: 2, x: 110, y: 48));
+            inputs.Add(buttonFactory.Create(overlayImageFilename: "btn03.png", inputId: 3, x: 48, y: 73));
+            inputs.Add(buttonFactory.Create(overlayImageFilename: "btn04.png", inputId: 4, x: 85, y: 78));
 
-            inputs.Add(buttonFactory.Create(imageFilename: "btn05.png", inputId: 5, left: 191, top: 126));
-            inputs.Add(buttonFactory.Create(imageFilename: "btn06.png", inputId: 6, left: 158, top: 194));
+            inputs.Add(buttonFactory.Create(overlayImageFilename: "btn05.png", inputId: 5, x: 191, y: 126));
+            inputs.Add(buttonFactory.Create(overlayImageFilename: "btn06.png", inputId: 6, x: 158, y: 194));
 
-            inputs.Add(buttonFactory.Create(imageFilename: "btn07.png", inputId: 7, left: 512, top: 48));
-            inputs.Add(buttonFactory.Create(imageFilename: "btn08.png", inputId: 8, left: 548, top: 36));
-            inputs.Add(buttonFactory.Create(imageFilename: "btn09.png", inputId: 9, left: 585, top: 33));
-            inputs.Add(buttonFactory.Create(imageFilename: "btn10.png", inputId: 10, left: 536, top: 78));
-            inputs.Add(buttonFactory.Create(imageFilename: "btn11.png", inputId: 11, left: 572, top: 73));
+            inputs.Add(buttonFactory.Create(overlayImageFilename: "btn07.png", inputId: 7, x: 512, y: 48));
+            inputs.Add(buttonFactory.Create(overlayImageFilename: "btn08.png", inputId: 8, x: 548, y: 36));
+            inputs.Add(buttonFactory.Create(overlayImageFilename: "btn09.png", inputId: 9, x: 585, y: 33));
+            inputs.Add(buttonFactory.Create(overlayImageFilename: "btn10.png", inputId: 10, x: 536, y: 78));
+            inputs.Add(buttonFactory.Create(overlayImageFilename: "btn11.png", inputId: 11, x: 572, y: 73));
 
-            inputs.Add(buttonFactory.Create(imageFilename: "btn12.png", inputId: 12, left: 430, top: 126));
-            inputs.Add(buttonFactory.Create(imageFilename: "btn13.png", inputId: 13, left: 464, top: 194));
+            inputs.Add(buttonFactory.Create(overlayImageFilename: "btn12.png", inputId: 12, x: 430, y: 126));
+            inputs.Add(buttonFactory.Create(overlayImageFilename: "btn13.png", inputId: 13, x: 464, y: 194));
 
             // The dial and joystick entries below keep calling buttonFactory after it is given a
             // new diameter and input type here. Any further digital buttons belong above this
             // call, not after it.
             inputs.Add(buttonFactory.UsingDiameter(RotaryClickDiameter)
                 .UsingInputType(EUserSelectableInputType.LargeRotaryEncoder)
-                .Create(imageFilename: "rot00.png", inputId: 0, left: 166, top: 70));
-            inputs.Add(buttonFactory.Create(imageFilename: "rot01.png", inputId: 1, left: 166, top: 260));
-            inputs.Add(buttonFactory.Create(imageFilename: "rot02.png", inputId: 2, left: 454, top: 70));
-            inputs.Add(buttonFactory.Create(imageFilename: "rot03.png", inputId: 3, left: 454, top: 260));
+                .Create(overlayImageFilename: "rot00.png", inputId: 0, x: 166, y: 70));
+            inputs.Add(buttonFactory.Create(overlayImageFilename: "rot01.png", inputId: 1, x: 166, y: 260));
+            inputs.Add(buttonFactory.Create(overlayImageFilename: "rot02.png", inputId: 2, x: 454, y: 70));
+            inputs.Add(buttonFactory.Create(overlayImageFilename: "rot03.png", inputId: 3, x: 454, y: 260));
 
             inputs.Add(buttonFactory.UsingDiameter(JoystickClickDiameter)
                 .UsingInputType(EUserSelectableInputType.JoystickRotaryEncoder)
-                .Create(imageFilename: "joystick_l.png", inputId: InputIdJoystickRotaryLeft, left: 200, top: 180));
-            inputs.Add(buttonFactory.Create(imageFilename: "joystick_r.png", inputId: InputIdJoystickRotaryRight, left: 420, top: 180));
+                .Create(overlayImageFilename: "joystick_l.png", inputId: InputIdJoystickRotaryLeft, x: 200, y: 180));
+            inputs.Add(buttonFactory.Create(overlayImageFilename: "joystick_r.png", inputId: InputIdJoystickRotaryRight, x: 420, y: 180));
 
-            inputs.Add(dualPositionSwitchFactory.Create(imageFilename: "shifter_l.png", inputId: 0, left: 90, top: 115));
-            inputs.Add(dualPositionSwitchFactory.Create(imageFilename: "shifter_r.png", inputId: 1, left: 460, top: 115));
+            inputs.Add(dualPositionSwitchFactory.Create(overlayImageFilename: "shifter_l.png", inputId: 0, x: 90, y: 115));
+            inputs.Add(dualPositionSwitchFactory.Create(overlayImageFilename: "shifter_r.png", inputId: 1, x: 460, y: 115));
 
             // Same rule as for buttonFactory: the right clutch reuses dualPositionSwitchFactory
             // after these calls, so any further shifter entries go above this line.
-            inputs.Add(dualPositionSwitchFactory.UsingDimensions(ClutchClickWidth, ClutchClickHeight).UsingInputType(EUserSelectableInputType.Clutch).Create(imageFilename: "clutch_l.png", inputId: 0, left: 86, top: 230));
-            inputs.Add(dualPositionSwitchFactory.Create(imageFilename: "clutch_r.png", inputId: 1, left: 482, top: 230));
+            inputs.Add(dualPositionSwitchFactory.UsingDimensions(ClutchClickWidth, ClutchClickHeight).UsingInputType(EUserSelectableInputType.Clutch).Create(overlayImageFilename: "clutch_l.png", inputId: 0, x: 86, y: 230));
+            inputs.Add(dualPositionSwitchFactory.Create(overlayImageFilename: "clutch_r.png", inputId: 1, x: 482, y: 230));
 
             // Sorted by ascending SurfaceArea so that FirstOrDefault in HandleClickOnImage returns
             // the smallest shape under the point. Where a 34-wide button overlaps a 65-wide dial,
@@ -542,108 +542,108 @@ namespace SmartControl.Controller_Wheel_One.ViewModels
             switch (inputId)
             {
                 // Digital inputs
-                case EDigitalInputId.DigitalInput00:
-                case EDigitalInputId.DigitalInput01:
-                case EDigitalInputId.DigitalInput02:
-                case EDigitalInputId.DigitalInput03:
-                case EDigitalInputId.DigitalInput04:
-                case EDigitalInputId.DigitalInput05:
-                case EDigitalInputId.DigitalInput06:
-                case EDigitalInputId.DigitalInput07:
-                case EDigitalInputId.DigitalInput08:
-                case EDigitalInputId.DigitalInput09:
-                case EDigitalInputId.DigitalInput10:
-                case EDigitalInputId.DigitalInput11:
-                case EDigitalInputId.DigitalInput12:
-                case EDigitalInputId.DigitalInput13:
-                    // Relies on DigitalInput00–DigitalInput13 having the numeric values 0–13,
+                case EDigitalInputId.TopLeftClusterTopLeftButton:
+                case EDigitalInputId.TopLeftClusterTopMiddleButton:
+                case EDigitalInputId.TopLeftClusterTopRightButton:
+                case EDigitalInputId.TopLeftClusterBottomLeftButton:
+                case EDigitalInputId.TopLeftClusterBottomRightButton:
+                case EDigitalInputId.CenterClusterTopLeftButton:
+                case EDigitalInputId.CenterClusterBottomLeftButton:
+                case EDigitalInputId.TopRightClusterTopLeftButton:
+                case EDigitalInputId.TopRightClusterTopMiddleButton:
+                case EDigitalInputId.TopRightClusterTopRightButton:
+                case EDigitalInputId.TopRightClusterBottomLeftButton:
+                case EDigitalInputId.TopRightClusterBottomRightButton:
+                case EDigitalInputId.CenterClusterTopRightButton:
+                case EDigitalInputId.CenterClusterBottomRightButton:
+                    // Relies on the fourteen buttons (TopLeftClusterTopLeftButton to CenterClusterBottomRightButton) having the numeric values 0–13,
                     // which are the ids given to the buttons in the constructor.
                     ActivateInput(EUserSelectableInputType.DigitalInput, (int)inputId);
                     break;
                 // Large rotary encoders
-                case EDigitalInputId.Dial0ClockWise:
-                    // EEncoderId.Dial0–Dial3 must equal 0–3, the dial ids in the constructor.
+                case EDigitalInputId.TopLeftRotaryEncoderPush:
+                    // EEncoderId.TopLeft–BottomRight must equal 0–3, the dial ids in the constructor.
                     // HighlightInput uses those literals for the same entries, and
                     // ShowSelectedInputConfiguration casts the ids back to EEncoderId.
-                    ActivateInput(EUserSelectableInputType.LargeRotaryEncoder, (int)EEncoderId.Dial0);
+                    ActivateInput(EUserSelectableInputType.LargeRotaryEncoder, (int)EEncoderId.TopLeft);
                     break;
-                case EDigitalInputId.Dial1ClockWise:
-                    ActivateInput(EUserSelectableInputType.LargeRotaryEncoder, (int)EEncoderId.Dial1);
+                case EDigitalInputId.BottomLeftRotaryEncoderPush:
+                    ActivateInput(EUserSelectableInputType.LargeRotaryEncoder, (int)EEncoderId.BottomLeft);
                     break;
-                case EDigitalInputId.Dial2ClockWise:
-                    ActivateInput(EUserSelectableInputType.LargeRotaryEncoder, (int)EEncoderId.Dial2);
+                case EDigitalInputId.TopRightRotaryEncoderPush:
+                    ActivateInput(EUserSelectableInputType.LargeRotaryEncoder, (int)EEncoderId.TopRight);
                     break;
-                case EDigitalInputId.Dial3ClockWise:
-                    ActivateInput(EUserSelectableInputType.LargeRotaryEncoder, (int)EEncoderId.Dial3);
+                case EDigitalInputId.BottomRightRotaryEncoderPush:
+                    ActivateInput(EUserSelectableInputType.LargeRotaryEncoder, (int)EEncoderId.BottomRight);
                     break;
                 // Joysticks
-                case EDigitalInputId.JoystickPressed:
+                case EDigitalInputId.LeftJoystickPush:
                     // The input is selected first and then pressed. ContentInvoke reaches the
                     // joystick view model only once that view model is the shown DataContext, and
                     // does nothing otherwise.
                     ActivateInput(EUserSelectableInputType.JoystickRotaryEncoder, InputIdJoystickRotaryLeft);
                     ContentInvoke<JoystickConfigurationViewModel>(vm => vm.JoystickPressButtonPress.Execute(null));
                     break;
-                case EDigitalInputId.JoystickUpPressed:
+                case EDigitalInputId.LeftJoystickUp:
                     ActivateInput(EUserSelectableInputType.JoystickRotaryEncoder, InputIdJoystickRotaryLeft);
                     ContentInvoke<JoystickConfigurationViewModel>(vm => vm.JoystickUpButtonPress.Execute(null));
                     break;
-                case EDigitalInputId.JoystickRightPressed:
+                case EDigitalInputId.LeftJoystickRight:
                     ActivateInput(EUserSelectableInputType.JoystickRotaryEncoder, InputIdJoystickRotaryLeft);
                     ContentInvoke<JoystickConfigurationViewModel>(vm => vm.JoystickRightButtonPress.Execute(null));
                     break;
-                case EDigitalInputId.JoystickDownPressed:
+                case EDigitalInputId.LeftJoystickDown:
                     ActivateInput(EUserSelectableInputType.JoystickRotaryEncoder, InputIdJoystickRotaryLeft);
                     ContentInvoke<JoystickConfigurationViewModel>(vm => vm.JoystickDownButtonPress.Execute(null));
                     break;
-                case EDigitalInputId.JoystickLeftPressed:
+                case EDigitalInputId.LeftJoystickLeft:
                     ActivateInput(EUserSelectableInputType.JoystickRotaryEncoder, InputIdJoystickRotaryLeft);
                     ContentInvoke<JoystickConfigurationViewModel>(vm => vm.JoystickLeftButtonPress.Execute(null));
                     break;
 
-                case EDigitalInputId.RightJoystickPressed:
+                case EDigitalInputId.RightJoystickPush:
                     ActivateInput(EUserSelectableInputType.JoystickRotaryEncoder, InputIdJoystickRotaryRight);
                     ContentInvoke<JoystickConfigurationViewModel>(vm => vm.JoystickPressButtonPress.Execute(null));
                     break;
-                case EDigitalInputId.RightJoystickUpPressed:
+                case EDigitalInputId.RightJoystickUp:
                     ActivateInput(EUserSelectableInputType.JoystickRotaryEncoder, InputIdJoystickRotaryRight);
                     ContentInvoke<JoystickConfigurationViewModel>(vm => vm.JoystickUpButtonPress.Execute(null));
                     break;
-                case EDigitalInputId.RightJoystickRightPressed:
+                case EDigitalInputId.RightJoystickRight:
                     ActivateInput(EUserSelectableInputType.JoystickRotaryEncoder, InputIdJoystickRotaryRight);
                     ContentInvoke<JoystickConfigurationViewModel>(vm => vm.JoystickRightButtonPress.Execute(null));
                     break;
-                case EDigitalInputId.RightJoystickDownPressed:
+                case EDigitalInputId.RightJoystickDown:
                     ActivateInput(EUserSelectableInputType.JoystickRotaryEncoder, InputIdJoystickRotaryRight);
                     ContentInvoke<JoystickConfigurationViewModel>(vm => vm.JoystickDownButtonPress.Execute(null));
                     break;
-                case EDigitalInputId.RightJoystickLeftPressed:
+                case EDigitalInputId.RightJoystickLeft:
                     ActivateInput(EUserSelectableInputType.JoystickRotaryEncoder, InputIdJoystickRotaryRight);
                     ContentInvoke<JoystickConfigurationViewModel>(vm => vm.JoystickLeftButtonPress.Execute(null));
                     break;
 
-                case EDigitalInputId.LeftShifterUpPressed:
-                    ActivateInput(EUserSelectableInputType.Shifter, (int)EShifterId.LeftShifter);
+                case EDigitalInputId.LeftShifterPull:
+                    ActivateInput(EUserSelectableInputType.Shifter, (int)EShifterId.Left);
                     ContentInvoke<ShifterConfigurationViewModel>(vm => vm.ShifterPullCommand.Execute(null));
                     break;
-                case EDigitalInputId.LeftShifterDownPressed:
-                    ActivateInput(EUserSelectableInputType.Shifter, (int)EShifterId.LeftShifter);
+                case EDigitalInputId.LeftShifterPush:
+                    ActivateInput(EUserSelectableInputType.Shifter, (int)EShifterId.Left);
                     ContentInvoke<ShifterConfigurationViewModel>(vm => vm.ShifterPushCommand.Execute(null));
                     break;
-                case EDigitalInputId.RightShifterUpPressed:
-                    ActivateInput(EUserSelectableInputType.Shifter, (int)EShifterId.RightShifter);
+                case EDigitalInputId.RightShifterPull:
+                    ActivateInput(EUserSelectableInputType.Shifter, (int)EShifterId.Right);
                     ContentInvoke<ShifterConfigurationViewModel>(vm => vm.ShifterPullCommand.Execute(null));
                     break;
-                case EDigitalInputId.RightShifterDownPressed:
-                    ActivateInput(EUserSelectableInputType.Shifter, (int)EShifterId.RightShifter);
+                case EDigitalInputId.RightShifterPush:
+                    ActivateInput(EUserSelectableInputType.Shifter, (int)EShifterId.Right);
                     ContentInvoke<ShifterConfigurationViewModel>(vm => vm.ShifterPushCommand.Execute(null));
                     break;
 
                 case EDigitalInputId.LeftClutch:
-                    ActivateInput(EUserSelectableInputType.Clutch, (int)EClutchId.LeftClutch);
+                    ActivateInput(EUserSelectableInputType.Clutch, (int)EClutchId.Left);
                     break;
                 case EDigitalInputId.RightClutch:
-                    ActivateInput(EUserSelectableInputType.Clutch, (int)EClutchId.RightClutch);
+                    ActivateInput(EUserSelectableInputType.Clutch, (int)EClutchId.Right);
                     break;
             }
         }
@@ -661,64 +661,64 @@ namespace SmartControl.Controller_Wheel_One.ViewModels
             {
 
                 // Digital inputs
-                case EDigitalInputId.DigitalInput00:
-                case EDigitalInputId.DigitalInput01:
-                case EDigitalInputId.DigitalInput02:
-                case EDigitalInputId.DigitalInput03:
-                case EDigitalInputId.DigitalInput04:
-                case EDigitalInputId.DigitalInput05:
-                case EDigitalInputId.DigitalInput06:
-                case EDigitalInputId.DigitalInput07:
-                case EDigitalInputId.DigitalInput08:
-                case EDigitalInputId.DigitalInput09:
-                case EDigitalInputId.DigitalInput10:
-                case EDigitalInputId.DigitalInput11:
-                case EDigitalInputId.DigitalInput12:
-                case EDigitalInputId.DigitalInput13:
+                case EDigitalInputId.TopLeftClusterTopLeftButton:
+                case EDigitalInputId.TopLeftClusterTopMiddleButton:
+                case EDigitalInputId.TopLeftClusterTopRightButton:
+                case EDigitalInputId.TopLeftClusterBottomLeftButton:
+                case EDigitalInputId.TopLeftClusterBottomRightButton:
+                case EDigitalInputId.CenterClusterTopLeftButton:
+                case EDigitalInputId.CenterClusterBottomLeftButton:
+                case EDigitalInputId.TopRightClusterTopLeftButton:
+                case EDigitalInputId.TopRightClusterTopMiddleButton:
+                case EDigitalInputId.TopRightClusterTopRightButton:
+                case EDigitalInputId.TopRightClusterBottomLeftButton:
+                case EDigitalInputId.TopRightClusterBottomRightButton:
+                case EDigitalInputId.CenterClusterTopRightButton:
+                case EDigitalInputId.CenterClusterBottomRightButton:
                     DoHighlight(EUserSelectableInputType.DigitalInput, (int)digitalInputId);
                     break;
                 // Large rotary encoders
-                case EDigitalInputId.Dial0ClockWise:
+                case EDigitalInputId.TopLeftRotaryEncoderPush:
                     DoHighlight(EUserSelectableInputType.LargeRotaryEncoder, 0);
                     break;
-                case EDigitalInputId.Dial1ClockWise:
+                case EDigitalInputId.BottomLeftRotaryEncoderPush:
                     DoHighlight(EUserSelectableInputType.LargeRotaryEncoder, 1);
                     break;
-                case EDigitalInputId.Dial2ClockWise:
+                case EDigitalInputId.TopRightRotaryEncoderPush:
                     DoHighlight(EUserSelectableInputType.LargeRotaryEncoder, 2);
                     break;
-                case EDigitalInputId.Dial3ClockWise:
+                case EDigitalInputId.BottomRightRotaryEncoderPush:
                     DoHighlight(EUserSelectableInputType.LargeRotaryEncoder, 3);
                     break;
                 // Joysticks
-                case EDigitalInputId.JoystickPressed:
-                case EDigitalInputId.JoystickUpPressed:
-                case EDigitalInputId.JoystickRightPressed:
-                case EDigitalInputId.JoystickDownPressed:
-                case EDigitalInputId.JoystickLeftPressed:
+                case EDigitalInputId.LeftJoystickPush:
+                case EDigitalInputId.LeftJoystickUp:
+                case EDigitalInputId.LeftJoystickRight:
+                case EDigitalInputId.LeftJoystickDown:
+                case EDigitalInputId.LeftJoystickLeft:
                     DoHighlight(EUserSelectableInputType.JoystickRotaryEncoder, 0);
                     break;
-                case EDigitalInputId.RightJoystickPressed:
-                case EDigitalInputId.RightJoystickUpPressed:
-                case EDigitalInputId.RightJoystickRightPressed:
-                case EDigitalInputId.RightJoystickDownPressed:
-                case EDigitalInputId.RightJoystickLeftPressed:
+                case EDigitalInputId.RightJoystickPush:
+                case EDigitalInputId.RightJoystickUp:
+                case EDigitalInputId.RightJoystickRight:
+                case EDigitalInputId.RightJoystickDown:
+                case EDigitalInputId.RightJoystickLeft:
                     DoHighlight(EUserSelectableInputType.JoystickRotaryEncoder, 1);
                     break;
 
-                case EDigitalInputId.LeftShifterUpPressed:
-                case EDigitalInputId.LeftShifterDownPressed:
-                    DoHighlight(EUserSelectableInputType.Shifter, (int)EShifterId.LeftShifter);
+                case EDigitalInputId.LeftShifterPull:
+                case EDigitalInputId.LeftShifterPush:
+                    DoHighlight(EUserSelectableInputType.Shifter, (int)EShifterId.Left);
                     break;
-                case EDigitalInputId.RightShifterUpPressed:
-                case EDigitalInputId.RightShifterDownPressed:
-                    DoHighlight(EUserSelectableInputType.Shifter, (int)EShifterId.RightShifter);
+                case EDigitalInputId.RightShifterPull:
+                case EDigitalInputId.RightShifterPush:
+                    DoHighlight(EUserSelectableInputType.Shifter, (int)EShifterId.Right);
                     break;
                 case EDigitalInputId.LeftClutch:
-                    DoHighlight(EUserSelectableInputType.Clutch, (int)EClutchId.LeftClutch);
+                    DoHighlight(EUserSelectableInputType.Clutch, (int)EClutchId.Left);
                     break;
                 case EDigitalInputId.RightClutch:
-                    DoHighlight(EUserSelectableInputType.Clutch, (int)EClutchId.RightClutch);
+                    DoHighlight(EUserSelectableInputType.Clutch, (int)EClutchId.Right);
                     break;
             }
         }
@@ -765,15 +765,15 @@ namespace SmartControl.Controller_Wheel_One.ViewModels
                     case EUserSelectableInputType.LargeRotaryEncoder:
                         EEncoderId encoderId = (EEncoderId)(byte)_selectedInput.InputId;
                         ActiveInputName = encoderId.GetPhysicalInputName();
-                        // Dial0, Dial1 and Dial3 map to their own clockwise input. Any other
-                        // encoder id, Dial2 included, falls through to Dial2ClockWise.
-                        EDigitalInputId digitalInputId = encoderId == EEncoderId.Dial0
-                            ? EDigitalInputId.Dial0ClockWise
-                            : encoderId == EEncoderId.Dial1
-                                ? EDigitalInputId.Dial1ClockWise
-                                : encoderId == EEncoderId.Dial3
-                                    ? EDigitalInputId.Dial3ClockWise
-                                    : EDigitalInputId.Dial2ClockWise;
+                        // TopLeft, BottomLeft and BottomRight map to their own push input. Any other
+                        // encoder id, TopRight included, falls through to TopRightRotaryEncoderPush.
+                        EDigitalInputId digitalInputId = encoderId == EEncoderId.TopLeft
+                            ? EDigitalInputId.TopLeftRotaryEncoderPush
+                            : encoderId == EEncoderId.BottomLeft
+                                ? EDigitalInputId.BottomLeftRotaryEncoderPush
+                                : encoderId == EEncoderId.BottomRight
+                                    ? EDigitalInputId.BottomRightRotaryEncoderPush
+                                    : EDigitalInputId.TopRightRotaryEncoderPush;
                         LargeRotaryEncoderConfigurationViewModel largeRotaryEncoderVm = new LargeRotaryEncoderConfigurationViewModel(_dongleController, _activeLayer, digitalInputId, encoderId);
                         ChangeTo(_largeRotaryEncoderConfigurationView, largeRotaryEncoderVm);
                         break;
@@ -783,20 +783,20 @@ namespace SmartControl.Controller_Wheel_One.ViewModels
                         JoystickConfigurationViewModel joystickVm = _selectedInput.InputId == InputIdJoystickRotaryLeft
                             ? new JoystickConfigurationViewModel(_dongleController,
                                 _activeLayer,
-                                EDigitalInputId.JoystickLeftPressed,
-                                EDigitalInputId.JoystickRightPressed,
-                                EDigitalInputId.JoystickUpPressed,
-                                EDigitalInputId.JoystickDownPressed,
-                                EDigitalInputId.JoystickPressed,
-                                EEncoderId.Joystick0)
+                                EDigitalInputId.LeftJoystickLeft,
+                                EDigitalInputId.LeftJoystickRight,
+                                EDigitalInputId.LeftJoystickUp,
+                                EDigitalInputId.LeftJoystickDown,
+                                EDigitalInputId.LeftJoystickPush,
+                                EEncoderId.CenterLeft)
                             : new JoystickConfigurationViewModel(_dongleController,
                                 _activeLayer,
-                                EDigitalInputId.RightJoystickLeftPressed,
-                                EDigitalInputId.RightJoystickRightPressed,
-                                EDigitalInputId.RightJoystickUpPressed,
-                                EDigitalInputId.RightJoystickDownPressed,
-                                EDigitalInputId.RightJoystickPressed,
-                                EEncoderId.Joystick1);
+                                EDigitalInputId.RightJoystickLeft,
+                                EDigitalInputId.RightJoystickRight,
+                                EDigitalInputId.RightJoystickUp,
+                                EDigitalInputId.RightJoystickDown,
+                                EDigitalInputId.RightJoystickPush,
+                                EEncoderId.CenterRight);
                         
                         // Receives the outgoing view model so the new one can copy what it needs
                         // before ChangeTo disposes the old one.
@@ -814,12 +814,12 @@ namespace SmartControl.Controller_Wheel_One.ViewModels
                         ActiveInputName = shifterId.GetPhysicalInputName();   
                         // Pull is the shifter's Up input and push is its Down input, matching the
                         // mapping in ShowDigitalInput.
-                        EDigitalInputId inputIdPull = shifterId == EShifterId.LeftShifter 
-                                                        ? EDigitalInputId.LeftShifterUpPressed 
-                                                        : EDigitalInputId.RightShifterUpPressed;
-                        EDigitalInputId inputIdPush = shifterId == EShifterId.LeftShifter 
-                                                        ? EDigitalInputId.LeftShifterDownPressed 
-                                                        : EDigitalInputId.RightShifterDownPressed;
+                        EDigitalInputId inputIdPull = shifterId == EShifterId.Left 
+                                                        ? EDigitalInputId.LeftShifterPull 
+                                                        : EDigitalInputId.RightShifterPull;
+                        EDigitalInputId inputIdPush = shifterId == EShifterId.Left 
+                                                        ? EDigitalInputId.LeftShifterPush 
+                                                        : EDigitalInputId.RightShifterPush;
                         ShifterConfigurationViewModel shifterVm = new ShifterConfigurationViewModel(_dongleController, shifterId, _activeLayer, inputIdPush, inputIdPull);
                         
                         // Receives the outgoing view model so the new one can copy what it needs

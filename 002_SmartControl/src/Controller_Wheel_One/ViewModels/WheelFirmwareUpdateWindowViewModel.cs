@@ -23,7 +23,7 @@ public class WheelFirmwareUpdateWindowViewModel : SmartControl.FirmwareUpdate.Vi
     OnOpened() {
         ChangePage<Controller_Wheel_One.Views.ConnectWheelInstructionsPageView>();
         // Only cancelling is allowed until the wheel is detected.
-        SetButtonControlsToCancelPreviousNext(canCancel: true, canGoPrevious: false, canGoNext: false);
+        SetButtonControlsToCancelPreviousNext(isCancelEnabled: true, isPreviousStepEnabled: false, isNextStepEnabled: false);
         
         // Polls once a second for up to five minutes, about 300 checks, then takes the first
         // callback if the wheel came online or the second on timeout.

@@ -1,6 +1,7 @@
 using LibEvremex.Interface;
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 
@@ -18,6 +19,18 @@ namespace SmartControl.FirmwareUpdate.Model
 
     public static class FirmwarePackageUtil
     {
+        /// <summary>
+        /// The package installed with the program: the last *.heu file, by name, in the Firmware
+        /// folder next to the assembly. Null when that folder holds none.
+        /// </summary>
+        public static string TryGetDefaultFirmwarePackage()
+        {
+            var exeLocation = Assembly.GetExecutingAssembly().Location;
+            var firmwareFolder = Path.Combine(Path.GetDirectoryName(exeLocation), "Firmware");
+
+            return Directory.Exists(firmwareFolder) ? Directory.GetFiles(firmwareFolder, "*.heu").OrderBy(file => file).LastOrDefault() : null;
+        }
+
         /// <summary>
         /// Returns the chosen path, or null when the dialog is cancelled. The main window is
         /// blurred only while the modal dialog is open. The dialog starts in the Firmware folder

@@ -339,7 +339,7 @@ namespace SmartControl.FirmwareUpdate.ViewModel
         /// </summary>
         private bool TryFindFirmwarePackage()
         {
-            var defaultPath = FirmwareUpdateDialogHelper.TryGetDefaultFirmwarePackage();
+            var defaultPath = Model.FirmwarePackageUtil.TryGetDefaultFirmwarePackage();
             if (string.IsNullOrEmpty(defaultPath) || !System.IO.File.Exists(defaultPath))
             {
                 return false;
@@ -358,7 +358,7 @@ namespace SmartControl.FirmwareUpdate.ViewModel
         {
             // A cancelled dialog keeps the previous path. Next stays enabled only while some path
             // is set.
-            var file = FirmwareUpdateDialogHelper.AskUserForFirmwarePackageFilepath();
+            var file = Model.FirmwarePackageUtil.AskUserForFirmwarePackageFilepath();
             if (!string.IsNullOrEmpty(file))
             {
                 this.FirmwarePackageFilepath = file;
@@ -475,13 +475,18 @@ namespace SmartControl.FirmwareUpdate.ViewModel
                 isPreviousStepEnabled: false,
                 isNextStepEnabled: false);
 
-            // Polls every 5 s and gives up after 30 s, i.e. about six checks before onError.
-            Task.Run(() => this.Await(
-                this.IsDeviceBootloaderOnline,
-                TimeSpan.FromSeconds(5),
-                TimeSpan.FromSeconds(30),
-                onSuccess: () => this.Goto(onSuccess),
-                onTimeout: () => this.Goto(onError)));
+            // Asks the device to reboot into its bootloader, then polls every 5 s and gives up
+            // after 30 s, i.e. about six checks before onError.
+            Task.Run(() =>
+            {
+                this.FirmwareUpdater.RebootToBootloader();
+                this.Await(
+                    this.IsDeviceBootloaderOnline,
+                    TimeSpan.FromSeconds(5),
+                    TimeSpan.FromSeconds(30),
+                    onSuccess: () => this.Goto(onSuccess),
+                    onTimeout: () => this.Goto(onError));
+            });
         }
 
         protected virtual void ShowTransmitFirmwarePage(TStep onSuccess, TStep onError)

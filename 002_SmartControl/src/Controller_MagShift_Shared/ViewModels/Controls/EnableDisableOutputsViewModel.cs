@@ -106,9 +106,9 @@ namespace SmartControl.Controller_MagShift_Shared.ViewModels.Controls
         /// </summary>
         private void OutputStateChangedHandler()
         {
-            _primaryOutputsDisabled = _controller.OutputState.HasFlag(EOutputState.PrimaryOutputsDisabled);
+            _primaryOutputsDisabled = _controller.OutputState.HasFlag(EOutputState.PrimaryOutputDisabled);
             _secondaryOutputsDisabled = 
-                _controller.OutputState.HasFlag(EOutputState.SecondaryOutputsDisabled);
+                _controller.OutputState.HasFlag(EOutputState.SecondaryOutputDisabled);
             OnPropertyChanged(string.Empty);
         }
 
@@ -117,8 +117,8 @@ namespace SmartControl.Controller_MagShift_Shared.ViewModels.Controls
             // Both flags go out in one command built from the current properties, so toggling one
             // flag keeps the device's value of the other.
             _controller.SendCommandRequestOutputDisabled(
-                (PrimaryOutputsDisabled ? EOutputState.PrimaryOutputsDisabled : EOutputState.Default) |
-                (SecondaryOutputsDisabled ? EOutputState.SecondaryOutputsDisabled : EOutputState.Default));
+                (PrimaryOutputsDisabled ? EOutputState.PrimaryOutputDisabled : EOutputState.PrimaryAndSecondaryOutputEnabled) |
+                (SecondaryOutputsDisabled ? EOutputState.SecondaryOutputDisabled : EOutputState.PrimaryAndSecondaryOutputEnabled));
         }
 
         private void OnPropertyChanged([CallerMemberName] string name = null)

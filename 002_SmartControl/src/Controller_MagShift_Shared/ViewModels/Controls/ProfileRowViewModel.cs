@@ -726,46 +726,48 @@ namespace SmartControl.Controller_MagShift_Shared.ViewModels.Controls
 
         /// <summary>
         /// Builds the device format from the current UI state. Anything not recognised falls back
-        /// to Off, Hold or Joystick.
+        /// to Single, Hold or Gamepad.
         /// </summary>
         public Settings GetCurrentConfigurationAsMagShiftSettings(byte inputId)
         {
             var func = SecondaryOutputType == Models.SecondaryOutputType.And ? EFunction.And :
                 SecondaryOutputType == Models.SecondaryOutputType.Or ? EFunction.Or :
-                EFunction.Off;
+                EFunction.Single;
 
             // The delay is cast to ushort, so values above 65535 wrap. For example, 1000 stays
             // 1000, but 70000 becomes 4464.
             var timer = (ushort)SecondaryTriggerDelay;
 
             var primaryInputMode = PrimaryMode == Mode.Pulse ? EMode.Pulse : EMode.Hold;
-            var primaryInputDeviceType = PrimaryOutput is MediaOutput ? EInputDeviceType.Media :
+            var primaryInputDeviceType = PrimaryOutput is MediaOutput ? EInputDeviceType.ConsumerMedia :
                 PrimaryOutput is KeyboardOutput ? EInputDeviceType.Keyboard :
-                EInputDeviceType.Joystick;
+                EInputDeviceType.Gamepad;
             var primaryInputDevice = PrimaryOutput.Value;
-            // Any edge other than the activation sentence is sent as Deactivate.
-            var primaryInputActivationEdge = PrimaryEdge == ActivationSentence ? EInputEvent.Activate : EInputEvent.Deactivate;
+            // Any edge other than the activation sentence is sent as FallingEdge.
+            var primaryInputActivationEdge = PrimaryEdge == ActivationSentence ? EInputEvent.RisingEdge : EInputEvent.FallingEdge;
             // In Hold mode the duration is null, so the default of 100 ms is sent in its place.
             var primaryInputPulseDuration = (ushort)(PrimaryPulseDuration ?? DefaultPulseDurationMs);
             var primaryInput = new InputConfiguration(primaryInputMode, primaryInputDeviceType,
                 primaryInputDevice, primaryInputActivationEdge, primaryInputPulseDuration);
 
             var secondaryInputMode = SecondaryMode == Mode.Pulse ? EMode.Pulse : EMode.Hold;
-            var secondaryInputDeviceType =  SecondaryOutput is MediaOutput ? EInputDeviceType.Media :
+            var secondaryInputDeviceType =  SecondaryOutput is MediaOutput ? EInputDeviceType.ConsumerMedia :
                 SecondaryOutput is KeyboardOutput ? EInputDeviceType.Keyboard :
-                EInputDeviceType.Joystick;
-            // When the secondary function is Off, the output is null and goes out as Joystick with
-            // value 0. The edge is null too, so it is sent as Deactivate.
+                EInputDeviceType.Gamepad;
+            // When the secondary function is Off, the output is null and goes out as Gamepad with
+            // value 0. The edge is null too, so it is sent as FallingEdge.
             var secondaryInputDevice = SecondaryOutput?.Value ?? default(byte);
-            var secondaryInputActivationEdge = SecondaryEdge == StillActivatedSentence ? EInputEvent.Activate : EInputEvent.Deactivate;
+            var secondaryInputActivationEdge = SecondaryEdge == StillActivatedSentence ? EInputEvent.RisingEdge : EInputEvent.FallingEdge;
             var secondaryInputPulseDuration = (ushort)(SecondaryPulseDuration ?? DefaultPulseDurationMs);
             var secondaryInput = new InputConfiguration(secondaryInputMode, secondaryInputDeviceType,
                 secondaryInputDevice, secondaryInputActivationEdge, secondaryInputPulseDuration);
 
-            return new Settings(
-                inputId, func, timer,
-                primaryInput,
-                secondaryInput);
+            return new Settings
+            {
+                InputId = (EInputId)inputId, SecondaryFunctionType = func, SecondaryFunctionActivationTime = timer,
+                PrimaryInputConfiguration = primaryInput,
+                SecondaryInputConfiguration = secondaryInput
+            };
         }
 
         /// <summary>
@@ -782,23 +784,23 @@ namespace SmartControl.Controller_MagShift_Shared.ViewModels.Controls
             // then resets them to null and the default delay.
             _secondaryTriggerDelay = settings.SecondaryFunctionActivationTime;
             _primaryMode = settings.PrimaryInputConfiguration.Mode == EMode.Pulse ? Mode.Pulse : Mode.Hold;
-            _primaryOutput = settings.PrimaryInputConfiguration.InputDeviceType == EInputDeviceType.Media
+            _primaryOutput = settings.PrimaryInputConfiguration.InputDeviceType == EInputDeviceType.ConsumerMedia
                 ? new MediaOutput((MediaOutput.MediaKeys)(byte)settings.PrimaryInputConfiguration.InputDeviceValue)
                 : settings.PrimaryInputConfiguration.InputDeviceType == EInputDeviceType.Keyboard
                     ? (Output)new KeyboardOutput(settings.PrimaryInputConfiguration.InputDeviceValue)
                     : new ButtonOutput((byte)settings.PrimaryInputConfiguration.InputDeviceValue);
-            _primaryEdge = settings.PrimaryInputConfiguration.ActivationEdge == EInputEvent.Activate
+            _primaryEdge = settings.PrimaryInputConfiguration.ActivationEdge == EInputEvent.RisingEdge
                 ? ActivationSentence
                 : DeactivationSentence;
             _primaryPulseDuration = settings.PrimaryInputConfiguration.PulseDuration;
 
             _secondaryMode = settings.SecondaryInputConfiguration.Mode == EMode.Pulse ? Mode.Pulse : Mode.Hold;
-            _secondaryOutput = settings.SecondaryInputConfiguration.InputDeviceType == EInputDeviceType.Media
+            _secondaryOutput = settings.SecondaryInputConfiguration.InputDeviceType == EInputDeviceType.ConsumerMedia
                 ? new MediaOutput((MediaOutput.MediaKeys)(byte)settings.SecondaryInputConfiguration.InputDeviceValue)
                 : settings.SecondaryInputConfiguration.InputDeviceType == EInputDeviceType.Keyboard
                     ? (Output)new KeyboardOutput(settings.SecondaryInputConfiguration.InputDeviceValue)
                     : new ButtonOutput((byte)settings.SecondaryInputConfiguration.InputDeviceValue);
-            _secondaryEdge = settings.SecondaryInputConfiguration.ActivationEdge == EInputEvent.Activate
+            _secondaryEdge = settings.SecondaryInputConfiguration.ActivationEdge == EInputEvent.RisingEdge
                 ? StillActivatedSentence
                 : DeactivationSentence;
             _secondaryPulseDuration = settings.SecondaryInputConfiguration.PulseDuration;

@@ -559,12 +559,12 @@ public class ClutchCalibrationWindowViewModel : ConfigurationViewModelBase, IDis
     {
         var clutch = DongleController.ActiveProfile.GetClutch(
             _clutchId,
-            ELayer.P1);
+            ELayer.Primary);
 
         clutch.OutputAxis = (byte) _clutchId;
-        clutch.OutputType = EClutchOutputType.FullyOperating;
-        clutch.DeadzoneBottomType = EDeadzoneType.Logical;
-        clutch.DeadzoneTopType = EDeadzoneType.Logical;
+        clutch.OutputType = EClutchOutputType.Analog;
+        clutch.DeadzoneBottomType = EDeadzoneType.FullScale;
+        clutch.DeadzoneTopType = EDeadzoneType.FullScale;
         // The dead zones are 5% of the full range at each end: 65535 / 20 = 3276 at the bottom
         // (integer division) and 65535 - 3276 = 62259 at the top.
         clutch.DeadzoneBottom = ushort.MaxValue / 20;
@@ -573,7 +573,7 @@ public class ClutchCalibrationWindowViewModel : ConfigurationViewModelBase, IDis
         // Raw output is re-sent with the current flag, so reconfiguring does not itself switch raw
         // mode.
         DongleController.SteerConfigurationInterface
-                        .SetClutchConfiguration(clutch)
+                        .SetClutchConfiguration(clutch, ELayer.Primary)
                         .SetRawClutchOutput(_clutchId, _isRawOutputEnabled)
                         .Apply();
 
@@ -582,9 +582,9 @@ public class ClutchCalibrationWindowViewModel : ConfigurationViewModelBase, IDis
         // 65535.
         DongleController.SteerConfigurationInterface.SetSplineConfiguration(
                              _clutchId,
-                             ELayer.P1,
+                             ELayer.Primary,
                              new(
-                                 ESplineSegmentIndex.P1,
+                                 ESplineSegmentIndex.Segment1,
                                  ushort.MaxValue / 5,
                                  0.1f,
                                  0.1f,
@@ -592,9 +592,9 @@ public class ClutchCalibrationWindowViewModel : ConfigurationViewModelBase, IDis
                                  0))
                         .SetSplineConfiguration(
                              _clutchId,
-                             ELayer.P1,
+                             ELayer.Primary,
                              new(
-                                 ESplineSegmentIndex.P2,
+                                 ESplineSegmentIndex.Segment2,
                                  (ushort) (ushort.MaxValue / 4.0f * 1),
                                  0.0f,
                                  0.0f,
@@ -602,9 +602,9 @@ public class ClutchCalibrationWindowViewModel : ConfigurationViewModelBase, IDis
                                  0))
                         .SetSplineConfiguration(
                              _clutchId,
-                             ELayer.P1,
+                             ELayer.Primary,
                              new(
-                                 ESplineSegmentIndex.P3,
+                                 ESplineSegmentIndex.Segment3,
                                  (ushort) (ushort.MaxValue / 4.0f * 2),
                                  0.0f,
                                  0.0f,
@@ -612,9 +612,9 @@ public class ClutchCalibrationWindowViewModel : ConfigurationViewModelBase, IDis
                                  0))
                         .SetSplineConfiguration(
                              _clutchId,
-                             ELayer.P1,
+                             ELayer.Primary,
                              new(
-                                 ESplineSegmentIndex.P4,
+                                 ESplineSegmentIndex.Segment4,
                                  (ushort) (ushort.MaxValue / 4.0f * 3),
                                  0f,
                                  0f,
@@ -622,9 +622,9 @@ public class ClutchCalibrationWindowViewModel : ConfigurationViewModelBase, IDis
                                  0))
                         .SetSplineConfiguration(
                              _clutchId,
-                             ELayer.P1,
+                             ELayer.Primary,
                              new(
-                                 ESplineSegmentIndex.P5,
+                                 ESplineSegmentIndex.Segment5,
                                  ushort.MaxValue,
                                  0.0f,
                                  0.0f,
@@ -632,9 +632,9 @@ public class ClutchCalibrationWindowViewModel : ConfigurationViewModelBase, IDis
                                  0))
                         .SetSplineConfiguration(
                              _clutchId,
-                             ELayer.P1,
+                             ELayer.Primary,
                              new(
-                                 ESplineSegmentIndex.P5,
+                                 ESplineSegmentIndex.Segment5,
                                  ushort.MaxValue,
                                  0.0f,
                                  0.0f,

@@ -331,14 +331,14 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
 
         public List<DeadzoneType> TopDeadzoneTypeList { get; } = new()
         {
-            new DeadzoneType(EDeadzoneType.Max, "Set to 100%"),
-            new DeadzoneType(EDeadzoneType.Curve, "Last curve value"),
+            new DeadzoneType(EDeadzoneType.FullScale, "Set to 100%"),
+            new DeadzoneType(EDeadzoneType.FirstAndLastPoint, "Last curve value"),
         };
 
         public List<DeadzoneType> BottomDeadzoneTypeList { get; } = new()
         {
-            new DeadzoneType(EDeadzoneType.Max, "Set to 0%"),
-            new DeadzoneType(EDeadzoneType.Curve, "First curve value"),
+            new DeadzoneType(EDeadzoneType.FullScale, "Set to 0%"),
+            new DeadzoneType(EDeadzoneType.FirstAndLastPoint, "First curve value"),
         };
 
         /// <summary>
@@ -370,11 +370,11 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
                     // The clutch settings and all five spline segments are queued and then sent in
                     // one Apply.
                     DongleController.SteerConfigurationInterface.SetClutchConfiguration(_clutch, _layer)
-                        .SetSplineConfiguration(_clutchId, _layer, _clutch.Spline[ESplineSegmentIndex.Seg0])
-                        .SetSplineConfiguration(_clutchId, _layer, _clutch.Spline[ESplineSegmentIndex.Seg1])
-                        .SetSplineConfiguration(_clutchId, _layer, _clutch.Spline[ESplineSegmentIndex.Seg2])
-                        .SetSplineConfiguration(_clutchId, _layer, _clutch.Spline[ESplineSegmentIndex.Seg3])
-                        .SetSplineConfiguration(_clutchId, _layer, _clutch.Spline[ESplineSegmentIndex.Seg4])
+                        .SetSplineConfiguration(_clutchId, _layer, _clutch.Spline[ESplineSegmentIndex.Segment1])
+                        .SetSplineConfiguration(_clutchId, _layer, _clutch.Spline[ESplineSegmentIndex.Segment2])
+                        .SetSplineConfiguration(_clutchId, _layer, _clutch.Spline[ESplineSegmentIndex.Segment3])
+                        .SetSplineConfiguration(_clutchId, _layer, _clutch.Spline[ESplineSegmentIndex.Segment4])
+                        .SetSplineConfiguration(_clutchId, _layer, _clutch.Spline[ESplineSegmentIndex.Segment5])
                         .Apply();
                 });
             }
@@ -400,8 +400,8 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
                     // The top becomes "Set to 100%" only when the last point reaches at least
                     // 99.9. The bottom becomes "Set to 0%" only when the first point is at most
                     // 0.1.
-                    var topType = newPoints[5] >= 99.9 ? EDeadzoneType.Max : EDeadzoneType.Curve;
-                    var bottomType = newPoints[0] <= 0.1 ? EDeadzoneType.Max : EDeadzoneType.Curve;
+                    var topType = newPoints[5] >= 99.9 ? EDeadzoneType.FullScale : EDeadzoneType.FirstAndLastPoint;
+                    var bottomType = newPoints[0] <= 0.1 ? EDeadzoneType.FullScale : EDeadzoneType.FirstAndLastPoint;
 
                     // Each changed deadzone type is sent to the device before the scaled curve is
                     // applied.
@@ -429,8 +429,8 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
                     var newPoints = points.Select(n => n * factor).ToList();
                     var newCurve = new AnonymousCurve(newPoints[0], newPoints[1], newPoints[2], newPoints[3], newPoints[4],
                         newPoints[5]);
-                    var topType = newPoints[5] >= 99.9 ? EDeadzoneType.Max : EDeadzoneType.Curve;
-                    var bottomType = newPoints[0] <= 0.1 ? EDeadzoneType.Max : EDeadzoneType.Curve;
+                    var topType = newPoints[5] >= 99.9 ? EDeadzoneType.FullScale : EDeadzoneType.FirstAndLastPoint;
+                    var bottomType = newPoints[0] <= 0.1 ? EDeadzoneType.FullScale : EDeadzoneType.FirstAndLastPoint;
 
                     SelectedDeadzoneTypeTop = TopDeadzoneTypeList[(int)topType];
                     SelectedDeadzoneTypeBottom = BottomDeadzoneTypeList[(int)bottomType];
@@ -517,19 +517,19 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
 
                 CubicSpline.Constants constants = new CubicSpline.Constants(segment.A, segment.B, segment.C, segment.D);
                 ushort rawValue = Conversions.PercentageToRawValue(percentage);
-                ushort interpolatedRawValue = CubicSpline.Interpolate(rawValue, constants);
-                ushort interpolatedPercentage = Conversions.RawValueToPercentage(interpolatedRawValue);
+                double interpolatedRawValue = CubicSpline.Interpolate(rawValue, constants);
+                ushort interpolatedPercentage = (ushort)Conversions.RawValueToPercentage(interpolatedRawValue);
 
                 points[(int)index] = interpolatedPercentage;
 
-                if (index != ESplineSegmentIndex.Seg4)
+                if (index != ESplineSegmentIndex.Segment5)
                 {
                     return;
                 }
 
                 rawValue = 65535;
                 interpolatedRawValue = CubicSpline.Interpolate(rawValue, constants);
-                interpolatedPercentage = Conversions.RawValueToPercentage(interpolatedRawValue);
+                interpolatedPercentage = (ushort)Conversions.RawValueToPercentage(interpolatedRawValue);
 
                 points[5] = interpolatedPercentage;
             });
@@ -608,7 +608,7 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
             {
                 // Only a USB joystick axis output has a value in the report; other output types
                 // show 0.
-                if (_clutch.OutputType != EClutchOutputType.USBJoystickAxis)
+                if (_clutch.OutputType != EClutchOutputType.Analog)
                 {
                     DisplayOutput(0, joystickReport.Layer);
                     return;

@@ -85,7 +85,7 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
             };
 
             // Default
-            ELayer layer = ELayer.Layer0;
+            ELayer layer = ELayer.Primary;
             // SetLayer reads from the dongle's active profile, so that profile must exist before
             // this view model is built.
             SetLayer(in layer);
@@ -151,12 +151,12 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
         {
             _layer       = layer;
             EClutchId id = EClutchId.Left;
-            _leftClutch  = _dongleController.ActiveProfile.GetClutch(ref id, ref layer);
+            _leftClutch  = _dongleController.ActiveProfile.GetClutch(in id, in layer);
             id           = EClutchId.Right;
-            _rightClutch = _dongleController.ActiveProfile.GetClutch(ref id, ref layer);
+            _rightClutch = _dongleController.ActiveProfile.GetClutch(in id, in layer);
 
-            bool needsCombinedMode = _leftClutch.OutputType  == EClutchOutputType.Combined ||
-                                     _rightClutch.OutputType == EClutchOutputType.Combined;
+            bool needsCombinedMode = _leftClutch.OutputType  == EClutchOutputType.AnalogCombined ||
+                                     _rightClutch.OutputType == EClutchOutputType.AnalogCombined;
 
             if (!needsCombinedMode)
             {
@@ -248,8 +248,8 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
             {
                 ClutchModeView = _regularClutchView;
                 // Leaving combined mode sets both clutches back to analogue output.
-                _leftClutch.OutputType  = EClutchOutputType.Analogue;
-                _rightClutch.OutputType = EClutchOutputType.Analogue;
+                _leftClutch.OutputType  = EClutchOutputType.Analog;
+                _rightClutch.OutputType = EClutchOutputType.Analog;
             }
 
             _dongleController.SteerConfigurationInterface

@@ -208,7 +208,7 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
 
 
             // Get Fn config (yes we want the config actually here, not the instance)
-            var fnConfig = DongleController.ActiveProfile[ELayer.Secondary][_input.InputId];
+            var fnConfig = DongleController.ActiveProfile[ELayer.Fn][_input.InputId];
             
             // Fn active = yeet config into Fn config
             if (newOutputType.IsFnHoldOrToggle())
@@ -226,7 +226,7 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
             }
 
             // The secondary-layer configuration is written even when neither branch changed it.
-            DongleController.SteerConfigurationInterface.SetDigitalInputConfiguration(fnConfig, ELayer.Secondary).Apply();
+            DongleController.SteerConfigurationInterface.SetDigitalInputConfiguration(fnConfig, ELayer.Fn).Apply();
         }
 
         #endregion
@@ -315,28 +315,28 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
 
         public bool InputIsDisabled
         {
-            get => OutputType == ESecondaryFunctionType.None;
+            get => OutputType == ESecondaryFunctionType.Disabled;
             // Radio buttons push false to the one being deselected. Ignoring false leaves the
             // change to the newly selected button.
-            set { if (value) OutputType = ESecondaryFunctionType.None; }
+            set { if (value) OutputType = ESecondaryFunctionType.Disabled; }
         }
 
         public bool InputIsDigitalOutputSingle
         {
-            get => OutputType == ESecondaryFunctionType.Output;
-            set { if (value) OutputType = ESecondaryFunctionType.Output; }
+            get => OutputType == ESecondaryFunctionType.Single;
+            set { if (value) OutputType = ESecondaryFunctionType.Single; }
         }
 
         public bool InputIsDigitalOutputAnd
         {
-            get => OutputType == ESecondaryFunctionType.OutputAnd;
-            set { if (value) OutputType = ESecondaryFunctionType.OutputAnd; }
+            get => OutputType == ESecondaryFunctionType.And;
+            set { if (value) OutputType = ESecondaryFunctionType.And; }
         }
 
         public bool InputIsDigitalOutputOr
         {
-            get => OutputType == ESecondaryFunctionType.OutputOr;
-            set { if (value) OutputType = ESecondaryFunctionType.OutputOr; }
+            get => OutputType == ESecondaryFunctionType.Or;
+            set { if (value) OutputType = ESecondaryFunctionType.Or; }
         }
 
         public bool InputIsFnHold
@@ -352,15 +352,15 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
         }
 
         public bool IsConfigurable =>
-            OutputType is ESecondaryFunctionType.Output
-                       or ESecondaryFunctionType.OutputOr
-                       or ESecondaryFunctionType.OutputAnd;
+            OutputType is ESecondaryFunctionType.Single
+                       or ESecondaryFunctionType.Or
+                       or ESecondaryFunctionType.And;
 
         /// <summary>
         /// Fn hold and toggle are offered only outside the secondary layer, which is the layer they
         /// switch to.
         /// </summary>
-        public bool IsFnAvailable => _layer != ELayer.Secondary;
+        public bool IsFnAvailable => _layer != ELayer.Fn;
 
         public bool PrimaryEdgeSettingEnabled
         {
@@ -393,8 +393,8 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
 
         public string AndOrText => _outputType switch
         {
-            ESecondaryFunctionType.OutputAnd => "and,",
-            ESecondaryFunctionType.OutputOr => "or,",
+            ESecondaryFunctionType.And => "and,",
+            ESecondaryFunctionType.Or => "or,",
             _ => string.Empty
         };
 
@@ -402,13 +402,13 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
         {
             get => _primaryEdge switch
             {
-                EActivationEdge.Pressed => ActivationSentence,
+                EActivationEdge.RisingEdge => ActivationSentence,
                 _ => DeactivationSentence
             };
             set
             {
                 // Only "When pressed" maps to Pressed. Any other text maps to Released.
-                var newEdge = string.Equals(value, ActivationSentence, StringComparison.OrdinalIgnoreCase) ? EActivationEdge.Pressed : EActivationEdge.Released;
+                var newEdge = string.Equals(value, ActivationSentence, StringComparison.OrdinalIgnoreCase) ? EActivationEdge.RisingEdge : EActivationEdge.FallingEdge;
                 if (newEdge == _primaryEdge) return;
                 _primaryEdge = newEdge;
                 ValidateState();
@@ -615,7 +615,7 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
             // stays down after the trigger delay.
             get => _secondaryEdge switch
             {
-                EActivationEdge.Pressed => StillActivatedSentence,
+                EActivationEdge.RisingEdge => StillActivatedSentence,
                 _ => DeactivationSentence
             };
             set
@@ -623,7 +623,7 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
                 // Only "When held" maps to Pressed. Any other string, null included, maps to
                 // Released. So the constructor's SecondaryEdge = null selects Released before
                 // SyncFromDevice overwrites it.
-                var newEdge = string.Equals(value, StillActivatedSentence, StringComparison.OrdinalIgnoreCase) ? EActivationEdge.Pressed : EActivationEdge.Released;
+                var newEdge = string.Equals(value, StillActivatedSentence, StringComparison.OrdinalIgnoreCase) ? EActivationEdge.RisingEdge : EActivationEdge.FallingEdge;
                 if (newEdge == _secondaryEdge) return;
                 _secondaryEdge = newEdge;
                 ValidateState();
@@ -778,7 +778,7 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
         private void ValidateState(bool sendBackToDevice = true)
         {
             // Check if the input is disabled
-            if (_outputType is ESecondaryFunctionType.None or ESecondaryFunctionType.FnHold or ESecondaryFunctionType.FnToggle)
+            if (_outputType is ESecondaryFunctionType.Disabled or ESecondaryFunctionType.FnHold or ESecondaryFunctionType.FnToggle)
             {
                 // disable all pickers
                 _primaryModeSettingEnabled = false;
@@ -816,7 +816,7 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
             }
 
             // Validate state of secondary output selector
-            if (_outputType is ESecondaryFunctionType.Output)
+            if (_outputType is ESecondaryFunctionType.Single)
             {
                 // More secondary settings
                 _secondaryEdgeSettingEnabled = false;
@@ -851,7 +851,7 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
                 // A release has no duration to hold for, so a release-edge secondary is forced to
                 // pulse. This runs after the pulse-duration check, so in this pass the duration
                 // still reflects the previous mode.
-                if (_secondaryEdge == EActivationEdge.Released)
+                if (_secondaryEdge == EActivationEdge.FallingEdge)
                 {
                     _secondaryModeSettingEnabled = false;
                     _secondaryMode = EActivationType.Pulse;
@@ -860,10 +860,10 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
             }
 
             // Validate state of primary output selector
-            if (_outputType is ESecondaryFunctionType.OutputOr)
+            if (_outputType is ESecondaryFunctionType.Or)
             {
                 // force primary edge to always be released
-                _primaryEdge = EActivationEdge.Released;
+                _primaryEdge = EActivationEdge.FallingEdge;
                 _primaryEdgeSettingEnabled = false;
                 _primaryMode = EActivationType.Pulse;
                 _primaryModeSettingEnabled = false;
@@ -883,7 +883,7 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
             }
 
             // Check state of primary edge selector
-            if (_primaryEdge == EActivationEdge.Released)
+            if (_primaryEdge == EActivationEdge.FallingEdge)
             {
                 _primaryMode = EActivationType.Pulse;
                 _primaryModeSettingEnabled = false;

@@ -15,7 +15,7 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
             InputId              = fnInput.InputId;
             DisplayName          = $"{fnInput.PhysicalInput.Name} ({fnInput.PhysicalInput.Action.GetDescription()})";
             // Every type other than Hold is shown as toggle.
-            FnType = fnInput.SecondaryFunctionType == ESecondaryFunctionType.Hold
+            FnType = fnInput.SecondaryFunctionType == ESecondaryFunctionType.FnHold
                     ? "Fn (hold)"
                     : "Fn (toggle)";
         }

@@ -61,8 +61,8 @@ public class NoInputSelectedViewModel : ConfigurationViewModelBase
                 return;
             
             _profileViewModel.ShowDigitalInput(inputModel.InputId);
-            // The input is shown first, then the layer is switched to Base.
-            _profileViewModel.ActiveLayer = ELayer.Base;
+            // The input is shown first, then the layer is switched to Primary.
+            _profileViewModel.ActiveLayer = ELayer.Primary;
         });
     });
 

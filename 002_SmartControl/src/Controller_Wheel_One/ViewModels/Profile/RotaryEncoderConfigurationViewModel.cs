@@ -176,7 +176,7 @@ public class RotaryEncoderConfigurationViewModel : ConfigurationViewModelBase
     /// <summary>
     /// The active setting applies only on the FN layer.
     /// </summary>
-    public bool IsActiveSettingVisible => _layer == ELayer.FN;
+    public bool IsActiveSettingVisible => _layer == ELayer.Fn;
 
     public bool Enabled
     {

@@ -49,7 +49,7 @@ namespace SmartControl.Profile.ViewModels.Controls
         private void HandleDeviceStatusChanged(ESimDeviceStatus newStatus)
         {
             // Only a switch to connected is handled; a disconnect leaves the selection as it is.
-            if (newStatus != ESimDeviceStatus.connected) { return; }
+            if (newStatus != ESimDeviceStatus.Normal) { return; }
                       
             IsSelected = true;
             // IsAvailable is read from the device, so its change is signalled by hand for the

@@ -1,0 +1,13 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace SmartControl.Controller_Wheel_One.Views.Profile
+{
+    public partial class LargeRotaryEncoderConfigurationView : UserControl
+    {
+        public LargeRotaryEncoderConfigurationView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace SmartControl.FirmwareRecovery.View
+{
+    public partial class FirmwareRecoveryTabView
+    {
+        public FirmwareRecoveryTabView()
+        {
+            InitializeComponent();
+        }
+    }
+}

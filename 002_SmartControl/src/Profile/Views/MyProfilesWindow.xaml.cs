@@ -1,0 +1,10 @@
+namespace SmartControl.Profile.Views
+{
+    public partial class MyProfilesWindow
+    {
+        public MyProfilesWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace SmartControl.Profile.Views
+{
+    public partial class SaveProfileAsWindow
+    {
+        public SaveProfileAsWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace SmartControl.Views
+{
+    public partial class AboutView
+    {
+        public AboutView()
+        {
+            InitializeComponent();
+        }
+    }
+}

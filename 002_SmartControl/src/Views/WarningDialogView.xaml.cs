@@ -1,0 +1,10 @@
+namespace SmartControl.Views
+{
+    public partial class WarningDialogView
+    {
+        public WarningDialogView()
+        {
+            InitializeComponent();
+        }
+    }
+}
