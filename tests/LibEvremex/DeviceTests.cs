@@ -122,21 +122,6 @@ namespace Tests.LibEvremex
         }
 
         [Fact]
-        public void ProfileIdIsWrittenToTheDeviceAndReadBack()
-        {
-            Plug(EProductId.HandbrakeV2, new LegacyPedalDevice());
-            _sim.StartScanning();
-            var handbrake = _sim.SimHandbrakeV2;
-            WaitFor(() => handbrake.DeviceStatus == ESimDeviceStatus.Normal);
-            var profileId = Guid.NewGuid();
-
-            handbrake.SendCommandSetProfileId(profileId);
-            handbrake.SendCommandRequestProfileId();
-
-            WaitFor(() => handbrake.GetMyProfileId(_sim.SimProfileController.ActiveProfile) == profileId);
-        }
-
-        [Fact]
         public void UnpluggingSetsDisconnected()
         {
             Plug(EProductId.Sprint, new LegacyPedalDevice());

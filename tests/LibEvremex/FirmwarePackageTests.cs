@@ -1,13 +1,19 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography;
+using System.Threading;
 using System.Xml.Serialization;
+using EvremexDevices;
 using Ionic.Zip;
 using LibEvremex;
+using LibEvremex.Enum;
 using LibEvremex.FirmwareUpdate;
 using LibEvremex.FirmwareUpdate.Exceptions;
 using LibEvremex.FirmwareUpdate.Xml;
+using LibEvremex.Sim_Pedals_Racecenter.Enum;
+using USBInterface;
 using Xunit;
 
 namespace Tests.LibEvremex
@@ -57,23 +63,44 @@ namespace Tests.LibEvremex
         }
 
         /// <summary>
-        /// The hash is checked in TransmitFirmware once a bootloader answered on a serial port;
-        /// serial ports are listed through WMI, which Mono lacks, so here the update stops before.
+        /// The steps of the update wizard (GenericFirmwareUpdateWindowViewModel) as it calls them:
+        /// the package is opened, the device is asked to reboot into its bootloader, which is then
+        /// polled for. Serial bootloaders are found through WMI, which Mono lacks, so here none
+        /// answers and the transfer is refused before the hash is checked.
         /// </summary>
         [Fact]
-        public void UpdateWithoutABootloaderIsRefusedBeforeTheHashCheck()
+        public void WizardOpensThePackageRebootsTheDeviceAndRefusesToTransmitWithoutABootloader()
         {
-            WritePackage(0x1001, "not the hash");
-            var updater = new LegacyFirmwareUpdater(_sim.SimPedalsSprint);
-            var log = new List<string>();
-            updater.LogEvent += log.Add;
-            updater.OpenFirmwarePackageFile(_file);
+            var device = new LegacyPedalDevice();
+            HidStandIns.Register(0x30B7, (ushort)EProductId.RaceCenterEdition, device);
+            try
+            {
+                _sim.StartScanning();
+                var racecenter = _sim.SimPedalsRacecenter;
+                var watch = Stopwatch.StartNew();
+                while (!racecenter.IsNormallyAvailable && watch.ElapsedMilliseconds < 20000) { Thread.Sleep(5); }
+                WritePackage((int)EProductId.RaceCenterEdition, "not the hash");
+                var updater = new LegacyFirmwareUpdater(racecenter);
+                var log = new List<string>();
+                updater.LogEvent += log.Add;
 
-            Assert.False(updater.TryAccessBootloader());
-            updater.TransmitFirmware();
+                updater.OpenFirmwarePackageFile(_file);
+                Assert.True(updater.LatestFirmwareInPackage.GetVersion() > racecenter.FirmwareVersion.GetValue());
 
-            Assert.Contains(log, line => line.EndsWith("[Error] Bootloader not detected"));
-            updater.Dispose();
+                updater.RebootToBootloader();
+                while (device[(int)ESimPedalsRacecenterCommand.HID_CMD_START_BOOTLOADER] == null && watch.ElapsedMilliseconds < 20000) { Thread.Sleep(5); }
+                Assert.NotNull(device[(int)ESimPedalsRacecenterCommand.HID_CMD_START_BOOTLOADER]);
+                Assert.False(updater.TryAccessBootloader());
+
+                updater.TransmitFirmware();
+                Assert.Contains(log, line => line.EndsWith("[Error] Bootloader not detected"));
+                updater.Dispose();
+            }
+            finally
+            {
+                _sim.StopScanning();
+                HidStandIns.Unregister(0x30B7, (ushort)EProductId.RaceCenterEdition);
+            }
         }
 
         [Fact]

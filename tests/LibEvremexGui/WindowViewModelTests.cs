@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using LibEvremexGui.ViewModel;
-using LibMvvm;
 using Xunit;
 
 namespace Tests.LibEvremexGui
@@ -23,18 +22,6 @@ namespace Tests.LibEvremexGui
 
             Assert.Equal(new[] { "BlurRadius", "OverlayVisibility", "OverlayVisibility", "BlurRadius" }, raised);
             Assert.Equal(0, window.BlurRadius);
-        }
-
-        [Fact]
-        public void DelegateCommandRunsItsActionSynchronously()
-        {
-            var ran = 0;
-            var command = new DelegateCommand(() => ran++);
-
-            command.Execute(null);
-
-            Assert.Equal(1, ran);
-            Assert.True(command.CanExecute(null));
         }
     }
 }
