@@ -7,8 +7,9 @@ using USBInterface;
 namespace EvremexDevices
 {
     /// <summary>
-    /// Stores every value set under its command id and answers request-data (16) with the value
-    /// stored under the id asked for; ids 0, 1 and 2 hold the firmware version. Single commands
+    /// Stores every value set under its command id and answers it with that id and the value now
+    /// stored; request-data (16) is answered with the value stored under the id asked for. Ids 0,
+    /// 1 and 2 hold the firmware version. Single commands
     /// (report 0x02) are answered with report 0x03, command lists (0x05) with one list (0x06),
     /// which also acknowledges a list that asked for nothing.
     /// </summary>
@@ -47,21 +48,14 @@ namespace EvremexDevices
             if (report.Length >= 4 && report[0] == 0x02)
             {
                 var answer = Handle(report[1], (ushort)(report[2] << 8 | report[3]));
-                if (answer != null)
-                {
-                    InputReport?.Invoke(new byte[] { 0x03, answer.Value.Key, (byte)(answer.Value.Value >> 8), (byte)answer.Value.Value, 0, 0, 0 });
-                }
+                InputReport?.Invoke(new byte[] { 0x03, answer.Key, (byte)(answer.Value >> 8), (byte)answer.Value, 0, 0, 0 });
             }
             else if (report.Length >= 3 && report[0] == 0x05 && report[1] == CommandList.Type)
             {
                 var answers = new List<KeyValuePair<byte, ushort>>();
                 foreach (var entry in CommandList.Read(report))
                 {
-                    var answer = Handle(entry.Key, entry.Value);
-                    if (answer != null)
-                    {
-                        answers.Add(answer.Value);
-                    }
+                    answers.Add(Handle(entry.Key, entry.Value));
                 }
 
                 InputReport?.Invoke(CommandList.Response(answers));
@@ -84,18 +78,21 @@ namespace EvremexDevices
             InputReport?.Invoke(report);
         }
 
-        private KeyValuePair<byte, ushort>? Handle(byte commandId, ushort value)
+        private KeyValuePair<byte, ushort> Handle(byte commandId, ushort value)
         {
             lock (_lock)
             {
                 if (commandId != RequestData)
                 {
                     _values[commandId] = value;
-                    return null;
+                }
+                else
+                {
+                    commandId = (byte)value;
                 }
 
-                _values.TryGetValue((byte)value, out var stored);
-                return new KeyValuePair<byte, ushort>((byte)value, stored);
+                _values.TryGetValue(commandId, out var stored);
+                return new KeyValuePair<byte, ushort>(commandId, stored);
             }
         }
     }

@@ -11,8 +11,8 @@ namespace EvremexDevices
     /// Command lists (report 0x05 type 0x01) store each value under its command id; request-data
     /// (16) is answered with the stored value, any other command with HID_CMD_OK (0xFC), all in one
     /// list (0x06). Input settings (0x05 type 0x10) are stored per input id and sent back
-    /// (0x06 type 0x10) on HID_CMD_SETTINGS_GET (34), 0xFF meaning all inputs. Ids 0, 1 and 2 hold
-    /// the firmware version.
+    /// (0x06 type 0x10) after they were written and on HID_CMD_SETTINGS_GET (34), 0xFF meaning all
+    /// inputs. Ids 0, 1 and 2 hold the firmware version.
     /// </summary>
     public class MagShiftDevice : IHidStandIn
     {
@@ -67,6 +67,7 @@ namespace EvremexDevices
                     settings[0] = CommandList.ResponseReportId;
                     _inputSettings[report[2]] = settings;
                     answers.Add(new KeyValuePair<byte, ushort>(Ok, InputSettingsType));
+                    settingsToSend.Add(settings);
                 }
                 else if (report[1] == CommandList.Type)
                 {

@@ -10,8 +10,8 @@ namespace XModemProtocol
 {
     /// <summary>
     /// Sends <see cref="Data"/> over an open <see cref="Port"/> with XModem-CRC. <see cref="Send"/>
-    /// returns at once; the transfer runs on a background thread and ends with
-    /// <see cref="Completed"/> or <see cref="Aborted"/>, raised on that thread.
+    /// runs the whole transfer on the caller's thread and raises <see cref="Completed"/> or
+    /// <see cref="Aborted"/> before it returns.
     /// </summary>
     public class XModemCommunicator
     {
@@ -40,8 +40,8 @@ namespace XModemProtocol
         public event EventHandler<AbortedEventArgs> Aborted;
 
         /// <summary>
-        /// Starts the transfer and returns. Throws at once if Port is missing or closed, Data is
-        /// missing, or a transfer is already running.
+        /// Runs the transfer and returns when it has ended. Throws at once if Port is missing or
+        /// closed, Data is missing, or a transfer is already running.
         /// </summary>
         public void Send()
         {
@@ -60,14 +60,7 @@ namespace XModemProtocol
                 throw new InvalidOperationException("A transfer is already running.");
             }
 
-            var port = Port;
-            var data = (byte[])Data.Clone();
-            var thread = new Thread(() => Transfer(port, data))
-            {
-                IsBackground = true,
-                Name = "XModem sender"
-            };
-            thread.Start();
+            Transfer(Port, (byte[])Data.Clone());
         }
 
         private void Transfer(SerialPort port, byte[] data)

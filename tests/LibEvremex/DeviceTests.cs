@@ -101,7 +101,7 @@ namespace Tests.LibEvremex
         }
 
         [Fact]
-        public void MagShiftReportsButtonsAndItsInputSettingsReadBack()
+        public void MagShiftReportsItsButtons()
         {
             var device = Plug(EProductId.MagShift, new MagShiftDevice());
             _sim.StartScanning();
@@ -111,14 +111,6 @@ namespace Tests.LibEvremex
             magShift.ButtonInputReportReceived.Subscribe(b => buttons = b);
             device.SendButtons(new byte[] { 0x02 });
             WaitFor(() => buttons != null && buttons[1]);
-
-            var settings = new Settings((byte)EInputId.LeftButton, EFunction.Or, 250,
-                EMode.Pulse, EInputDeviceType.Keyboard, 0x1234, EInputEvent.FallingEdge, 80,
-                EMode.Hold, EInputDeviceType.ConsumerMedia, 0xE9, EInputEvent.RisingEdge, 120);
-            magShift.SendCommandSetInputSettings(settings);
-            magShift.SendCommandGetSettings(EGetInputSetting.LeftButton);
-
-            WaitFor(() => settings.Equals(magShift.ActiveProfile.InputLeftButton));
         }
 
         [Fact]

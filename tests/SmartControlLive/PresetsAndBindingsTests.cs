@@ -13,7 +13,6 @@ using LibEvremex.Database.Enum;
 using LibEvremex.Database.Model;
 using LibEvremex.Enum;
 using LibEvremex.Framework;
-using LibEvremex.Sim_Pedals_Sprint.Enum;
 using SmartControlLive;
 using SmartControlLive.Model;
 using SmartControlLive.ViewModel;
@@ -169,25 +168,25 @@ namespace Tests.SmartControlLive
         [Fact]
         public void KeyBindingsSetTheBoundProfileAndStepTheBrakeForceOnAStandInSprint()
         {
-            var device = new LegacyPedalDevice();
-            Plug(EProductId.Sprint, device);
+            Plug(EProductId.Sprint, new LegacyPedalDevice());
             _sim.StartScanning();
             var sprint = _sim.SimPedalsSprint;
             WaitFor(() => sprint.DeviceStatus == ESimDeviceStatus.Normal);
-            sprint.Brake.SetBrakeForce(40);
-            sprint.Brake.SendUsbMessageRequestSettings();
-            WaitFor(() => _sim.SimProfileController.ActiveProfile.SimPedalsSprint.BrakeProfile.MaximumCalibratedForceInKilogram == 40);
+            Func<double> brakeForce = () => _sim.SimProfileController.ActiveProfile.SimPedalsSprint.BrakeProfile.MaximumCalibratedForceInKilogram;
+            sprint.Brake.SetBrakeForce(30);
+            WaitFor(() => brakeForce() == 30);
 
             AddAndActivatePreset("Sprint keys");
             SystemEvents.GetInstance.KeyboardBindingAddRequest.Raise(new KeyboardBinding { Shortcut = new KeyboardShortcut("NUMPAD8"), Action = new UserAction(EActionType.IncreaseBrakeForceSimPedalsSprint, "5") });
             SystemEvents.GetInstance.KeyboardBindingAddRequest.Raise(new KeyboardBinding { Shortcut = new KeyboardShortcut("LSHIFT", "NUMPAD7"), Action = new UserAction(EActionType.SetProfile, _profileIds["HeavyBrake"].ToString("N")) });
 
             PressKeys("NUMPAD8");
-            WaitFor(() => device[(int)SimPedalsSprintCommand.HID_CMD_BRAKE_DEADZONE_MAX] == 45 * 48);
-            Assert.Contains("Brakeforce set to 45 kg.", _notifications);
+            WaitFor(() => brakeForce() == 35);
+            PressKeys("NUMPAD8");
+            WaitFor(() => brakeForce() == 40);
+            Assert.Equal(new[] { "Brakeforce set to 35 kg.", "Brakeforce set to 40 kg." }, _notifications.Where(n => n.StartsWith("Brakeforce")));
 
             PressKeys("LSHIFT", "NUMPAD7");
-            sprint.SendCommandRequestProfileId();
             WaitFor(() => sprint.GetMyProfileId(_sim.SimProfileController.ActiveProfile) == _profileIds["HeavyBrake"]);
             Assert.Contains("Profile HeavyBrake set.", _notifications);
         }
@@ -223,7 +222,6 @@ namespace Tests.SmartControlLive
             WaitFor(() => sprint.DeviceStatus == ESimDeviceStatus.Normal);
             var before = Guid.NewGuid();
             sprint.SendCommandSetProfileId(before);
-            sprint.SendCommandRequestProfileId();
             WaitFor(() => sprint.GetMyProfileId(_sim.SimProfileController.ActiveProfile) == before);
 
             AddAndActivatePreset("Momentary");
@@ -231,12 +229,10 @@ namespace Tests.SmartControlLive
             BindButton("Button1", ButtonState.Down, EActionType.ActivateProfileWhilePressingButton, "HeavyBrake");
 
             Button("Button1", ButtonState.Down);
-            sprint.SendCommandRequestProfileId();
             WaitFor(() => sprint.GetMyProfileId(_sim.SimProfileController.ActiveProfile) == _profileIds["HeavyBrake"]);
 
             Button("Button1", ButtonState.Up);
             WaitFor(() => _notifications.Contains("Profile restored."));
-            sprint.SendCommandRequestProfileId();
             WaitFor(() => sprint.GetMyProfileId(_sim.SimProfileController.ActiveProfile) == before);
         }
     }

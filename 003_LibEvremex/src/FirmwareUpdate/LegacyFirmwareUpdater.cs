@@ -135,7 +135,7 @@ namespace LibEvremex.FirmwareUpdate
             Thread.Sleep(150);
 
             Log("Transmitting firmware...");
-            // Returns before the transfer ends. The handlers below report the result.
+            // Returns once the transfer has ended. The handlers below report the result.
             _bootloader.TransmitFirmware(firmwareBinary.ToArray(),
                 this.HandleFirmwareTransmissionCompleted,
                 this.HandleFirmwareTransmissionAborted);

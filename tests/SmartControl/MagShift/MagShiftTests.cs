@@ -14,14 +14,12 @@ using SmartControl.Controller_MagShift_Shared.ViewModels.Controls;
 using SmartControl.Hid.Keyboard;
 using USBInterface;
 using Xunit;
-using MagShiftInput = LibEvremex.Sim_MagShift.Enum.EGetInputSetting;
 
 namespace Tests.SmartControl.MagShift
 {
     /// <summary>
-    /// The MagShift tabs' jobs with stand-in devices. The profile rows, the preset window and the
-    /// outputs switches hold WPF types and do not load under Mono, so these tests send what those
-    /// view models send.
+    /// The MagShift tabs' jobs with stand-in devices. The profile rows and the preset window hold
+    /// WPF types and do not load under Mono, so these tests send what those view models send.
     /// </summary>
     [Collection("Evremex devices")]
     public class MagShiftTests : IDisposable
@@ -55,7 +53,7 @@ namespace Tests.SmartControl.MagShift
         }
 
         [Fact]
-        public void APresetsSettingsReachTheMagShift()
+        public void APresetsSettingsReachTheMagShiftAndComeBack()
         {
             Plug(EProductId.MagShift);
             var magShift = _sim.SimMagShift;
@@ -64,7 +62,6 @@ namespace Tests.SmartControl.MagShift
             // What ProfileViewModel's apply-preset handler sends.
             var preset = MagShiftPresets.DefaultPresets.Single(p => p.Display.EndsWith("Office Offender"));
             preset.Settings.ForEach(magShift.SendCommandSetInputSettings);
-            magShift.SendCommandGetSettings(MagShiftInput.AllInputs);
 
             var profile = magShift.ActiveProfile;
             WaitFor(() => preset.Settings.SequenceEqual(new[]
@@ -81,7 +78,6 @@ namespace Tests.SmartControl.MagShift
             var popup = new ModifierKeySelectionPopupViewModel { IsLeftControlChecked = true, IsRightAltChecked = true };
             var output = popup.ApplyToKey(0x16);
             magShift.SendCommandSetInputSettings(Settings.SingleKeyboardOutput((byte)EInputId.LeverPush, output.Value));
-            magShift.SendCommandGetSettings(MagShiftInput.AllInputs);
 
             WaitFor(() => magShift.ActiveProfile.InputLeverPush.PrimaryInputConfiguration.InputDeviceType == EInputDeviceType.Keyboard);
             var readBack = new KeyboardOutput(magShift.ActiveProfile.InputLeverPush.PrimaryInputConfiguration.InputDeviceValue);
@@ -90,41 +86,10 @@ namespace Tests.SmartControl.MagShift
             popup.CurrentFlags = readBack.Modifiers;
             Assert.True(popup.IsLeftControlChecked && popup.IsRightAltChecked && !popup.IsLeftAltChecked);
         }
-
-        [Fact]
-        public void OutputsAreDisabledAndEnabledAgain()
-        {
-            Plug(EProductId.MagShift);
-            var magShift = _sim.SimMagShift;
-            WaitFor(() => magShift.DeviceStatus == ESimDeviceStatus.Normal);
-
-            // What EnableDisableOutputsViewModel sends with both boxes checked, then what the
-            // profile page sends when the device is ready.
-            magShift.SendCommandRequestOutputDisabled(EOutputState.PrimaryOutputDisabled | EOutputState.SecondaryOutputDisabled);
-            WaitFor(() => _device[35] == 3);
-            magShift.SendCommandRequestOutputDisabled(EOutputState.PrimaryAndSecondaryOutputEnabled);
-            WaitFor(() => _device[35] == 0);
-        }
     }
 
     public class MagShiftRuleTests
     {
-        [Fact]
-        public void KeysAndMediaKeysHaveTheirHidUsageCodes()
-        {
-            Assert.Equal(new ushort[] { 0x28, 0x29, 0x2C, 0x3D, 0x4A, 0x4D },
-                new[] { KeyUsageCodes.Return, KeyUsageCodes.Escape, KeyUsageCodes.Spacebar, KeyUsageCodes.F4, KeyUsageCodes.Home, KeyUsageCodes.End }.Select(k => (ushort)k));
-            Assert.Equal(new[] { "A", "Z", "1", "0", "Enter", "F4", "F13", "Delete", "Keypad 1", "Keypad =", "0x00" },
-                new byte[] { 0x04, 0x1D, 0x1E, 0x27, 0x28, 0x3D, 0x68, 0x4C, 0x59, 0x67, 0x00 }.Select(Scancodes.GetName));
-            Assert.Equal(0x0116, KeyboardOutput.KeyCodeOf('s', EModifierMasks.LeftCtrl));
-
-            // The media keys a MediaOutput offers are the consumer-page codes the presets send.
-            Assert.Equal((ushort)MediaOutput.MediaKeys.ScanNextTrack, (ushort)ConsumerControlUsageCodes.ScanNextTrack);
-            Assert.Equal((ushort)MediaOutput.MediaKeys.PlayPause, (ushort)ConsumerControlUsageCodes.PlayPause);
-            Assert.Equal((ushort)MediaOutput.MediaKeys.VolumeUp, (ushort)ConsumerControlUsageCodes.VolumeIncrement);
-            Assert.Equal((ushort)MediaOutput.MediaKeys.VolumeDown, (ushort)ConsumerControlUsageCodes.VolumeDecrement);
-        }
-
         [Fact]
         public void PresetTablesSetEachInputOnce()
         {

@@ -60,7 +60,7 @@ namespace Tests.SmartControl.Pedals
             .Select(id => (int)(_device[id] ?? 0)).ToArray();
 
         [Fact]
-        public void ASprintCurvePresetReachesTheDeviceAndIsRecognisedWhenReadBack()
+        public void ASprintCurvePresetReachesTheDeviceAndStaysShown()
         {
             Plug(EProductId.Sprint, () => _sim.SimPedalsSprint.DeviceStatus);
             TestDatabase.EnsureInitialized();
@@ -70,10 +70,9 @@ namespace Tests.SmartControl.Pedals
             var expected = new[] { 0, 10, 30, 70, 90, 100 }.Select(p => Converter.PercentageToTwelveBit(p)).ToArray();
             WaitFor(() => SprintThrottleCurveOnDevice().SequenceEqual(expected));
 
-            _sim.SimPedalsSprint.Throttle.SendUsbMessageRequestSettings();
-            WaitFor(() => _sim.SimPedalsSprint.Throttle.ActiveProfile.SixtyPercentage == 70);
-            throttle.UpdateGui();
-            Assert.Equal("S shape", throttle.SelectedItemCombobox);
+            // UpdateGui, run every 30 ms by the page, shows what the device's replies put into
+            // the active profile.
+            WaitFor(() => { throttle.UpdateGui(); return throttle.SelectedItemCombobox == "S shape"; });
             Assert.Equal(0.7, throttle.PedalOutputSixtyInPercentage);
         }
 
@@ -111,7 +110,6 @@ namespace Tests.SmartControl.Pedals
 
             brake.CalibratedMaximumKilogramValue = 120;
             WaitFor(() => _device[(int)ESimPedalsUltimateCommand.HID_CMD_BRAKE_CALIB_MAX] == 120 * 25);
-            _sim.SimPedalsUltimate.Brake.SendUsbMessageRequestSettings();
             WaitFor(() => brake.CalibratedMaximumKilogramValue == 120);
 
             // The soft rubber takes at most 100 kg, so the force comes down with it.
