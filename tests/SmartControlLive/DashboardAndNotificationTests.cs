@@ -1,9 +1,14 @@
+using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using EvremexDevices;
 using LibEvremex;
 using LibEvremex.Enum;
 using SmartControlLive.Model;
 using SmartControlLive.ViewModel;
+using USBInterface;
 using Xunit;
 
 namespace Tests.SmartControlLive
@@ -12,20 +17,34 @@ namespace Tests.SmartControlLive
     public class DashboardAndNotificationTests
     {
         [Fact]
-        public void ADeviceStatusChangeReachesTheDashboard()
+        public void TheDashboardRowOfAConnectedDeviceReadsNormal()
         {
             var simController = new SimController();
             var dashboard = new DashboardViewModel(simController.SimPedalsSprint, simController.SimHandbrakeV2, simController.SimPedalsUltimate,
                 simController.SimMagShift, simController.SimMagShiftMini, simController.SimPedalsRacecenter, simController.SimWheelOneDongle);
             var sprint = dashboard.Devices.Single(d => d.DeviceName == simController.SimPedalsSprint.DeviceName);
-            string changed = null;
-            sprint.PropertyChanged += (sender, e) => changed = e.PropertyName;
+            // Subscribed after the dashboard: the controller sets Normal while Detected is being
+            // raised, and Detected reaches this subscriber after the dashboard row.
+            var raised = new ConcurrentQueue<ESimDeviceStatus>();
+            simController.SimPedalsSprint.DeviceStatusChanged.Subscribe(raised.Enqueue);
 
-            simController.SimPedalsSprint.DeviceStatusChanged.Raise(ESimDeviceStatus.Disconnected);
-
-            Assert.Equal(ESimDeviceStatus.Disconnected, sprint.DeviceStatus);
-            Assert.Equal("Disconnected.", sprint.StatusText);
-            Assert.Equal(nameof(DeviceStatusViewModel.StatusText), changed);
+            HidStandIns.Register(0x30B7, (ushort)EProductId.Sprint, new LegacyPedalDevice());
+            try
+            {
+                simController.StartScanning();
+                var watch = Stopwatch.StartNew();
+                while (!raised.Contains(ESimDeviceStatus.Detected))
+                {
+                    Assert.True(watch.ElapsedMilliseconds < 20000, "timed out");
+                    Thread.Sleep(5);
+                }
+                Assert.Equal("Normal.", sprint.StatusText);
+            }
+            finally
+            {
+                simController.StopScanning();
+                HidStandIns.Unregister(0x30B7, (ushort)EProductId.Sprint);
+            }
         }
 
         [Fact]

@@ -190,6 +190,11 @@ namespace Tests.SmartControlLive
             sprint.SendCommandRequestProfileId();
             WaitFor(() => sprint.GetMyProfileId(_sim.SimProfileController.ActiveProfile) == _profileIds["HeavyBrake"]);
             Assert.Contains("Profile HeavyBrake set.", _notifications);
+
+            // The seeded profile holds the Sprint brake's defaults: 30 kg and a linear curve.
+            Assert.Equal(30 * 48, (int?)device[(int)SimPedalsSprintCommand.HID_CMD_BRAKE_DEADZONE_MAX]);
+            Assert.Equal(new[] { 0, 20, 40, 60, 80, 100 }.Select(p => Converter.PercentageToTwelveBit(p)),
+                Enumerable.Range((int)SimPedalsSprintCommand.HID_CMD_BRAKE_PROFILE_0, 6).Select(id => (int)(device[id] ?? 0)));
         }
 
         [Fact]

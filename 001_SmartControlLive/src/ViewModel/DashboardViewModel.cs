@@ -36,7 +36,8 @@ namespace SmartControlLive.ViewModel
     }
 
     /// <summary>
-    /// The name and status of one device; the status follows the controller's DeviceStatusChanged.
+    /// The name and status of one device; on each DeviceStatusChanged the status is read from the
+    /// controller, since a handler may change it while the event is still being raised.
     /// </summary>
     public class DeviceStatusViewModel : ObservableObject
     {
@@ -46,7 +47,7 @@ namespace SmartControlLive.ViewModel
         {
             DeviceName = device.DeviceName;
             _deviceStatus = device.DeviceStatus;
-            device.DeviceStatusChanged.Subscribe(status => DeviceStatus = status);
+            device.DeviceStatusChanged.Subscribe(_ => DeviceStatus = device.DeviceStatus);
         }
 
         public string DeviceName { get; }

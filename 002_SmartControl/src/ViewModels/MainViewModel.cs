@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.IO;
 using System.Threading.Tasks;
 using System.Windows;
 using LibEvremex;
@@ -78,8 +79,10 @@ namespace SmartControl.ViewModels
             _settings.LoadFromDiskOrCreateFileIfNotExists();
 
             // This must be assigned before DatabaseAccess.Initialization runs, because
-            // initialisation uses the configured path.
+            // initialisation uses the configured path. Initialization creates no folder for a path
+            // it is given, so the database folder is created here when missing.
             DatabaseAccess.DatabasePath = _settings.SmartControl.DatabasePath;
+            Directory.CreateDirectory(Path.GetDirectoryName(DatabaseAccess.DatabasePath));
             // When this is called, _simController is not assigned yet. That is why
             // HandleDatabaseInitialization uses a null-conditional call to stop scanning.
             HandleDatabaseInitialization(
