@@ -13,6 +13,7 @@ using LibEvremex.Database.Enum;
 using LibEvremex.Database.Model;
 using LibEvremex.Enum;
 using LibEvremex.Framework;
+using LibEvremex.Sim_Pedals_Sprint.Enum;
 using SmartControlLive;
 using SmartControlLive.Model;
 using SmartControlLive.ViewModel;
@@ -168,7 +169,8 @@ namespace Tests.SmartControlLive
         [Fact]
         public void KeyBindingsSetTheBoundProfileAndStepTheBrakeForceOnAStandInSprint()
         {
-            Plug(EProductId.Sprint, new LegacyPedalDevice());
+            var device = new LegacyPedalDevice();
+            Plug(EProductId.Sprint, device);
             _sim.StartScanning();
             var sprint = _sim.SimPedalsSprint;
             WaitFor(() => sprint.DeviceStatus == ESimDeviceStatus.Normal);
