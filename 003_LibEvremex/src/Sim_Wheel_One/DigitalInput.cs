@@ -73,15 +73,15 @@ namespace LibEvremex.Sim_Wheel_One
         }
 
         /// <summary>
-        /// Builds an input with the secondary function disabled and an unused secondary output. The
-        /// pulse durations here are 100, but Configuration.LoadDefaultSettings later resets them to
-        /// 30.
+        /// Builds an input with the secondary function disabled and joystick button value 1 as its
+        /// secondary output. The pulse durations here are 100, but Configuration.LoadDefaultSettings
+        /// later resets them to 30.
         /// </summary>
         public static DigitalInput SingleOutput(EDigitalInputId inputId, EInputDeviceType deviceType, ushort rawValue)
         {
             return new DigitalInput(inputId, ESecondaryFunctionType.Disabled, DefaultSecondaryFunctionDelay,
                 EActivationType.Hold, deviceType, rawValue, EActivationEdge.RisingEdge, 100,
-                EActivationType.Hold, EInputDeviceType.None, 1, EActivationEdge.RisingEdge, 100);
+                EActivationType.Hold, EInputDeviceType.JoystickButton, 1, EActivationEdge.RisingEdge, 100);
         }
 
         public static DigitalInput SingleJoystickButtonOutput(EDigitalInputId inputId, ushort buttonValue)

@@ -29,12 +29,12 @@ namespace LibEvremex.Sim_Wheel_One
             }
 
             /// <summary>
-            /// Device types default to None and pulse duration to 20, so the given values are
-            /// paired with an unused device type.
+            /// Device types default to JoystickButton and pulse duration to 20, so the given values
+            /// are joystick button values.
             /// </summary>
             public Defaults(ushort incrementInputDeviceValue, ushort decrementInputDeviceValue, bool active)
-                : this (EInputDeviceType.None, incrementInputDeviceValue, 
-                        EInputDeviceType.None, decrementInputDeviceValue, 
+                : this (EInputDeviceType.JoystickButton, incrementInputDeviceValue, 
+                        EInputDeviceType.JoystickButton, decrementInputDeviceValue, 
                         active, DEFAULT_PULSE_DURATION)
             {
             }

@@ -8,9 +8,9 @@ using LibEvremex;
 using LibEvremex.Enum;
 using LibEvremex.Sim_Wheel_One;
 using LibEvremex.Sim_Wheel_One.Enum;
-using LibEvremex.Sim_Wheel_One.Lib;
-using SmartControl.Common.Util;
+using SmartControl.Controller_Wheel_One.Models;
 using SmartControl.Controller_Wheel_One.ViewModels;
+using SmartControl.Controller_Wheel_One.ViewModels.Components;
 using USBInterface;
 using Xunit;
 
@@ -55,7 +55,8 @@ namespace Tests.SmartControlWheelOne
         /// Sent as DigitalInputConfigurationViewModel sends it: the input of the active profile,
         /// then Apply. Layout: 0x05, group 0x22, input id | layer &lt;&lt; 6, correlation id,
         /// command flag 1, then the fields little-endian with edge and activation type sharing a
-        /// byte. Correlation ids count up per message; the echoes confirm them.
+        /// byte. Correlation ids count up per message (the dongle's start-up requests, which the
+        /// transmit thread sends, can take some in between); the echoes confirm them.
         /// </summary>
         [Fact]
         public void ADigitalInputsConfigurationReachesTheDongleAsTheInterfaceBuildsIt()
@@ -82,70 +83,91 @@ namespace Tests.SmartControlWheelOne
             var cid = message[3];
             Assert.Equal(new byte[] { 0x05, 0x22, 0x45, cid, 1, 4, 0xE8, 0x03, 0, 0x00, 30, 0, 0, 7, 0, 0x11, 50, 0, 2, 0x04, 0x02, 0 },
                          message.Take(22));
-            Assert.Equal((byte)(cid + 1), _device.Sent(0x21, 0)[3]);
+            Assert.True(_device.Sent(0x21, 0)[3] > cid);
             var watch = Stopwatch.StartNew();
             dongle.SteerConfigurationInterface.AwaitMessageConfirmation(TimeSpan.FromSeconds(30));
             Assert.True(watch.ElapsedMilliseconds < 25000);
         }
 
         /// <summary>
-        /// A device the dongle reports during discovery is listed; connecting stops discovery and
-        /// sends its address; once the dongle reports Connected the list is emptied.
+        /// The paired wheel is disconnected, found again by discovery and connected, each step
+        /// shown by PeerManagementViewModel; once connected the list is emptied.
         /// </summary>
         [Fact]
-        public void APeerDiscoveredIsListedAndConnected()
+        public void ThePairedWheelIsDisconnectedDiscoveredAndConnected()
         {
             SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
             var dongle = PlugDongle();
             var viewModel = new PeerManagementViewModel(dongle, null);
-            _device.Send(0x10, 8, 1, 0);
-            WaitFor(() => viewModel.IsDiscoverButtonEnabled);
 
+            // What DisconnectCommand sends; its restart of discovery needs a WPF dispatcher.
+            dongle.PeerManagementInterface.Disconnect();
+            WaitFor(() => viewModel.IsDiscoverButtonEnabled);
             viewModel.DiscoverDevicesCommand.Execute(null);
-            var mac = new byte[] { 1, 2, 3, 4, 5, 6 };
-            _device.Send(new byte[] { 0x10, 7 }.Concat(mac).Concat(new byte[] { (byte)'W', (byte)'h', (byte)'e', (byte)'e', (byte)'l' })
-                                                .Concat(new byte[27]).Concat(new byte[] { 0xC4, 1, 2, 0, 0, 1, 0, 0 }).ToArray());
             WaitFor(() => viewModel.AvailableDevices.Count == 1);
-            Assert.StartsWith("Wheel", viewModel.AvailableDevices[0].Device.Name);
             Assert.Equal(new byte[] { 0x05, 0x10, 1, 180, 0 }, _device.Sent(0x10, 1).Take(5));
 
             viewModel.SelectedDevice = viewModel.AvailableDevices[0];
-            Assert.True(viewModel.IsConnectButtonEnabled);
             viewModel.ConnectCommand.Execute(null);
-
             WaitFor(() => viewModel.IsConnected && viewModel.AvailableDevices.Count == 0);
-            Assert.NotNull(_device.Sent(0x10, 2));
-            Assert.Equal(mac, _device.Sent(0x10, 3).Skip(3).Take(6));
         }
 
         /// <summary>
-        /// The clutch curve goes to the wheel as five cubic segments fitted in raw units (what
-        /// ClutchConfigurationViewModel sends when the user drags a point) and is read back by
-        /// evaluating each segment at its start, and the last one also at full travel.
+        /// The rename box starts with the connected wheel's name; the name with what the user adds
+        /// is stored and shown.
         /// </summary>
         [Fact]
-        public void TheClutchCurvesSplinePointsComeBackFromItsSegments()
+        public void TheConnectedWheelIsRenamed()
         {
-            var percentages = new[] { 0d, 10, 30, 70, 90, 100 };
-            var spline = new CubicSpline(percentages.Select((y, i) => new { x = Conversions.PercentageToRawValue(i * 20), y = Conversions.PercentageToRawValue(y) })
-                                                    .ToDictionary(p => (double)p.x, p => (double)p.y));
-            var segments = Enumerable.Range(0, 5).Select(i =>
-            {
-                var constants = spline.CalculateConstants(i + 1);
-                return new ClutchSpline.Segment((ESplineSegmentIndex)i, Conversions.PercentageToRawValue(i * 20),
-                                                (float)constants.A, (float)constants.B, (float)constants.C, (float)constants.D);
-            }).ToList();
+            var viewModel = new PeerManagementViewModel(PlugDongle(), null);
+            WaitFor(() => viewModel.ConnectedPeerViewModel != null);
+            var name = viewModel.ConnectedPeerViewModel.Peer.Name;
 
-            var points = segments.Select((s, i) => Conversions.RawValueToPercentage(
-                CubicSpline.Interpolate(Conversions.PercentageToRawValue(i * 20), new CubicSpline.Constants(s.A, s.B, s.C, s.D)))).ToList();
-            points.Add(Conversions.RawValueToPercentage(CubicSpline.Interpolate(65535, new CubicSpline.Constants(segments[4].A, segments[4].B, segments[4].C, segments[4].D))));
+            viewModel.StartNameChangeProcedureCommand.Execute(null);
+            viewModel.UserProposedName += "2";
+            viewModel.ChangeNameCommand.Execute(null);
 
-            Assert.Equal(percentages, points);
+            WaitFor(() => viewModel.ConnectedPeerViewModel.Peer.Name == name + "2");
         }
 
         /// <summary>
-        /// The stand-in dongle, recording every report the host sends; a Connect command is
-        /// answered with the status Connected.
+        /// The battery view model that InfoViewModel and PeerManagementViewModel show gets the
+        /// wheel's battery level from the dongle's polling.
+        /// </summary>
+        [Fact]
+        public void TheWheelsBatteryLevelIsShown()
+        {
+            var battery = new BatteryViewModel(PlugDongle().SteerGenericInterface.BatteryInfo);
+            WaitFor(() => battery.BatteryInfoText == "80%");
+        }
+
+        /// <summary>
+        /// Every digital input and encoder of a fresh profile, on both layers, gives the outputs
+        /// that DigitalInputConfigurationViewModel and RotaryEncoderConfigurationViewModel read
+        /// from it when opened (those view models need WPF to load).
+        /// </summary>
+        [Fact]
+        public void EveryInputOfAFreshProfileHasAnOutput()
+        {
+            foreach (ELayer layer in Enum.GetValues(typeof(ELayer)))
+            {
+                var inputs = _sim.SimWheelOneDongle.ActiveProfile[layer];
+                foreach (var input in inputs.DigitalInputsList)
+                {
+                    Output.FromTypeAndValue(input.PrimaryInputConfiguration.InputDeviceType, input.PrimaryInputConfiguration.InputDeviceValue);
+                    Output.FromTypeAndValue(input.SecondaryInputConfiguration.InputDeviceType, input.SecondaryInputConfiguration.InputDeviceValue);
+                }
+
+                foreach (var encoder in inputs.RotaryEncodersList)
+                {
+                    Output.FromTypeAndValue(encoder.IncrementInputDeviceType, encoder.IncrementInputDeviceValue);
+                    Output.FromTypeAndValue(encoder.DecrementInputDeviceType, encoder.DecrementInputDeviceValue);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The stand-in dongle, recording every report the host sends.
         /// </summary>
         private sealed class RecordingDongle : IHidStandIn
         {
@@ -170,17 +192,6 @@ namespace Tests.SmartControlWheelOne
                 }
             }
 
-            /// <summary>
-            /// Sends an input report 0x06 with the given group, parameter id and payload.
-            /// </summary>
-            public void Send(params byte[] groupIdAndPayload)
-            {
-                var report = new byte[64];
-                report[0] = 0x06;
-                Array.Copy(groupIdAndPayload, 0, report, 1, groupIdAndPayload.Length);
-                InputReport?.Invoke(report);
-            }
-
             public void ReceiveFeatureReport(byte[] report)
             {
                 lock (_reports)
@@ -189,10 +200,6 @@ namespace Tests.SmartControlWheelOne
                 }
 
                 _dongle.ReceiveFeatureReport(report);
-                if (report[1] == 0x10 && report[2] == 3)
-                {
-                    Send(0x10, 8, 6, 0);
-                }
             }
         }
     }

@@ -16,10 +16,10 @@ namespace LibEvremex.Sim_Wheel_One.Models
 		public PeerName(byte[] nameBytes)
 		{
 			// Longer input is cut to 32 bytes, possibly in the middle of a UTF-8 character.
-			// Shorter input is zero-padded, and the padding stays in AsString as '\0' characters.
+			// Shorter input is zero-padded in Bytes; AsString drops the padding.
 			Array.Resize(ref nameBytes, 32); // Pad to (exactly) 32 bytes
 			Bytes = nameBytes;
-			AsString = Encoding.UTF8.GetString(nameBytes);
+			AsString = Encoding.UTF8.GetString(nameBytes).TrimEnd('\0');
 		}
 
 		public bool Equals(PeerName? other)

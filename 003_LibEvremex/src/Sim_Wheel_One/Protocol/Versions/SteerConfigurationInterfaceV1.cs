@@ -472,8 +472,11 @@ namespace LibEvremex.Sim_Wheel_One.Protocol.Versions
         /// </summary>
         public void DisposePendingMessageConfirmations()
         {
-            _unconfirmedCorrelationIds.Clear();
-            _messagesConfirmedWaitHandle.Set();
+            lock (_unconfirmedCorrelationIds)
+            {
+                _unconfirmedCorrelationIds.Clear();
+                _messagesConfirmedWaitHandle.Set();
+            }
         }
 
         /// <summary>
@@ -516,33 +519,42 @@ namespace LibEvremex.Sim_Wheel_One.Protocol.Versions
         }
 
         /// <summary>
-        /// Every sent message registers its correlation id and resets the wait handle.
+        /// Every sent message registers its correlation id and resets the wait handle before the
+        /// report goes out, as the reply is handled on the transmit thread and can come at once.
         /// AwaitMessageConfirmation then blocks until every outstanding id has been answered. The
         /// first payload byte is 0x01 for a command and 0x00 for a request.
         /// </summary>
         protected void SendCommand(in EParameterGroup parameterGroup, in byte parameterId, Action<BinaryWriter>? report = null)
         {
             var cid = _cidProvider.GetNextCorrelationId();
+            lock (_unconfirmedCorrelationIds)
+            {
+                _unconfirmedCorrelationIds.Add(cid.Value);
+                _messagesConfirmedWaitHandle.Reset();
+            }
+
             DongleController.SendReport(
                 ReportHelpers.CreateCommand(parameterGroup, parameterId, cid, payload =>
                 {
                     payload.Write((byte)0x01);
                     report?.Invoke(payload);
                 }));
-            _unconfirmedCorrelationIds.Add(cid.Value);
-            _messagesConfirmedWaitHandle.Reset();
         }
 
         protected void SendRequest(in EParameterGroup parameterGroup, in byte parameterId, Action<BinaryWriter>? report = null)
         {
             var cid = _cidProvider.GetNextCorrelationId();
+            lock (_unconfirmedCorrelationIds)
+            {
+                _unconfirmedCorrelationIds.Add(cid.Value);
+                _messagesConfirmedWaitHandle.Reset();
+            }
+
             DongleController.SendReport(ReportHelpers.CreateRequest(parameterGroup, parameterId, cid, payload =>
             {
                 payload.Write((byte)0x00);
                 report?.Invoke(payload);
             }));
-            _unconfirmedCorrelationIds.Add(cid.Value);
-            _messagesConfirmedWaitHandle.Reset();
         }
 
         protected virtual void ReadSteerConfigReport(in BinaryReader reader)
@@ -624,14 +636,17 @@ namespace LibEvremex.Sim_Wheel_One.Protocol.Versions
         /// </summary>
         protected virtual void HandleCorrelationId(in byte correlationId)
         {
-            if (!_unconfirmedCorrelationIds.Remove(correlationId))
+            lock (_unconfirmedCorrelationIds)
             {
-                return;
-            }
+                if (!_unconfirmedCorrelationIds.Remove(correlationId))
+                {
+                    return;
+                }
 
-            if (_unconfirmedCorrelationIds.Count == 0)
-            {
-                _messagesConfirmedWaitHandle.Set();
+                if (_unconfirmedCorrelationIds.Count == 0)
+                {
+                    _messagesConfirmedWaitHandle.Set();
+                }
             }
         }
 
