@@ -210,7 +210,7 @@ namespace SmartControl.Common.ViewModels
                 };
                 _largeMarkerSeries.Points.Add(new DataPoint(-10, -10));
 
-                _functionSeries = new FunctionSeries(FunctionSeriesFunction, 0, 100, 1)
+                _functionSeries = new FunctionSeries(FunctionSeriesFunction, 0, 100, 1.0)
                 {
                 };
 
@@ -441,7 +441,7 @@ namespace SmartControl.Common.ViewModels
                     // over 0–100.
                     PlotModel.Series.Remove(_functionSeries);
                     _cubicSpline = new CubicSpline(_draggablePoints);
-                    _functionSeries = new FunctionSeries(FunctionSeriesFunction, 0, 100, 2);
+                    _functionSeries = new FunctionSeries(FunctionSeriesFunction, 0, 100, 2.0);
                     PlotModel.Series.Add(_functionSeries);
                     PlotModel.InvalidatePlot(updateData: true);
                 }
