@@ -19,7 +19,8 @@ namespace EvremexDevices
     /// the status and the wheel's information. The discovery status, peer info (with its signal
     /// strength) and battery requests are answered from that state. Steer configuration commands
     /// (groups 0x21..0x27) are stored and confirmed by echoing them with their correlation id;
-    /// requests for them are answered with the stored payload and the correlation id sent.
+    /// requests for them are answered with the stored payload and the correlation id sent. The
+    /// wheel's clutch and shifter sensors are read by SendSensorReadings.
     /// </summary>
     public class WheelOneDongleDevice : IHidStandIn
     {
@@ -121,6 +122,26 @@ namespace EvremexDevices
             }
 
             InputReport?.Invoke(reply);
+        }
+
+        /// <summary>
+        /// Sends a joystick input report (id 0x01) with the wheel's raw sensor readings, in the order
+        /// left clutch X and Y, right clutch X and Y, left shifter X and Y, right shifter X and Y;
+        /// axes, buttons and layer at rest, hats centred.
+        /// </summary>
+        public void SendSensorReadings(params short[] raw)
+        {
+            var report = new byte[64];
+            using (var writer = new BinaryWriter(new MemoryStream(report)))
+            {
+                writer.Write((byte)0x01);
+                writer.Write(new byte[32]);
+                writer.Write((ushort)0xFFFF);
+                writer.Write((byte)0);
+                Array.ForEach(raw, writer.Write);
+            }
+
+            InputReport?.Invoke(report);
         }
 
         /// <summary>

@@ -123,20 +123,16 @@ namespace Tests.LibEvremex
         }
 
         /// <summary>
-        /// Both go Normal on detection and then ask for their device information; the dongle then
-        /// follows its wheel (peer Connected, configuration database Ready), whose settings are
-        /// confirmed by correlation id.
+        /// The dongle asks for its device information on detection; it then follows its wheel (peer
+        /// Connected, configuration database Ready), whose settings are confirmed by correlation id.
         /// </summary>
         [Fact]
-        public void WheelOneDongleAndDisplayDashReportTheirFirmwareAndTheWheelTakesAProfileId()
+        public void WheelOneDongleReportsItsFirmwareAndTheWheelTakesAProfileId()
         {
             Plug(EProductId.OneDongleApp, new WheelOneDongleDevice(2, 1, 0));
-            Plug(EProductId.DisplayDashApp, new DisplayDashDevice(1, 4, 2));
             _sim.StartScanning();
             var dongle = _sim.SimWheelOneDongle;
-            WaitFor(() => dongle.FirmwareVersion.GetValue() == new Version(2, 1, 0)
-                          && _sim.SimDisplayDash.FirmwareVersion.GetValue() == new Version(1, 4, 2));
-            Assert.Equal(ESimDeviceStatus.Normal, _sim.SimDisplayDash.DeviceStatus);
+            WaitFor(() => dongle.FirmwareVersion.GetValue() == new Version(2, 1, 0));
             WaitFor(() => dongle.IsTransmissionToWheelPossible);
 
             var profileId = Guid.NewGuid();

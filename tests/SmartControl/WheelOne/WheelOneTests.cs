@@ -8,7 +8,10 @@ using LibEvremex;
 using LibEvremex.Enum;
 using LibEvremex.Sim_Wheel_One;
 using LibEvremex.Sim_Wheel_One.Enum;
+using OxyPlot.Series;
+using SmartControl.Common.ViewModels;
 using SmartControl.Controller_Wheel_One.Models;
+using SmartControl.Controller_Wheel_One.ViewModels.Calibration;
 using SmartControl.Controller_Wheel_One.ViewModels;
 using SmartControl.Controller_Wheel_One.ViewModels.Components;
 using USBInterface;
@@ -143,8 +146,9 @@ namespace Tests.SmartControlWheelOne
 
         /// <summary>
         /// Every digital input and encoder of a fresh profile, on both layers, gives the outputs
-        /// that DigitalInputConfigurationViewModel and RotaryEncoderConfigurationViewModel read
-        /// from it when opened (those view models need WPF to load).
+        /// that DigitalInputConfigurationViewModel and RotaryEncoderConfigurationViewModel show
+        /// when opened (those view models need WPF to load): the primary outputs of the input ids'
+        /// order, button 2 as every secondary output, and each encoder's increment and decrement.
         /// </summary>
         [Fact]
         public void EveryInputOfAFreshProfileHasAnOutput()
@@ -152,18 +156,90 @@ namespace Tests.SmartControlWheelOne
             foreach (ELayer layer in Enum.GetValues(typeof(ELayer)))
             {
                 var inputs = _sim.SimWheelOneDongle.ActiveProfile[layer];
-                foreach (var input in inputs.DigitalInputsList)
-                {
-                    Output.FromTypeAndValue(input.PrimaryInputConfiguration.InputDeviceType, input.PrimaryInputConfiguration.InputDeviceValue);
-                    Output.FromTypeAndValue(input.SecondaryInputConfiguration.InputDeviceType, input.SecondaryInputConfiguration.InputDeviceValue);
-                }
-
-                foreach (var encoder in inputs.RotaryEncodersList)
-                {
-                    Output.FromTypeAndValue(encoder.IncrementInputDeviceType, encoder.IncrementInputDeviceValue);
-                    Output.FromTypeAndValue(encoder.DecrementInputDeviceType, encoder.DecrementInputDeviceValue);
-                }
+                Assert.Equal("1 2 3 4 5 6 7 13 12 11 15 14 16 17 20 25 30 35 40 43 44 45 46 50 53 54 55 56 60 62 61 63 33 34",
+                             string.Join(" ", inputs.DigitalInputsList.Select(i => Output.FromTypeAndValue(i.PrimaryInputConfiguration.InputDeviceType, i.PrimaryInputConfiguration.InputDeviceValue).ToString().Replace("Button ", ""))));
+                Assert.All(inputs.DigitalInputsList, i => Assert.Equal("Button 2", Output.FromTypeAndValue(i.SecondaryInputConfiguration.InputDeviceType, i.SecondaryInputConfiguration.InputDeviceValue).ToString()));
+                Assert.Equal("22/21 27/26 32/31 37/36 42/41 52/51",
+                             string.Join(" ", inputs.RotaryEncodersList.Select(e => Output.FromTypeAndValue(e.IncrementInputDeviceType, e.IncrementInputDeviceValue).ToString().Replace("Button ", "")
+                                                                                    + "/" + Output.FromTypeAndValue(e.DecrementInputDeviceType, e.DecrementInputDeviceValue).ToString().Replace("Button ", ""))));
             }
+        }
+
+        /// <summary>
+        /// The curve that the clutch page draws (ClutchConfigurationViewModel itself holds WPF
+        /// colours and does not load here): a linear spline sampled in steps of 1 over 0–100.
+        /// </summary>
+        [Fact]
+        public void TheClutchPageOpensWithALinearCurveOf101Samples()
+        {
+            using (var spline = new ConstrainedCubicSplineViewModel())
+            {
+                var curve = spline.PlotModel.Series.OfType<FunctionSeries>().Single();
+                Assert.Equal(101, curve.Points.Count);
+                Assert.All(curve.Points, p => Assert.Equal(p.X, p.Y, 6));
+                Assert.Equal(100, curve.Points.Last().X);
+            }
+        }
+
+        /// <summary>
+        /// The clutch is pressed and released once (20 sensor readings out on a circle around
+        /// (1500, -2500) of radius 12000, from its bottom to 30°, and 20 back); the calibration
+        /// window fits the circle through the lowest reading, the farthest from it and a third,
+        /// and sends the centre as offsets with the travel's angles and dead regions.
+        /// </summary>
+        [Fact]
+        public void TheClutchCalibrationSendsTheCircleFittedFromItsSamples()
+        {
+            var dongle = PlugDongle();
+            var calibration = new ClutchCalibrationWindowViewModel(dongle, EClutchId.Left);
+            WaitFor(() => calibration.HasClutchCalibration);
+            calibration.StartCalibrationCommand.Execute(null);
+            var samples = ((ScatterSeries)calibration.CalibrationPlotModel.Series[0]).Points;
+            var angles = Enumerable.Range(0, 20).Select(i => -90 + 120 * i / 19.0).ToList();
+            foreach (var angle in angles.Concat(Enumerable.Reverse(angles)))
+            {
+                var count = samples.Count;
+                _device.Dongle.SendSensorReadings((short)Math.Round(1500 + 12000 * Math.Cos(angle * Math.PI / 180)),
+                                           (short)Math.Round(-2500 + 12000 * Math.Sin(angle * Math.PI / 180)));
+                WaitFor(() => samples.Count > count);
+            }
+
+            calibration.FinalizeCalibrationCommand.Execute(null);
+            dongle.SteerConfigurationInterface.AwaitMessageConfirmation(TimeSpan.FromSeconds(20));
+
+            var sent = _device.Sent(0x25, (int)EClutchId.Left);
+            var values = Enumerable.Range(0, 8).Select(i => BitConverter.ToInt16(sent, 5 + 2 * i)).ToArray();
+            Assert.Equal(new short[] { -13732, short.MinValue, short.MaxValue, 732 }, values.Take(4));
+            Assert.InRange(values[4], -1501, -1499);
+            Assert.InRange(values[5], 2499, 2501);
+            Assert.Equal(new[] { 0, 20943 }, new[] { (ushort)values[6], (ushort)values[7] }.Select(a => (int)a));
+        }
+
+        /// <summary>
+        /// The left shifter's sensor moves from 1000 to 13000; the calibration window sends the
+        /// sleep threshold a third of that range below the farthest reading, the active and
+        /// inactive thresholds 2048 and 1024 below that, and that reading's Y as the direction.
+        /// </summary>
+        [Fact]
+        public void TheShifterCalibrationSendsTheThresholdsFittedFromItsSamples()
+        {
+            var dongle = PlugDongle();
+            var calibration = new ShifterCalibrationWindowViewModel(dongle, EShifterId.Left);
+            calibration.StartCalibrationCommand.Execute(null);
+            var samples = ((ScatterSeries)calibration.CalibrationPlotModel.Series[0]).Points;
+            for (var i = 0; i <= 24; i++)
+            {
+                _device.Dongle.SendSensorReadings(0, 0, 0, 0, (short)(1000 + 500 * i), (short)(200 + 10 * i));
+                WaitFor(() => samples.Count > i);
+            }
+
+            calibration.FinalizeCalibrationCommand.Execute(null);
+            dongle.SteerConfigurationInterface.AwaitMessageConfirmation(TimeSpan.FromSeconds(20));
+
+            var sent = _device.Sent(0x24, (int)EShifterId.Left);
+            Assert.Equal(0, sent[5]);
+            Assert.Equal(new short[] { 440, 6952, 7976, short.MaxValue, 9000 },
+                         Enumerable.Range(0, 5).Select(i => BitConverter.ToInt16(sent, 6 + 2 * i)));
         }
 
         /// <summary>
@@ -171,12 +247,12 @@ namespace Tests.SmartControlWheelOne
         /// </summary>
         private sealed class RecordingDongle : IHidStandIn
         {
-            private readonly WheelOneDongleDevice _dongle = new WheelOneDongleDevice();
+            public readonly WheelOneDongleDevice Dongle = new WheelOneDongleDevice();
             private readonly List<byte[]> _reports = new List<byte[]>();
 
             public RecordingDongle()
             {
-                _dongle.InputReport += report => InputReport?.Invoke(report);
+                Dongle.InputReport += report => InputReport?.Invoke(report);
             }
 
             public event Action<byte[]> InputReport;
@@ -199,7 +275,7 @@ namespace Tests.SmartControlWheelOne
                     _reports.Add(report);
                 }
 
-                _dongle.ReceiveFeatureReport(report);
+                Dongle.ReceiveFeatureReport(report);
             }
         }
     }
