@@ -5,10 +5,10 @@ using System.Threading;
 using EvremexDevices;
 using LibEvremex;
 using LibEvremex.Enum;
+using LibEvremex.Sim_MagShift_Mini.Enum;
 using LibEvremex.Sim_MagShift_Shared;
 using LibEvremex.Sim_MagShift_Shared.Enum;
 using SmartControl.Controller_MagShift.Models;
-using SmartControl.Controller_MagShift_Mini.Models;
 using SmartControl.Controller_MagShift_Shared.Models;
 using SmartControl.Controller_MagShift_Shared.ViewModels.Controls;
 using SmartControl.Hid.Keyboard;
@@ -86,26 +86,26 @@ namespace Tests.SmartControl.MagShift
             popup.CurrentFlags = readBack.Modifiers;
             Assert.True(popup.IsLeftControlChecked && popup.IsRightAltChecked && !popup.IsLeftAltChecked);
         }
-    }
 
-    public class MagShiftRuleTests
-    {
         [Fact]
-        public void PresetTablesSetEachInputOnce()
+        public void ALeverSettingReachesTheMagShiftMiniAndComesBack()
         {
-            foreach (var preset in MagShiftPresets.DefaultPresets)
-            {
-                var ids = preset.Settings.Select(s => s.InputId).ToList();
-                Assert.Equal(ids.Distinct(), ids);
-                Assert.Equal(preset.Display.EndsWith("Back on Track") ? 2 : 5, ids.Count);
-                Assert.Equal(ids.Count == 5, preset.AltersLeverPull && preset.AltersLeverPush && preset.AltersLeftButton && preset.AltersMiddleButton && preset.AltersRightButton);
-            }
+            Plug(EProductId.MagShiftMini);
+            var mini = _sim.SimMagShiftMini;
+            WaitFor(() => mini.DeviceStatus == ESimDeviceStatus.Normal);
+            var shown = 0;
+            mini.ActiveProfile.InputLeverPushSettingsChanged.Subscribe(_ => shown++);
 
-            foreach (var preset in MagShiftMiniPresets.DefaultPresets)
-            {
-                Assert.True(preset.Settings.Select(s => s.InputId).SequenceEqual(new[] { EInputId.LeverPull, EInputId.LeverPush }));
-                Assert.True(preset.AltersLeverPull && preset.AltersLeverPush);
-            }
+            // What the Mini's ProfileViewModel sends once the device is ready, then for an edit of
+            // the push row; the read may overtake the write, so the value is awaited.
+            mini.SendCommandRequestOutputDisabled(EOutputState.PrimaryAndSecondaryOutputEnabled);
+            mini.SendCommandGetSettings(EGetInputSetting.AllInputs);
+            var sent = new Settings((byte)EInputId.LeverPush, EFunction.And, 1500, EMode.Pulse, EInputDeviceType.Keyboard, 0x0116,
+                EInputEvent.FallingEdge, 250, EMode.Hold, EInputDeviceType.ConsumerMedia, 0xE9, EInputEvent.RisingEdge, 300);
+            mini.SendCommandSetInputSettings(sent);
+
+            WaitFor(() => sent.Equals(mini.ActiveProfile.InputLeverPush) && shown > 0);
+            Assert.NotEqual(sent, mini.ActiveProfile.InputLeverPull);
         }
     }
 }
