@@ -23,6 +23,7 @@ namespace Tests.LibEvremex
                 var controller = new SimProfileController();
                 controller.LoadProfileFromDatabaseToLoadedProfile(id);
                 Assert.Equal(id, controller.LoadedProfile.Id);
+                Assert.Equal(new SimProfile().SimWheelOne, controller.LoadedProfile.SimWheelOne);
             }
             var preset = DatabaseAccess.LoadSmartcontrolLiveProfiles().Single(p => p.Name == "Default");
             Assert.Equal(4, DatabaseAccess.LoadKeyboardBinding(preset.Id.Value).Count);

@@ -180,7 +180,7 @@ namespace Tests.SmartControlLive
 
             AddAndActivatePreset("Sprint keys");
             SystemEvents.GetInstance.KeyboardBindingAddRequest.Raise(new KeyboardBinding { Shortcut = new KeyboardShortcut("NUMPAD8"), Action = new UserAction(EActionType.IncreaseBrakeForceSimPedalsSprint, "5") });
-            SystemEvents.GetInstance.KeyboardBindingAddRequest.Raise(new KeyboardBinding { Shortcut = new KeyboardShortcut("LSHIFT", "NUMPAD7"), Action = new UserAction(EActionType.SetProfile, _profileIds["HeavyBrake"].ToString("N")) });
+            SystemEvents.GetInstance.KeyboardBindingAddRequest.Raise(new KeyboardBinding { Shortcut = new KeyboardShortcut("LSHIFT", "NUMPAD7"), Action = new UserAction(EActionType.SetProfile, _profileIds["Default"].ToString("N")) });
 
             PressKeys("NUMPAD8");
             WaitFor(() => brakeForce() == 35);
@@ -189,11 +189,12 @@ namespace Tests.SmartControlLive
             Assert.Equal(new[] { "Brakeforce set to 35 kg.", "Brakeforce set to 40 kg." }, _notifications.Where(n => n.StartsWith("Brakeforce")));
 
             PressKeys("LSHIFT", "NUMPAD7");
-            WaitFor(() => sprint.GetMyProfileId(_sim.SimProfileController.ActiveProfile) == _profileIds["HeavyBrake"]);
-            Assert.Contains("Profile HeavyBrake set.", _notifications);
+            WaitFor(() => sprint.GetMyProfileId(_sim.SimProfileController.ActiveProfile) == _profileIds["Default"]);
+            Assert.Contains("Profile Default set.", _notifications);
 
-            // The seeded profile holds the Sprint brake's defaults: 30 kg and a linear curve.
+            // The seeded profile holds the Sprint brake's defaults: 30 kg, a 5 % dead zone and a linear curve.
             Assert.Equal(30 * 48, (int?)device[(int)SimPedalsSprintCommand.HID_CMD_BRAKE_DEADZONE_MAX]);
+            Assert.Equal(Converter.PercentageToTwelveBit(5), (int?)device[(int)SimPedalsSprintCommand.HID_CMD_BRAKE_DEADZONE_MIN]);
             Assert.Equal(new[] { 0, 20, 40, 60, 80, 100 }.Select(p => Converter.PercentageToTwelveBit(p)),
                 Enumerable.Range((int)SimPedalsSprintCommand.HID_CMD_BRAKE_PROFILE_0, 6).Select(id => (int)(device[id] ?? 0)));
         }
