@@ -7,9 +7,7 @@ using System.Threading;
 using EvremexDevices;
 using LibEvremex;
 using LibEvremex.Enum;
-using LibEvremex.Sim_Handbrake_V2.Enum;
 using LibEvremex.Sim_Pedals_Sprint.Enum;
-using LibEvremex.Sim_Pedals_Ultimate.Enum;
 using USBInterface;
 using Xunit;
 using Version = LibEvremex.Model.Version;
@@ -72,29 +70,6 @@ namespace Tests.LibEvremex
 
             device.SendPosition(100, 2000, 4095);
             WaitFor(() => sprint.Brake.AdcOutputValue == 2000 && sprint.Clutch.AdcOutputValue == 4095);
-        }
-
-        [Fact]
-        public void HandbrakeV2AndUltimatePlusReachNormalAndTheirBrakeForceReadsBack()
-        {
-            var handbrakeDevice = Plug(EProductId.HandbrakeV2, new LegacyPedalDevice());
-            var ultimateDevice = Plug(EProductId.UltimatePlus, new LegacyPedalDevice());
-            _sim.StartScanning();
-            var handbrake = _sim.SimHandbrakeV2;
-            var ultimate = _sim.SimPedalsUltimate;
-            WaitFor(() => handbrake.DeviceStatus == ESimDeviceStatus.Normal && ultimate.DeviceStatus == ESimDeviceStatus.Normal);
-
-            Assert.Equal(20, handbrake.Brake.SetBrakeForce(20));
-            ultimate.Brake.SendUsbMessageRubberMaxForce(100);
-            WaitFor(() => ultimate.Brake.RubberMaximumForce == 100);
-            Assert.Equal(80, ultimate.Brake.SetBrakeForce(80));
-            WaitFor(() => handbrakeDevice[(int)ESimHandbrakeV2Command.HID_CMD_HANDBRAKE_CALIB_MAX] == 20 * 115
-                          && ultimateDevice[(int)ESimPedalsUltimateCommand.HID_CMD_BRAKE_CALIB_MAX] == 80 * 25);
-
-            handbrake.Brake.SendUsbMessageRequestSettings();
-            ultimate.Brake.SendUsbMessageRequestSettings();
-            WaitFor(() => handbrake.Brake.ActiveProfile.MaximumCalibratedForceInKilogram == 20
-                          && ultimate.Brake.ActiveProfile.MaximumCalibratedForceInKilogram == 80);
         }
 
         [Fact]

@@ -15,14 +15,15 @@ using SmartControl.Profile.Models;
 using USBInterface;
 using Xunit;
 using SprintProfileViewModel = SmartControl.Controller_Sprint_Pedal.ViewModels.ProfileViewModel;
+using UltimateCalibration = SmartControl.Controller_Ultimate.Models.Calibration;
 using UltimateProfileViewModel = SmartControl.Controller_Ultimate.ViewModels.ProfileViewModel;
 
 namespace Tests.SmartControl.Pedals
 {
     /// <summary>
     /// The Sprint and Ultimate+ tabs' jobs with stand-in devices, through the view models under
-    /// their views (the calibration view models hold WPF brushes, so the Sprint calibration model
-    /// is driven directly).
+    /// their views (the calibration view models hold WPF brushes, so the calibration models are
+    /// driven directly).
     /// </summary>
     [Collection("Evremex devices")]
     public class SprintUltimateTests : IDisposable
@@ -156,6 +157,44 @@ namespace Tests.SmartControl.Pedals
                           && _device[(int)SimPedalsSprintCommand.HID_CMD_BRAKE_DEADZONE_MAX] == 65 * 48
                           && _device[(int)SimPedalsSprintCommand.HID_CMD_CALIB_ENABLE] == 0);
             Assert.Equal(ESimDeviceStatus.Normal, _sim.SimPedalsSprint.DeviceStatus);
+        }
+
+        [Fact]
+        public void TheUltimateCalibrationDetectsEachPedalAndSavesWhatItMeasured()
+        {
+            Plug(EProductId.UltimatePlus, () => _sim.SimPedalsUltimate.DeviceStatus);
+            _sim.SimPedalsUltimate.Brake.SendUsbMessageRubberMaxForce(140);
+            WaitFor(() => _sim.SimPedalsUltimate.Brake.RubberMaximumForce == 140);
+            var calibration = new UltimateCalibration(_sim.SimPedalsUltimate);
+            _device.SendPosition(300, 200, 400);
+
+            calibration.StartCalibration();
+            calibration.NextCalibrationStep();
+            Thread.Sleep(250);
+            // Each axis step moves on by itself once its pedal is pressed.
+            calibration.NextCalibrationStep();
+            Thread.Sleep(150);
+            _device.SendPosition(3000, 200, 400);
+            WaitFor(() => calibration.ThrottleMaximumValue == 3000);
+            calibration.NextCalibrationStep();
+            Thread.Sleep(150);
+            _device.SendPosition(300, 2500, 400);
+            WaitFor(() => calibration.BrakeMaximumValue == 2500);
+            calibration.NextCalibrationStep();
+            Thread.Sleep(150);
+            _device.SendPosition(300, 200, 3500);
+            WaitFor(() => calibration.ClutchMaximumValue == 3500);
+            calibration.NextCalibrationStep();
+            calibration.NextCalibrationStep();
+
+            WaitFor(() => _device[(int)ESimPedalsUltimateCommand.HID_CMD_THROTTLE_CALIB_MAX] == 3000
+                          && _device[(int)ESimPedalsUltimateCommand.HID_CMD_THROTTLE_CALIB_MIN] == 300
+                          && _device[(int)ESimPedalsUltimateCommand.HID_CMD_BRAKE_CALIB_MAX] == 2500
+                          && _device[(int)ESimPedalsUltimateCommand.HID_CMD_BRAKE_CALIB_MIN] == 200
+                          && _device[(int)ESimPedalsUltimateCommand.HID_CMD_CLUTCH_CALIB_MAX] == 3500
+                          && _device[(int)ESimPedalsUltimateCommand.HID_CMD_CLUTCH_CALIB_MIN] == 400
+                          && _device[(int)ESimPedalsUltimateCommand.HID_CMD_CALIB_ENABLE] == 0);
+            Assert.Equal(ESimDeviceStatus.Normal, _sim.SimPedalsUltimate.DeviceStatus);
         }
 
         [Fact]
