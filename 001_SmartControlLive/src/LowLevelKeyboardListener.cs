@@ -101,10 +101,6 @@ namespace SmartControlLive
                 }
                 else if (e.KeyPressEvent.VKeyName != _firstKey && e.KeyPressEvent.VKeyName != _secondKey)
                 {
-                    _firstKey = string.Empty;
-                    _secondKey = string.Empty;
-                    IsFirstKeyReleased = false;
-                    IsSecondKeyReleased = false;
                     IsValidShortcutCombination = false;
                 }
             }
