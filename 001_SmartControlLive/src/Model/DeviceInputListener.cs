@@ -20,6 +20,7 @@ namespace SmartControlLive.Model
         private readonly InputDevice _targetDevice;
         private Thread _listeningThread;
         private volatile bool _shouldBeListening = true;
+        private readonly EventHandler<DeviceListChangedEventArgs> _deviceListChangedHandler;
 
         public DeviceInputListener(in InputDevice targetDevice,
             in EventWrapper<Tuple<InputDevice, ButtonShortcut>> eventWrapper,
@@ -32,7 +33,8 @@ namespace SmartControlLive.Model
 
             // When devices are plugged in or removed, this restarts the thread. A device that was
             // missing or could not be opened gets picked up once it is reattached.
-            DeviceList.Local.Changed += (_, __) => StartListening();
+            _deviceListChangedHandler = (_, __) => StartListening();
+            DeviceList.Local.Changed += _deviceListChangedHandler;
         }
 
         private bool IsListening => _listeningThread is {IsAlive: true};
@@ -55,6 +57,7 @@ namespace SmartControlLive.Model
         {
             // This is never set back to true, so the loop ends on its next check.
             _shouldBeListening = false;
+            DeviceList.Local.Changed -= _deviceListChangedHandler;
             try
             {
                 // Try to let the thread die, but if it doesn't react
