@@ -128,7 +128,7 @@ namespace SmartControlLive.Model
 
                     //Delete the AppUserModelId key
                     toBeCopied.Close();
-                    parentKey.DeleteSubKey(NOTIFICATION_KEY);
+                    parentKey.DeleteSubKeyTree(NOTIFICATION_KEY);
 
                     //Recreate AppUserModelId key
                     parentKey.CreateSubKey(NOTIFICATION_KEY);
@@ -139,7 +139,7 @@ namespace SmartControlLive.Model
 
                     //remove temporary backup tempLocation key
                     tempLocation.Close();
-                    parentKey.DeleteSubKey(TEMP_KEY);
+                    parentKey.DeleteSubKeyTree(TEMP_KEY);
                     
                     parentKey.Close();
                     toBeCopied.Close();
