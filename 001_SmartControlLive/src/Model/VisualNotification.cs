@@ -95,14 +95,14 @@ namespace SmartControlLive.Model
                     notificationKey.CopyKeys(tempKey);
                     notificationKey.Close();
 
-                    classKey.DeleteSubKey(NOTIFICATION_KEY);
+                    classKey.DeleteSubKeyTree(NOTIFICATION_KEY);
                     classKey.CreateSubKey(NOTIFICATION_KEY);
 
                     notificationKey = Registry.CurrentUser.OpenSubKey(NOTIFICATION_KEY_PATH, true);
                     tempKey.CopyKeys(notificationKey);
                     tempKey.Close();
 
-                    classKey.DeleteSubKey(TEMP_KEY);
+                    classKey.DeleteSubKeyTree(TEMP_KEY);
                     classKey.Close();
                     notificationKey.Close();
 
