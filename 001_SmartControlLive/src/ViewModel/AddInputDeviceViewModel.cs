@@ -36,6 +36,7 @@ namespace SmartControlLive.ViewModel {
         private readonly AddInputDeviceViewModelInstrumentation _instrumentation = new AddInputDeviceViewModelInstrumentation();
         private bool _isInputDeviceSelected;
         private bool _isInputDeviceSelectionEnabled;
+        private readonly Dispatcher _dispatcher = Dispatcher.CurrentDispatcher;
 
         /// <summary>
         /// The scan runs on the thread pool, so the list starts empty and fills in later.
@@ -216,7 +217,7 @@ namespace SmartControlLive.ViewModel {
                             continue;
                         }
 
-                        Dispatcher.CurrentDispatcher.Invoke(() => {
+                        _dispatcher.Invoke(() => {
                             AvailableInputDevices.Add(hidDevice);
                         });
                     } catch (NotSupportedException notSupportedException) {
@@ -226,7 +227,7 @@ namespace SmartControlLive.ViewModel {
                     }
                 }
 
-                Dispatcher.CurrentDispatcher.Invoke(() => {
+                _dispatcher.Invoke(() => {
                     IsSearchingForDevices = false;
                     // The list is filled in place, so no change event is raised for it. The
                     // computed name dictionary has to be announced explicitly.
@@ -236,7 +237,10 @@ namespace SmartControlLive.ViewModel {
                     // SelectedInputDevicesId setter.
                     SelectedInputDevicesId = IsInputDeviceSelectionEnabled ? 0 : -1;
                 });            
-            });
+            }).ContinueWith(task => {
+                LogManager.GetCurrentClassLogger().Error(task.Exception, "Exception occurred while looking for available HID devices.");
+                _dispatcher.Invoke(() => IsSearchingForDevices = false);
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         private static bool TryGetDeviceIdentifier(in HidDevice device, out string identifier) {
