@@ -103,6 +103,11 @@ namespace SmartControl.Common.Util
             {
                 // End slope from the chord and the inner slope. For the identity points: 1.5·1 −
                 // 1/2 = 1, so the line stays straight.
+                if (currentSegment == HighestSegmentIndex)
+                {
+                    firstDerivative[1] = (yFinish - yStart) / DeltaX(xFinish, xStart);
+                }
+
                 firstDerivative[0] = 1.5 * (yFinish - yStart) / DeltaX(xFinish, xStart) - firstDerivative[1] / 2;
             }
 
