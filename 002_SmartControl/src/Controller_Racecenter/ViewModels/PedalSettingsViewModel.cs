@@ -184,7 +184,7 @@ namespace SmartControl.Controller_Racecenter.ViewModels
 			{
 				// The fraction goes back to whole percent, rounded, e.g. 0.154 becomes 15.
 				int topInPercentage = (int)(Math.Round(value * 100.0, 0));
-				int topInPercentageChecked = CheckRangeDeadZoneValue(topInPercentage, Converter.TwelveBitToPercentage(_pedal.ActiveProfile.DeadzoneBottomPercentage));
+				int topInPercentageChecked = CheckRangeDeadZoneValue(topInPercentage, _pedal.ActiveProfile.DeadzoneBottomPercentage);
 
 				if (topInPercentageChecked != DeadzoneTopValueInPercentage)
 				{
@@ -200,14 +200,14 @@ namespace SmartControl.Controller_Racecenter.ViewModels
 
 			set
 			{
-				int topInPercentage = (int)(Math.Round(value * 100.0, 0));
-				int topInPercentageChecked = CheckRangeDeadZoneValue(topInPercentage, Converter.TwelveBitToPercentage(_pedal.ActiveProfile.DeadzoneBottomPercentage));
+				// The mirrored value is turned back before checking, e.g. 0.90 gives 90 and
+				// checks and sends 10.
+				int topInPercentage = 100 - (int)(Math.Round(value * 100.0, 0));
+				int topInPercentageChecked = CheckRangeDeadZoneValue(topInPercentage, _pedal.ActiveProfile.DeadzoneBottomPercentage);
 
 				if (topInPercentageChecked != DeadzoneTopValueInPercentage)
 				{
-					// The mirrored value is turned back before sending, e.g. 0.90 gives 90 and
-					// sends 10.
-					_pedal.SendUsbMessageDeadzoneTop(100 - topInPercentageChecked);
+					_pedal.SendUsbMessageDeadzoneTop(topInPercentageChecked);
 				}
 			}
 		}
