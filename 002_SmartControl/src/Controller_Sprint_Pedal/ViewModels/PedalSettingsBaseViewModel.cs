@@ -210,7 +210,7 @@ namespace SmartControl.Controller_Sprint_Pedal.ViewModels
                 int percentageValue = (int)Math.Round(value * 100);                                                 //set the percentage value in percentage between the given values
                 int newCheckedValue = CheckRangeForCurveValues(percentageValue, 0, _pedal.ActiveProfile.TwentyPercentage);  //now check for curve out of range error
 
-                if (newCheckedValue != PedalOutputZeroInPercentage)                                                        //only set the value if its different from the original
+                if (newCheckedValue != _pedal.ActiveProfile.ZeroPercentage)                                                //only set the value if its different from the original
                 {
                     _pedal.SendUsbMessageOutputValueWhenInpuValueIsZeroProcent(newCheckedValue);
                 }
@@ -236,7 +236,7 @@ namespace SmartControl.Controller_Sprint_Pedal.ViewModels
                 // each point can only move between its current neighbours.
                 int newCheckedValue = CheckRangeForCurveValues(percentageValue, _pedal.ActiveProfile.ZeroPercentage, _pedal.ActiveProfile.FourtyPercentage);  //now check for curve out of range error
 
-                if (newCheckedValue != PedalOutputTwentyInPercentage)                                                      //only set the value if its different from the original
+                if (newCheckedValue != _pedal.ActiveProfile.TwentyPercentage)                                              //only set the value if its different from the original
                 {
                     _pedal.SendUsbMessageOutputValueWhenIputValueIsTwentyProcent(newCheckedValue);
                 }
@@ -257,7 +257,7 @@ namespace SmartControl.Controller_Sprint_Pedal.ViewModels
                 int percentageValue = (int)Math.Round(value * 100);                                                 //set the percentage value in percentage between the given values
                 int newCheckedValue = CheckRangeForCurveValues(percentageValue, _pedal.ActiveProfile.TwentyPercentage, _pedal.ActiveProfile.SixtyPercentage);  //now check for curve out of range error
 
-                if (newCheckedValue != PedalOutputFourtyInPercentage)                                                      //only set the value if its different from the original
+                if (newCheckedValue != _pedal.ActiveProfile.FourtyPercentage)                                              //only set the value if its different from the original
                 {
                     _pedal.SendUsbMessageOutputValueWhenIputValueIsFourtyProcent(newCheckedValue);
                 }
@@ -278,7 +278,7 @@ namespace SmartControl.Controller_Sprint_Pedal.ViewModels
                 int percentageValue = (int)Math.Round(value * 100);                                                 //set the percentage value in percentage between the given values
                 int newCheckedValue = CheckRangeForCurveValues(percentageValue, _pedal.ActiveProfile.FourtyPercentage, _pedal.ActiveProfile.EightyPercentage);   //now check for curve out of range error
 
-                if (newCheckedValue != PedalOutputSixtyInPercentage)                                                       //only set the value if its different from the original
+                if (newCheckedValue != _pedal.ActiveProfile.SixtyPercentage)                                               //only set the value if its different from the original
                 {
                     _pedal.SendUsbMessageOutputValueWhenIputValueIsSixtyProcent(newCheckedValue);
                 }
@@ -299,7 +299,7 @@ namespace SmartControl.Controller_Sprint_Pedal.ViewModels
                 int percentageValue = (int)Math.Round(value * 100);                                                 //set the percentage value in percentage between the given values
                 int newCheckedValue = CheckRangeForCurveValues(percentageValue, _pedal.ActiveProfile.SixtyPercentage, _pedal.ActiveProfile.HundredPercentage);   //now check for curve out of range error
 
-                if (newCheckedValue != PedalOutputEightyInPercentage)                                                      //only set the value if its different from the original
+                if (newCheckedValue != _pedal.ActiveProfile.EightyPercentage)                                              //only set the value if its different from the original
                 {
                     _pedal.SendUsbMessageOutputValueWhenIputValueIsEightyProcent(newCheckedValue);
                 }
@@ -321,7 +321,7 @@ namespace SmartControl.Controller_Sprint_Pedal.ViewModels
                 // The last point has a fixed upper bound of 100 instead of a right neighbour.
                 int newCheckedValue = CheckRangeForCurveValues(percentageValue, _pedal.ActiveProfile.EightyPercentage, 100);   //now check for curve out of range error
 
-                if (newCheckedValue != PedalOutputHundredInPercentage)                                                     //only set the value if its different from the original
+                if (newCheckedValue != _pedal.ActiveProfile.HundredPercentage)                                             //only set the value if its different from the original
                 {
                     _pedal.SendUsbMessageOutputValueWhenIputValueIsHundredProcent(newCheckedValue);
                 }
@@ -649,11 +649,11 @@ namespace SmartControl.Controller_Sprint_Pedal.ViewModels
             // in. With z=0 and t=30, an output of 15 gives 20.0/30*15 = 10. Segments are tested in
             // order, so a value on a boundary uses the lower segment. A value that fits no segment
             // leaves 0.
-            if (outputInPercentage >= z && outputInPercentage <= t) { yValue = (20.0 / (t - z) * (outputInPercentage - z)) + 0; }
-            else if (outputInPercentage >= t && outputInPercentage <= f) { yValue = (20.0 / (f - t) * (outputInPercentage - t)) + 20; }
-            else if (outputInPercentage >= f && outputInPercentage <= s) { yValue = (20.0 / (s - f) * (outputInPercentage - f)) + 40; }
-            else if (outputInPercentage >= s && outputInPercentage <= e) { yValue = (20.0 / (e - s) * (outputInPercentage - s)) + 60; }
-            else if (outputInPercentage >= e && outputInPercentage <= h) { yValue = (20.0 / (h - e) * (outputInPercentage - e)) + 80; }
+            if (t != z && outputInPercentage >= z && outputInPercentage <= t) { yValue = (20.0 / (t - z) * (outputInPercentage - z)) + 0; }
+            else if (f != t && outputInPercentage >= t && outputInPercentage <= f) { yValue = (20.0 / (f - t) * (outputInPercentage - t)) + 20; }
+            else if (s != f && outputInPercentage >= f && outputInPercentage <= s) { yValue = (20.0 / (s - f) * (outputInPercentage - f)) + 40; }
+            else if (e != s && outputInPercentage >= s && outputInPercentage <= e) { yValue = (20.0 / (e - s) * (outputInPercentage - s)) + 60; }
+            else if (h != e && outputInPercentage >= e && outputInPercentage <= h) { yValue = (20.0 / (h - e) * (outputInPercentage - e)) + 80; }
 
             // yValue is used here as the x position of the vertical line.
             _lineSeriesTwo.Points[0] = new DataPoint(yValue, 0);
