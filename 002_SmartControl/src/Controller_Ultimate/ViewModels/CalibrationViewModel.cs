@@ -69,6 +69,7 @@ namespace SmartControl.Controller_Ultimate.ViewModels
         private double _oldMaximumSafeBrakeForceInKilogram;
         private string _oldBrakeOutputStringValue;
         private Brush _oldBarColor;
+        private static readonly Brush _defaultBarColor = CreateDefaultBarColor();
         private double _oldBrakeOutputValueInKilogram;
         private int _oldBrakeMaximumValueInKilogram;
         private bool _oldIsCalibrating;
@@ -544,8 +545,15 @@ namespace SmartControl.Controller_Ultimate.ViewModels
                 if (IsCalibrating)
                     return Brushes.Purple;
                 else
-                    return (SolidColorBrush)(new BrushConverter().ConvertFrom("#06b025"));
+                    return _defaultBarColor;
             }
+        }
+
+        private static Brush CreateDefaultBarColor()
+        {
+            var brush = (SolidColorBrush)(new BrushConverter().ConvertFrom("#06b025"));
+            brush.Freeze();
+            return brush;
         }
 
         /// <summary>
