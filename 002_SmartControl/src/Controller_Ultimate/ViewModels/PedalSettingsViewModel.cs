@@ -209,7 +209,7 @@ namespace SmartControl.Controller_Ultimate.ViewModels
                 // The result goes to CheckRangeDeadZoneValue together with the bottom deadzone
                 // before anything is sent.
                 int userInput = (int)Math.Round(value * 100.0, 0);
-                int passedBoundaries = CheckRangeDeadZoneValue(userInput, Converter.TwelveBitToPercentage(this._pedal.ActiveProfile.DeadzoneBottomPercentage));
+                int passedBoundaries = CheckRangeDeadZoneValue(userInput, this._pedal.ActiveProfile.DeadzoneBottomPercentage);
                 if (passedBoundaries != this.DeadzoneTopValueInPercentage)
                 {
                     this._pedal.SendUsbMessageDeadzoneTop(passedBoundaries);
@@ -226,12 +226,12 @@ namespace SmartControl.Controller_Ultimate.ViewModels
             }
             set
             {
-                int userInput = (int)Math.Round(value * 100.0, 0);
-                int passedBoundaries = CheckRangeDeadZoneValue(userInput, Converter.TwelveBitToPercentage(this._pedal.ActiveProfile.DeadzoneBottomPercentage));
+                int userInput = 100 - (int)Math.Round(value * 100.0, 0);
+                int passedBoundaries = CheckRangeDeadZoneValue(userInput, this._pedal.ActiveProfile.DeadzoneBottomPercentage);
                 if (passedBoundaries != this.DeadzoneTopValueInPercentage)
                 {
                     // The setter undoes the inversion, so a value of 0.90 sends 10 to the pedal.
-                    this._pedal.SendUsbMessageDeadzoneTop((100 - passedBoundaries));
+                    this._pedal.SendUsbMessageDeadzoneTop(passedBoundaries);
                 }
             }
         }
