@@ -192,6 +192,8 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Calibration
                         })
                     .SetRawShifterOutput(_shifterId, true)
                     .Apply();
+                _isRawOutputEnabled = true;
+                OnPropertyChanged(nameof(IsRawOutputEnabled));
             });
 
         /// <summary>
@@ -213,6 +215,8 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Calibration
                         })
                     .SetRawShifterOutput(_shifterId, false)
                     .Apply();
+                _isRawOutputEnabled = false;
+                OnPropertyChanged(nameof(IsRawOutputEnabled));
             });
         #endregion
 
