@@ -91,10 +91,10 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Controls
 
                 _signalStrength = value;
 
-                // Bar i is set when i <= strength, so strength 3 sets indices 0 to 3 and leaves
-                // index 4 false.
+                // Bar i is set when i < strength, so strength 3 sets indices 0 to 2 and leaves
+                // indices 3 and 4 false.
                 for(var i = 0; i < MaxSignalStrength; ++i)
-                    _bars[i] = i <= _signalStrength;
+                    _bars[i] = i < _signalStrength;
 
                 OnPropertyChanged(nameof(SignalStrength));
                 // The same array is changed in place and has no change events of its own, so this
