@@ -392,7 +392,7 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
 
                     // Example: max 100 gives newMax 95 and factor 0.95, so a point at 40 becomes
                     // 38. Every point scales by the same factor, so the curve keeps its shape.
-                    double factor = newMax / max;
+                    double factor = max > 0 ? newMax / max : 1;
 
                     var newPoints = points.Select(n => n * factor).ToList();
                     var newCurve = new AnonymousCurve(newPoints[0], newPoints[1], newPoints[2], newPoints[3], newPoints[4],
@@ -424,7 +424,7 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
 
                     // Example: max 95 gives newMax 100 and factor about 1.0526, so a point at 76
                     // becomes 80. A max already at 100 gives factor 1.
-                    double factor = newMax / max;
+                    double factor = max > 0 ? newMax / max : 1;
 
                     var newPoints = points.Select(n => n * factor).ToList();
                     var newCurve = new AnonymousCurve(newPoints[0], newPoints[1], newPoints[2], newPoints[3], newPoints[4],
@@ -499,7 +499,7 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
         /// </summary>
         private void SplineUpdateTimerOnElapsed(object sender, ElapsedEventArgs e)
         {
-            ReadSplineConfigurationFromDevice();
+            Application.Current?.Dispatcher.Invoke(ReadSplineConfigurationFromDevice);
         }
 
         /// <summary>
