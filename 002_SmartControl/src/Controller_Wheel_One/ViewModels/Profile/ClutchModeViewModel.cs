@@ -160,6 +160,8 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
 
             if (!needsCombinedMode)
             {
+                _isCombined = false;
+                OnPropertyChanged(nameof(IsCombined));
                 // This goes through the property setter, which raises a change for ClutchModeView
                 // only.
                 ClutchModeView = _regularClutchView;
@@ -168,6 +170,7 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
 
             // These fields are written directly, and one change with an empty name follows. WPF
             // treats that as every property having changed.
+            _isCombined       = true;
             _clutchModeView   = _combinedClutchView;
             _dominantClutch   = _selectableRightClutch;
             _slaveOutputScale = _leftClutch.OutputScale;
@@ -280,7 +283,7 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
 
             Slave.OutputScale = output;
             // Only the slave's configuration is sent here.
-            _dongleController.SteerConfigurationInterface.SetClutchConfiguration(Slave, _layer);
+            _dongleController.SteerConfigurationInterface.SetClutchConfiguration(Slave, _layer).Apply();
         }
 
         private void OnPropertyChanged([CallerMemberName] string? propertyName = null)
