@@ -139,6 +139,7 @@ public class ShifterConfigurationViewModel : ConfigurationViewModelBase, IReplic
         if(!disposing)
             return;
         _shifterCalibrationWindowViewModel?.Dispose();
+        (_activeConfigurationView?.DataContext as IDisposable)?.Dispose();
     }
 
     public sealed override void Dispose()
