@@ -81,6 +81,10 @@ namespace SmartControl.FirmwareUpdate.Model
         /// </summary>
         private void OnFirmwareUpdateTimeOut(object source, ElapsedEventArgs e)
         {
+            if (System.Threading.Interlocked.Exchange(ref _updateFinished, 1) == 1)
+            {
+                return;
+            }
             FirmwareUpdateTimeoutTimer.Stop();
             Log("Timeout on firmware update.", LogLevel.Error);
             FirmwareUpdateAborted?.Invoke();
@@ -184,6 +188,7 @@ namespace SmartControl.FirmwareUpdate.Model
 
         public event Action DeviceAskedToReboot;
         private BootloaderCommunicator _bootloader;
+        private int _updateFinished;
 
         public event Action FirmwareUpdateCompleted;
         public event Action FirmwareUpdateAborted;
@@ -204,6 +209,7 @@ namespace SmartControl.FirmwareUpdate.Model
         /// </summary>
         public async Task UpdateFirmware()
         {
+            System.Threading.Interlocked.Exchange(ref _updateFinished, 0);
             FirmwareUpdateTimeoutTimer.Start();
             
             Dictionary<string, Device> bootloaderIdToDeviceSectionMapping = new Dictionary<string, Device>();
@@ -220,9 +226,25 @@ namespace SmartControl.FirmwareUpdate.Model
 
             // Ports are opened and queried lazily, one at a time, stopping at the first whose id
             // maps to a candidate section.
-            _bootloader = GetBootloaderSerialPorts().Select(serialPort => new BootloaderCommunicator(Serial.Open(serialPort)))
-                                                    .Where(communicator => bootloaderIdToDeviceSectionMapping.ContainsKey(communicator.GetBootloaderId()))
-                                                    .FirstOrDefault();
+            _bootloader = null;
+            foreach (Win32SerialPort serialPort in GetBootloaderSerialPorts())
+            {
+                var communicator = new BootloaderCommunicator(Serial.Open(serialPort));
+                try
+                {
+                    if (bootloaderIdToDeviceSectionMapping.ContainsKey(communicator.GetBootloaderId()))
+                    {
+                        _bootloader = communicator;
+                        break;
+                    }
+                }
+                catch
+                {
+                    communicator.Dispose();
+                    throw;
+                }
+                communicator.Dispose();
+            }
             
             if (_bootloader == null)
             {
@@ -269,6 +291,10 @@ namespace SmartControl.FirmwareUpdate.Model
 
         private async void WhenFirmwareTransmissionCompleted()
         {
+            if (System.Threading.Interlocked.Exchange(ref _updateFinished, 1) == 1)
+            {
+                return;
+            }
             // Stopped first so the timeout cannot abort an update whose transfer has already
             // succeeded.
             FirmwareUpdateTimeoutTimer.Stop();
@@ -278,15 +304,22 @@ namespace SmartControl.FirmwareUpdate.Model
             
             await Task.Delay(TimeSpan.FromMilliseconds(100));
             
-            Log("Asking device to reboot...");
-            await _bootloader.Reboot();
+            try
+            {
+                Log("Asking device to reboot...");
+                await _bootloader.Reboot();
 
-            DeviceAskedToReboot?.Invoke();
+                DeviceAskedToReboot?.Invoke();
 
-            // FirmwareUpdateCompleted is raised about 8.1 s after the transfer ends, plus the time
-            // Reboot takes.
-            await Task.Delay(TimeSpan.FromSeconds(8));
-            FirmwareUpdateCompleted?.Invoke();
+                // FirmwareUpdateCompleted is raised about 8.1 s after the transfer ends, plus the time
+                // Reboot takes.
+                await Task.Delay(TimeSpan.FromSeconds(8));
+                FirmwareUpdateCompleted?.Invoke();
+            }
+            catch (Exception e)
+            {
+                Log("Failed to ask device to reboot: " + e.Message, LogLevel.Error);
+            }
         }
 
         private void WhenFirmwareTransmissionAborted()
@@ -301,12 +334,14 @@ namespace SmartControl.FirmwareUpdate.Model
 
         void Abort(string message, NLog.LogLevel logLevel)
         {
+            FirmwareUpdateTimeoutTimer.Stop();
             Log(message, logLevel);
 
             try
             {
                 _bootloader?.Reboot();
                 _bootloader?.Dispose();
+                _bootloader = null;
             }
             catch (BootloaderException e)
             {
