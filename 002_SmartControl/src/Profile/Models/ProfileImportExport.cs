@@ -48,10 +48,11 @@ namespace SmartControl.Profile.Models
         {
             // Splits the name at characters not allowed in file names, trims the parts and joins
             // them with single spaces. Example: "Race: GT/3" becomes "Race GT 3". A name left with
-            // no parts makes Aggregate throw.
+            // no parts gives an empty default file name.
             string defaultFilename  = smartControlProfile.Name.Split(Path.GetInvalidFileNameChars())
                                                               .Select(filenamePart => filenamePart.Trim())
                                                               .Where(filenamePart => !string.IsNullOrEmpty(filenamePart))
+                                                              .DefaultIfEmpty(string.Empty)
                                                               .Aggregate((accumulatedFilename, filenamePart) => $"{accumulatedFilename} {filenamePart}");
             var    saveFileDialog   = new SaveFileDialog
             {
