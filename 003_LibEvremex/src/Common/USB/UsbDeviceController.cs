@@ -47,11 +47,19 @@ namespace LibEvremex.Common.USB
         }
 
         /// <summary>
-        /// Null only stores null and raises no event. Otherwise read starts, the queue is emptied,
-        /// then the writer starts, so reports queued while no device was set are discarded.
+        /// A device already set is torn down first. Null then only stores null and raises no further
+        /// event. Otherwise read starts, the queue is emptied, then the writer starts, so reports
+        /// queued while no device was set are discarded.
         /// </summary>
         public void SetUsbDevice(IUsbDevice usbDevice)
         {
+            if (_usbDevice != null)
+            {
+                _usbDevice.DeviceDisconnectedEvent -= HandleDisconnected;
+                _usbDevice.InputReportArrivedEvent -= HandleUsbDeviceInputReport;
+                HandleDisconnected(null, null);
+            }
+
             _usbDevice = usbDevice;
 
             if (_usbDevice == null)
