@@ -88,6 +88,8 @@ namespace LibEvremex.Database
                     {
                         Logger.Error(ex, "An error occured while trying to create the database folder {path}. The folder has not been created: {message}", DatabasePath, ex.Message);
                         initializationMessage = ex.Message;
+                        DatabasePath = string.Empty;
+                        _initStatus = EInitStatus.None;
                         return EDatabaseInitializationStatus.FailedToCreateFolder;
                     }
                 }
@@ -111,6 +113,7 @@ namespace LibEvremex.Database
                 {
                     Logger.Error(ex, "An error occured while trying to create the database file {filepath}. The database file has not been created: {message}", DatabasePath, ex.Message);
                     initializationMessage = ex.Message;
+                    _initStatus = EInitStatus.None;
                     return EDatabaseInitializationStatus.FailedToCreateDatabase;
                 }
 
@@ -232,6 +235,7 @@ VALUES (1);
                     initializationMessage = ex.Message;
                     // A failure after the file was created leaves that file in place. The next
                     // start will skip table creation and fail at the version check instead.
+                    _initStatus = EInitStatus.None;
                     return EDatabaseInitializationStatus.Unknown;
                 }
             }
@@ -243,6 +247,7 @@ VALUES (1);
             {
                 Logger.Warn("Unexpected database version {installedVersion}. Supported database version is {supportedVersion}", installedVersion, SUPPORTED_DATABASE_MAJOR_VERSION_NUMBER);
                 initializationMessage = $"Installed database version {installedVersion}. Supported database version {SUPPORTED_DATABASE_MAJOR_VERSION_NUMBER}.";
+                _initStatus = EInitStatus.None;
                 return EDatabaseInitializationStatus.UnSupportedVersion;
             }
 
