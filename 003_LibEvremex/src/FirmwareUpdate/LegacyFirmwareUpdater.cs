@@ -76,7 +76,9 @@ namespace LibEvremex.FirmwareUpdate
                 .FirstOrDefault(candidate =>
                 {
                     string bootloaderId = candidate.BootloaderId;
-                    return _bootloaderIdToDeviceSectionMapping.ContainsKey(bootloaderId);
+                    bool isKnownBootloader = _bootloaderIdToDeviceSectionMapping.ContainsKey(bootloaderId);
+                    if (!isKnownBootloader) { candidate.Dispose(); }
+                    return isKnownBootloader;
                 });
 
             return _bootloader != null;
@@ -163,6 +165,7 @@ namespace LibEvremex.FirmwareUpdate
             Log(message, logLevel);
             RebootToApplication();
             _bootloader?.Dispose();
+            _bootloader = null;
         }
     }
 }
