@@ -73,6 +73,8 @@ namespace LibEvremex.McuBoot
                     throw new ProcessFailedException(_processStartInfo);
                 }
 
+                process.BeginErrorReadLine();
+
                 // Lines before the first one containing "response: {" are skipped. After it, every
                 // line is appended without line breaks; text after the brace on the marker line is
                 // dropped.
