@@ -158,6 +158,7 @@ namespace LibEvremex.Serial
             catch (Exception e)
             {
                 _instrumentation.ExceptionOccurredWhileEnteringUpdateMode(e);
+                throw new BootloaderNotReadyException();
             }
         }
 
@@ -285,6 +286,7 @@ namespace LibEvremex.Serial
             catch (Exception e)
             {
                 _instrumentation.ExceptionOccurredWhileValidatingFirmware(e);
+                throw;
             }
         }
         
