@@ -171,12 +171,21 @@ namespace LibEvremex.Sim_DisplayDash
    int layer = _joystickInputReport.Layer;
    ActiveLayer.Update(in layer);
    
-   // Handlers run on the thread pool, off the USB receive path. They get the shared report
-   // instance, which the next incoming report overwrites.
+   // Handlers run on the thread pool, off the USB receive path. They get a copy of the report
+   // taken here, so the next incoming report does not change it.
+   var reportSnapshot = new JoystickInputReport
+   {
+    Buttons = new BitArray(_joystickInputReport.Buttons),
+    HatSwitch0 = _joystickInputReport.HatSwitch0,
+    HatSwitch1 = _joystickInputReport.HatSwitch1,
+    HatSwitch2 = _joystickInputReport.HatSwitch2,
+    HatSwitch3 = _joystickInputReport.HatSwitch3,
+    Layer = _joystickInputReport.Layer
+   };
    Task.Run(() => {
     try
     {
-     JoystickInputReportReceived?.Raise(_joystickInputReport);
+     JoystickInputReportReceived?.Raise(reportSnapshot);
     }
     catch (Exception e)
     {
