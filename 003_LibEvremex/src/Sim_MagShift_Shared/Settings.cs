@@ -130,12 +130,13 @@ namespace LibEvremex.Sim_MagShift_Shared
         }
 
         /// <summary>
-        /// Hashes every field, including the secondary ones that Equals ignores for Single, so two
-        /// equal Single settings can still hash differently.
+        /// Hashes the fields Equals compares; the secondary ones are left out for Single, as
+        /// Equals ignores them there.
         /// </summary>
         public override int GetHashCode()
         {
-            var pairString = new { InputId, SecondaryFunctionType, SecondaryFunctionActivationTime, primaryInputConfigurationHashCode = PrimaryInputConfigurationHashCode, secondaryInputConfigurationHashCode = SecondaryInputConfigurationHashCode };
+            var isSingle = SecondaryFunctionType.Equals(EFunction.Single);
+            var pairString = new { InputId, SecondaryFunctionType, SecondaryFunctionActivationTime = isSingle ? (ushort) 0 : SecondaryFunctionActivationTime, primaryInputConfigurationHashCode = PrimaryInputConfigurationHashCode, secondaryInputConfigurationHashCode = isSingle ? 0 : SecondaryInputConfigurationHashCode };
             return pairString.GetHashCode();
         }
 
