@@ -537,11 +537,11 @@ namespace LibEvremex.Sim_Pedals_Racecenter
 
         #region Implementation of IDeviceUnderTest
 
-        int? IDeviceUnderTest.ThrottleAdcOutputValue => Clutch.OutputValue;
+        int? IDeviceUnderTest.ThrottleAdcOutputValue => Throttle.OutputValue;
 
-        int IDeviceUnderTest.BrakeAdcOutputValue => Throttle.OutputValue;
+        int IDeviceUnderTest.BrakeAdcOutputValue => Brake.OutputValue;
 
-        int? IDeviceUnderTest.ClutchAdcOutputValue => Brake.OutputValue;
+        int? IDeviceUnderTest.ClutchAdcOutputValue => Clutch.OutputValue;
 
         int? IDeviceUnderTest.ClutchDeadZoneTopPercentage => Clutch.ActiveProfile.DeadzoneTopPercentage;
 
