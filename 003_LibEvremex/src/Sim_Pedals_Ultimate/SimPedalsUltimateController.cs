@@ -527,9 +527,9 @@ namespace LibEvremex.Sim_Pedals_Ultimate
 
         //---------------------------------------------------
         // Inteface IDeviceUnderTest
-        int? IDeviceUnderTest.ThrottleAdcOutputValue => this.Clutch.OutputValue;
-        int IDeviceUnderTest.BrakeAdcOutputValue => this.Throttle.OutputValue;
-        int? IDeviceUnderTest.ClutchAdcOutputValue => this.Brake.OutputValue;
+        int? IDeviceUnderTest.ThrottleAdcOutputValue => this.Throttle.OutputValue;
+        int IDeviceUnderTest.BrakeAdcOutputValue => this.Brake.OutputValue;
+        int? IDeviceUnderTest.ClutchAdcOutputValue => this.Clutch.OutputValue;
         int? IDeviceUnderTest.ClutchDeadZoneTopPercentage => this.Clutch.ActiveProfile.DeadzoneTopPercentage;
         double IDeviceUnderTest.BrakeForceInKilogram => this.Brake.ActiveProfile.MaximumCalibratedForceInKilogram;
         int? IDeviceUnderTest.ThrottleDeadzoneTopPercentage => this.Throttle.ActiveProfile.DeadzoneTopPercentage;
