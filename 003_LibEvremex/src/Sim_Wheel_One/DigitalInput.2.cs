@@ -116,15 +116,15 @@ namespace LibEvremex.Sim_Wheel_One
             }
 
             /// <summary>
-            /// The chained constructor runs first, before these fields are set. The public
-            /// properties therefore hold the enum default and 0, not the given values, until
-            /// LoadDefaultSettings is called again.
+            /// The chained constructor runs first, before these fields are set. LoadDefaultSettings
+            /// is therefore called again afterwards, so the public properties hold the given values.
             /// </summary>
             public Configuration(EInputDeviceType inputDeviceTypeDefaultValue, ushort inputDeviceValueDefaultValue)
                 :this()
             {
                 _inputDeviceTypeDefaultValue = inputDeviceTypeDefaultValue;
                 _inputDeviceValueDefaultValue = inputDeviceValueDefaultValue;
+                LoadDefaultSettings();
             }
 
             public Configuration(EActivationType type,
