@@ -173,15 +173,16 @@ namespace LibEvremex.Sim_Wheel_One
             }
 
             /// <summary>
-            /// this() runs LoadDefaultSettings before the two readonly fields below are set.
-            /// InputDeviceType and InputDeviceValue therefore keep their type defaults until
-            /// LoadDefaultSettings is called again.
+            /// this() runs LoadDefaultSettings before the two readonly fields below are set, so
+            /// it is called again once they are, giving InputDeviceType and InputDeviceValue
+            /// the given defaults.
             /// </summary>
             public Configuration(EInputDeviceType inputDeviceTypeDefaultValue, ushort inputDeviceValueDefaultValue)
                 : this()
             {
                 _inputDeviceTypeDefaultValue = inputDeviceTypeDefaultValue;
                 _inputDeviceValueDefaultValue = inputDeviceValueDefaultValue;
+                LoadDefaultSettings();
             }
 
             /// <summary>
