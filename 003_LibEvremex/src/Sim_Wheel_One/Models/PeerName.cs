@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Text;
 
 namespace LibEvremex.Sim_Wheel_One.Models
@@ -24,7 +25,7 @@ namespace LibEvremex.Sim_Wheel_One.Models
 
 		public bool Equals(PeerName? other)
 		{
-			return other != null && Equals(Bytes, other.Bytes) && AsString == other.AsString;
+			return other != null && StructuralComparisons.StructuralEqualityComparer.Equals(Bytes, other.Bytes) && AsString == other.AsString;
 		}
 
 		public override string ToString() => AsString;
@@ -38,7 +39,7 @@ namespace LibEvremex.Sim_Wheel_One.Models
 		{
 			unchecked
 			{
-				return ((Bytes != null ? Bytes.GetHashCode() : 0) * 397) ^
+				return ((Bytes != null ? StructuralComparisons.StructuralEqualityComparer.GetHashCode(Bytes) : 0) * 397) ^
 				       (AsString != null ? AsString.GetHashCode() : 0);
 			}
 		}
