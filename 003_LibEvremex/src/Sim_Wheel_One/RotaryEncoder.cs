@@ -14,6 +14,7 @@ namespace LibEvremex.Sim_Wheel_One
         /// Immutable snapshot of the values that LoadDefaultSettings restores. RateLimitEnabled is
         /// not part of it.
         /// </summary>
+        [Serializable]
         private class Defaults
         {
             internal Defaults(EInputDeviceType incrementDeviceType, ushort incrementDeviceValue,
