@@ -493,7 +493,6 @@ namespace LibEvremex.Sim_Wheel_One
             }
         }
 
-        private readonly JoystickInputReport _joystickInputReport = new JoystickInputReport();
         private readonly Timer _highFrequencyInformationPollingTimer;
         private readonly SimWheelOneControllerInstrumentation _instrumentation;
         private readonly Timer _lowFrequencyInformationPollingTimer;
@@ -508,51 +507,54 @@ namespace LibEvremex.Sim_Wheel_One
         /// </summary>
         private void HandleRawJoystickInputReport(in byte[] report)
         {
+            // Each report is parsed into its own instance, so subscribers never see it change.
+            var joystickInputReport = new JoystickInputReport();
+
             using (var ms = new MemoryStream(report))
             using (var reader = new BinaryReader(ms))
             {
                 // Drop the joystick report ID (since there is only one kind of message in this report).
                 reader.ReadByte();
 
-                _joystickInputReport.X = reader.ReadUInt16();
-                _joystickInputReport.Y = reader.ReadUInt16();
-                _joystickInputReport.Z = reader.ReadUInt16();
-                _joystickInputReport.Rx = reader.ReadUInt16();
-                _joystickInputReport.Ry = reader.ReadUInt16();
-                _joystickInputReport.Rz = reader.ReadUInt16();
-                _joystickInputReport.Slider0 = reader.ReadUInt16();
-                _joystickInputReport.Slider1 = reader.ReadUInt16();
+                joystickInputReport.X = reader.ReadUInt16();
+                joystickInputReport.Y = reader.ReadUInt16();
+                joystickInputReport.Z = reader.ReadUInt16();
+                joystickInputReport.Rx = reader.ReadUInt16();
+                joystickInputReport.Ry = reader.ReadUInt16();
+                joystickInputReport.Rz = reader.ReadUInt16();
+                joystickInputReport.Slider0 = reader.ReadUInt16();
+                joystickInputReport.Slider1 = reader.ReadUInt16();
 
                 // Button 0 is bit 0 of the first button byte. Each following byte continues at the
                 // next index in steps of 8.
-                _joystickInputReport.Buttons = new BitArray(reader.ReadBytes(16));
+                joystickInputReport.Buttons = new BitArray(reader.ReadBytes(16));
 
                 // The first hat byte carries hats 2 and 3 and the second carries hats 0 and 1,
                 // with the higher-numbered hat of each pair in the low nibble.
                 var temp = reader.ReadByte();
-                _joystickInputReport.HatSwitch2 = (EHatswitchDirection) (byte) (temp >> 4);
-                _joystickInputReport.HatSwitch3 = (EHatswitchDirection) (byte) (temp & 0x0F);
+                joystickInputReport.HatSwitch2 = (EHatswitchDirection) (byte) (temp >> 4);
+                joystickInputReport.HatSwitch3 = (EHatswitchDirection) (byte) (temp & 0x0F);
 
                 temp = reader.ReadByte();
-                _joystickInputReport.HatSwitch0 = (EHatswitchDirection) (byte) (temp >> 4);
-                _joystickInputReport.HatSwitch1 = (EHatswitchDirection) (byte) (temp & 0x0F);
+                joystickInputReport.HatSwitch0 = (EHatswitchDirection) (byte) (temp >> 4);
+                joystickInputReport.HatSwitch1 = (EHatswitchDirection) (byte) (temp & 0x0F);
 
                 // Last byte only uses 2 bits, so this also has to be read.
-                _joystickInputReport.Layer = (ELayer) (byte) (reader.ReadByte() & 0x03);
+                joystickInputReport.Layer = (ELayer) (byte) (reader.ReadByte() & 0x03);
 
-                _joystickInputReport.Raw.LeftClutchX = reader.ReadInt16();
-                _joystickInputReport.Raw.LeftClutchY = reader.ReadInt16();
-                _joystickInputReport.Raw.RightClutchX = reader.ReadInt16();
-                _joystickInputReport.Raw.RightClutchY = reader.ReadInt16();
+                joystickInputReport.Raw.LeftClutchX = reader.ReadInt16();
+                joystickInputReport.Raw.LeftClutchY = reader.ReadInt16();
+                joystickInputReport.Raw.RightClutchX = reader.ReadInt16();
+                joystickInputReport.Raw.RightClutchY = reader.ReadInt16();
 
-                _joystickInputReport.Raw.LeftShifterX = reader.ReadInt16();
-                _joystickInputReport.Raw.LeftShifterY = reader.ReadInt16();
-                _joystickInputReport.Raw.RightShifterX = reader.ReadInt16();
-                _joystickInputReport.Raw.RightShifterY = reader.ReadInt16();
+                joystickInputReport.Raw.LeftShifterX = reader.ReadInt16();
+                joystickInputReport.Raw.LeftShifterY = reader.ReadInt16();
+                joystickInputReport.Raw.RightShifterX = reader.ReadInt16();
+                joystickInputReport.Raw.RightShifterY = reader.ReadInt16();
             }
 
             // ActiveLayer is updated synchronously before the event is raised on a pool thread.
-            ActiveLayer.Update(_joystickInputReport.Layer);
+            ActiveLayer.Update(joystickInputReport.Layer);
 
             // Subscribers run off the USB input thread, and their exceptions are logged rather
             // than thrown.
@@ -560,7 +562,7 @@ namespace LibEvremex.Sim_Wheel_One
                      {
                              try
                              {
-                                JoystickInputReportReceived?.Raise(_joystickInputReport);
+                                JoystickInputReportReceived?.Raise(joystickInputReport);
                              }
                              catch (Exception e)
                              {
