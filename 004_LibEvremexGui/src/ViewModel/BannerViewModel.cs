@@ -35,6 +35,6 @@ namespace LibEvremexGui.ViewModel
         public event EventHandler? CanExecuteChanged;
 
         /// <inheritdoc />
-        public void Execute(object? e) => Process.Start(new ProcessStartInfo(TargetUri.ToString()));
+        public void Execute(object? e) => Process.Start(new ProcessStartInfo(TargetUri.ToString()) { UseShellExecute = true });
     }
 }
