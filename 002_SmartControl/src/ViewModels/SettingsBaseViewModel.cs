@@ -207,7 +207,7 @@ namespace SmartControl.ViewModels {
             set {
                 int percentage = (int)Math.Round(value * 100, 0);
                 int inputValue = CheckRangeForCurveValues(percentage, 0, _device.ActiveProfile.TwentyPercentage);
-                if (inputValue != PedalOutputZeroInPercentage) {
+                if (inputValue != _device.ActiveProfile.ZeroPercentage) {
                     _device.SendUsbMessageOutputValueWhenInpuValueIsZeroProcent(inputValue);
                 }
             }
@@ -225,7 +225,7 @@ namespace SmartControl.ViewModels {
             set {
                 int percentage = (int)Math.Round(value * 100, 0);
                 int inputValue = CheckRangeForCurveValues(percentage, _device.ActiveProfile.ZeroPercentage, _device.ActiveProfile.FourtyPercentage);
-                if (inputValue != PedalOutputTwentyInPercentage) {
+                if (inputValue != _device.ActiveProfile.TwentyPercentage) {
                     _device.SendUsbMessageOutputValueWhenIputValueIsTwentyProcent(inputValue);
                 }
             }
@@ -243,7 +243,7 @@ namespace SmartControl.ViewModels {
             set {
                 int percentage = (int)Math.Round(value * 100, 0);
                 int inputValue = CheckRangeForCurveValues(percentage, _device.ActiveProfile.TwentyPercentage, _device.ActiveProfile.SixtyPercentage);
-                if (inputValue != PedalOutputFourtyInPercentage) {
+                if (inputValue != _device.ActiveProfile.FourtyPercentage) {
                     _device.SendUsbMessageOutputValueWhenIputValueIsFourtyProcent(inputValue);
                 }
             }
@@ -261,7 +261,7 @@ namespace SmartControl.ViewModels {
             set {
                 int percentage = (int)Math.Round(value * 100, 0);
                 int inputValue = CheckRangeForCurveValues(percentage, _device.ActiveProfile.FourtyPercentage, _device.ActiveProfile.EightyPercentage);
-                if (inputValue != PedalOutputSixtyInPercentage) {
+                if (inputValue != _device.ActiveProfile.SixtyPercentage) {
                     _device.SendUsbMessageOutputValueWhenIputValueIsSixtyProcent(inputValue);
                 }
             }
@@ -279,7 +279,7 @@ namespace SmartControl.ViewModels {
             set {
                 int percentage = (int)Math.Round(value * 100, 0);
                 int inputValue = CheckRangeForCurveValues(percentage, _device.ActiveProfile.SixtyPercentage, _device.ActiveProfile.HundredPercentage);
-                if (inputValue != PedalOutputEightyInPercentage) {
+                if (inputValue != _device.ActiveProfile.EightyPercentage) {
                     _device.SendUsbMessageOutputValueWhenIputValueIsEightyProcent(inputValue);
                 }
             }
@@ -297,7 +297,7 @@ namespace SmartControl.ViewModels {
             set {
                 int percentage = (int)Math.Round(value * 100, 0);
                 int inputValue = CheckRangeForCurveValues(percentage, _device.ActiveProfile.EightyPercentage, 100);
-                if (inputValue != PedalOutputHundredInPercentage) {
+                if (inputValue != _device.ActiveProfile.HundredPercentage) {
                     _device.SendUsbMessageOutputValueWhenIputValueIsHundredProcent(inputValue);
                 }
             }
@@ -588,7 +588,7 @@ namespace SmartControl.ViewModels {
             // at input 0.
             double inputInPercentage = 0;
 
-            if (outputInPercentage >= zeroPercentage && outputInPercentage <= twentyPercentage) {
+            if (twentyPercentage != zeroPercentage && outputInPercentage >= zeroPercentage && outputInPercentage <= twentyPercentage) {
                 // Inverts the curve: finds the input that produces the given output by walking the
                 // five straight segments between the six points. Linear curve, output 50: segment
                 // 40..60 gives 20/20*(50-40)+40 = 50. Sense +1 curve, output 40: segment 30..55
@@ -596,16 +596,16 @@ namespace SmartControl.ViewModels {
                 // which yields the same input either way.
                 inputInPercentage = (20.0 / (twentyPercentage - zeroPercentage)) * (outputInPercentage - zeroPercentage) + 0.0;
             }
-            else if (outputInPercentage >= twentyPercentage && outputInPercentage <= fourtyPercentage) {
+            else if (fourtyPercentage != twentyPercentage && outputInPercentage >= twentyPercentage && outputInPercentage <= fourtyPercentage) {
                 inputInPercentage = (20.0 / (fourtyPercentage - twentyPercentage)) * (outputInPercentage - twentyPercentage) + 20.0;
             }
-            else if (outputInPercentage >= fourtyPercentage && outputInPercentage <= sixtyPercentage) {
+            else if (sixtyPercentage != fourtyPercentage && outputInPercentage >= fourtyPercentage && outputInPercentage <= sixtyPercentage) {
                 inputInPercentage = (20.0 / (sixtyPercentage - fourtyPercentage)) * (outputInPercentage - fourtyPercentage) + 40.0;
             }
-            else if (outputInPercentage >= sixtyPercentage && outputInPercentage <= eightyPercentage) {
+            else if (eightyPercentage != sixtyPercentage && outputInPercentage >= sixtyPercentage && outputInPercentage <= eightyPercentage) {
                 inputInPercentage = (20.0 / (eightyPercentage - sixtyPercentage)) * (outputInPercentage - sixtyPercentage) + 60.0;
             }
-            else if (outputInPercentage >= eightyPercentage && outputInPercentage <= hundredPercentage) {
+            else if (hundredPercentage != eightyPercentage && outputInPercentage >= eightyPercentage && outputInPercentage <= hundredPercentage) {
                 inputInPercentage = (20.0 / (hundredPercentage - eightyPercentage)) * (outputInPercentage - eightyPercentage) + 80.0;
             }
 
