@@ -46,6 +46,7 @@ namespace SmartControl.Controller_Handbrake_V2.ViewModels
     }
     private double _oldMaximumBrakeForceInKilogram;
     private Brush _oldBrakeStatusBarColor;
+    private static readonly Brush _defaultBarColor = CreateDefaultBarColor();
     private double _oldBrakeOutputValueInKilogram;
     private double _oldMaximumAllowedForce;
 
@@ -499,10 +500,17 @@ namespace SmartControl.Controller_Handbrake_V2.ViewModels
           {
             return Brushes.Red;
           }
-          return (SolidColorBrush)(new BrushConverter().ConvertFrom("#800080"));
+          return Brushes.Purple;
         }
-        return (SolidColorBrush)(new BrushConverter().ConvertFrom("#06b025"));
+        return _defaultBarColor;
       }
+    }
+
+    private static Brush CreateDefaultBarColor()
+    {
+      var brush = (SolidColorBrush)(new BrushConverter().ConvertFrom("#06b025"));
+      brush.Freeze();
+      return brush;
     }
 
     public double BrakeOutputValueInKilogram

@@ -61,6 +61,7 @@ namespace SmartControl.Controller_Racecenter.ViewModels
         private double _oldMaximumSafeBrakeForceInKilogram;
         private string _oldBrakeOutputStringValue;
         private System.Windows.Media.Brush _oldBarColor;
+        private static readonly Brush _defaultBarColor = CreateDefaultBarColor();
         private double _oldBrakeOutputValueInKilogram;
         private int _oldBrakeMaximumValueInKilogram;
         private bool _oldIsCalibrating;
@@ -403,8 +404,15 @@ namespace SmartControl.Controller_Racecenter.ViewModels
                     return Brushes.Purple;
                 }
 
-                return (SolidColorBrush) new BrushConverter().ConvertFrom("#06b025");
+                return _defaultBarColor;
             }
+        }
+
+        private static Brush CreateDefaultBarColor()
+        {
+            var brush = (SolidColorBrush)(new BrushConverter().ConvertFrom("#06b025"));
+            brush.Freeze();
+            return brush;
         }
 
         /// <summary>

@@ -67,6 +67,7 @@ namespace SmartControl.Controller_Sprint_Pedal.ViewModels
         private double _oldMaximumBrakeForceInKilogram;
         private string _oldBrakeOutputStringValue;
         private Brush _oldBarColor;
+        private static readonly Brush _defaultBarColor = CreateDefaultBarColor();
         private double _oldBrakeOutputValueInKilogram;
         private int _oldBrakeMaximumValueInKilogram;
         private bool _oldIsCalibrating;
@@ -458,8 +459,15 @@ namespace SmartControl.Controller_Sprint_Pedal.ViewModels
                 if(IsCalibrating)
                     return Brushes.Purple;
 
-                return (SolidColorBrush)new BrushConverter().ConvertFrom("#06b025");
+                return _defaultBarColor;
             }
+        }
+
+        private static Brush CreateDefaultBarColor()
+        {
+            var brush = (SolidColorBrush)(new BrushConverter().ConvertFrom("#06b025"));
+            brush.Freeze();
+            return brush;
         }
 
         public double BrakeOutputValueInKilogram
