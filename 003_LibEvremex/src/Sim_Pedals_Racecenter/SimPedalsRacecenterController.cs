@@ -794,17 +794,17 @@ namespace LibEvremex.Sim_Pedals_Racecenter
         /// </summary>
         int? IDeviceUnderTest.ThrottleAdcOutputValue
         {            
-            get { return Clutch.OutputValue; }
+            get { return Throttle.OutputValue; }
         }
 
         int IDeviceUnderTest.BrakeAdcOutputValue
         {
-            get { return Throttle.OutputValue; }
+            get { return Brake.OutputValue; }
         }
 
         int? IDeviceUnderTest.ClutchAdcOutputValue
         {
-            get { return Brake.OutputValue; }
+            get { return Clutch.OutputValue; }
         }
 
         int? IDeviceUnderTest.ClutchDeadZoneTopPercentage
