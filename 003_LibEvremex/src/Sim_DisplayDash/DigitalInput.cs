@@ -258,15 +258,15 @@ namespace LibEvremex.Sim_DisplayDash
             }
 
             /// <summary>
-            /// this() runs LoadDefaultSettings before the defaults below are assigned.
-            /// InputDeviceType and InputDeviceValue therefore hold zero values until
-            /// LoadDefaultSettings runs again.
+            /// this() runs LoadDefaultSettings before the defaults below are assigned, so it runs
+            /// again once they are, giving InputDeviceType and InputDeviceValue the given defaults.
             /// </summary>
             public Configuration(EInputDeviceType inputDeviceTypeDefaultValue, ushort inputDeviceValueDefaultValue)
                 : this()
             {
                 _inputDeviceTypeDefaultValue = inputDeviceTypeDefaultValue;
                 _inputDeviceValueDefaultValue = inputDeviceValueDefaultValue;
+                LoadDefaultSettings();
             }
 
             public Configuration(
