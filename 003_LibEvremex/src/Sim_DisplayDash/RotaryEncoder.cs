@@ -117,6 +117,7 @@ namespace LibEvremex.Sim_DisplayDash
         /// <summary>
         /// Immutable snapshot of the values LoadDefaultSettings restores.
         /// </summary>
+        [Serializable]
         private class Defaults
         {
             private const ushort DEFAULT_PULSE_DURATION = 20;
