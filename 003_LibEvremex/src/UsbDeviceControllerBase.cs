@@ -78,6 +78,13 @@ namespace LibEvremex
 
     public void SetUsbDevice(USBDevice usbDevice)
     {
+      // A device already set is released first, so it cannot stay open or later disconnect the
+      // new one.
+      if (UsbDevice != null)
+      {
+        HandleDisconnected(null, null);
+      }
+
       // Assigned before the checks, so a null or closed device still replaces the current one.
       UsbDevice = usbDevice;
 
