@@ -103,11 +103,12 @@ namespace Tests.SmartControl.Pedals
         }
 
         [Fact]
-        public void ABrakeForceAndARubberChangeReachTheUltimate()
+        public void ABrakeForceARubberChangeAndADeadzoneReachTheUltimate()
         {
             Plug(EProductId.UltimatePlus, () => _sim.SimPedalsUltimate.DeviceStatus);
             TestDatabase.EnsureInitialized();
-            var brake = new UltimateProfileViewModel(_sim.SimPedalsUltimate, new SmartControlProfileController(_sim)).BrakePedalSettingsViewModel;
+            var profile = new UltimateProfileViewModel(_sim.SimPedalsUltimate, new SmartControlProfileController(_sim));
+            var brake = profile.BrakePedalSettingsViewModel;
 
             brake.CalibratedMaximumKilogramValue = 120;
             WaitFor(() => _device[(int)ESimPedalsUltimateCommand.HID_CMD_BRAKE_CALIB_MAX] == 120 * 25);
@@ -116,6 +117,12 @@ namespace Tests.SmartControl.Pedals
             // The soft rubber takes at most 100 kg, so the force comes down with it.
             brake.SelectedBrakeRubberColor = "Soft";
             WaitFor(() => brake.MaximumForceInKilogram == 100 && _device[(int)ESimPedalsUltimateCommand.HID_CMD_BRAKE_CALIB_MAX] == 100 * 25);
+
+            // The top deadzone leaves room for the bottom one.
+            profile.ThrottlePedalSettingsViewModel.DeadzoneBottomValueInPercentage = 0.2;
+            WaitFor(() => _sim.SimPedalsUltimate.Throttle.ActiveProfile.DeadzoneBottomPercentage == 20);
+            profile.ThrottlePedalSettingsViewModel.DeadzoneTopValueInPercentage = 0.9;
+            WaitFor(() => _device[(int)ESimPedalsUltimateCommand.HID_CMD_THROTTLE_DEADZONE_MAX] == 4095 - Converter.PercentageToTwelveBit(80));
         }
 
         [Fact]

@@ -109,6 +109,8 @@ namespace Tests.SmartControlWheelOne
             viewModel.DiscoverDevicesCommand.Execute(null);
             WaitFor(() => viewModel.AvailableDevices.Count == 1);
             Assert.Equal(new byte[] { 0x05, 0x10, 1, 180, 0 }, _device.Sent(0x10, 1).Take(5));
+            // The stand-in wheel's -60 dBm shows as three of the five signal bars.
+            Assert.Equal(3, viewModel.AvailableDevices[0].SignalStrengthBarViewModel.Bars.Count(isShown => isShown));
 
             viewModel.SelectedDevice = viewModel.AvailableDevices[0];
             viewModel.ConnectCommand.Execute(null);
