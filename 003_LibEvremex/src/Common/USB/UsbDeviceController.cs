@@ -108,11 +108,7 @@ namespace LibEvremex.Common.USB
                 if (_transmitBuffer.TryTake(out byte[] report, millisecondsTimeout: 1))
                 {
                     const string logMessage = "Sending (worker)";
-
-                    var s = logMessage;
-
-                    var r = report;
-                    ReportHelpers.DumpRawReport(in s, in r);
+                    ReportHelpers.DumpRawReport(logMessage, report);
 
                     _usbDevice.SendFeatureReport(report);
                 }

@@ -55,14 +55,8 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
         {
             _dongleController = dongleController;
 
-            EClutchId clutchId = EClutchId.Left;
-            string?   name     = null;
-
-            _selectableLeftClutch = new SelectableClutch(in clutchId, in name);
-
-            clutchId              = EClutchId.Right;
-            name                  = null;
-            _selectableRightClutch = new SelectableClutch(in clutchId, in name);
+            _selectableLeftClutch  = new SelectableClutch(EClutchId.Left);
+            _selectableRightClutch = new SelectableClutch(EClutchId.Right);
 
             // These are the same instances held in the fields. SelectableClutch does not override
             // Equals, so a selection made from this list matches the fields by reference.
@@ -85,10 +79,9 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
             };
 
             // Default
-            ELayer layer = ELayer.Primary;
             // SetLayer reads from the dongle's active profile, so that profile must exist before
             // this view model is built.
-            SetLayer(in layer);
+            SetLayer(ELayer.Primary);
         }
 
         public ICommand SelectLeftClutchAnalogOutputCommand
@@ -150,10 +143,8 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
         public void SetLayer(in ELayer layer)
         {
             _layer       = layer;
-            EClutchId id = EClutchId.Left;
-            _leftClutch  = _dongleController.ActiveProfile.GetClutch(in id, in layer);
-            id           = EClutchId.Right;
-            _rightClutch = _dongleController.ActiveProfile.GetClutch(in id, in layer);
+            _leftClutch  = _dongleController.ActiveProfile.GetClutch(EClutchId.Left, in layer);
+            _rightClutch = _dongleController.ActiveProfile.GetClutch(EClutchId.Right, in layer);
 
             bool needsCombinedMode = _leftClutch.OutputType  == EClutchOutputType.AnalogCombined ||
                                      _rightClutch.OutputType == EClutchOutputType.AnalogCombined;
