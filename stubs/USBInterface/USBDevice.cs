@@ -1,5 +1,5 @@
 // A replacement for the third-party USBInterface HID wrapper, handing on to HidSharp.
-// Written from its callers in 003_LibEvremex.
+// Written from its callers in LibEvremex.
 using System;
 using System.Diagnostics;
 using System.Threading;

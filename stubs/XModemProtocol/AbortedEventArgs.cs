@@ -1,5 +1,5 @@
 // A replacement for the third-party XModemProtocol sender over a SerialPort.
-// Written from its callers in 003_LibEvremex.
+// Written from its callers in LibEvremex.
 using System;
 
 namespace XModemProtocol.EventData
