@@ -189,7 +189,9 @@ namespace Tests.SmartControlLive
             Assert.Equal(new[] { "Brakeforce set to 35 kg.", "Brakeforce set to 40 kg." }, _notifications.Where(n => n.StartsWith("Brakeforce")));
 
             PressKeys("LSHIFT", "NUMPAD7");
-            WaitFor(() => sprint.GetMyProfileId(_sim.SimProfileController.ActiveProfile) == _profileIds["Default"]);
+            // The profile id goes out first; the brake's last curve point ends its settings.
+            WaitFor(() => sprint.GetMyProfileId(_sim.SimProfileController.ActiveProfile) == _profileIds["Default"]
+                          && device[(int)SimPedalsSprintCommand.HID_CMD_BRAKE_PROFILE_100] == Converter.PercentageToTwelveBit(100));
             Assert.Contains("Profile Default set.", _notifications);
 
             // The seeded profile holds the Sprint brake's defaults: 30 kg, a 5 % dead zone and a linear curve.
