@@ -31,7 +31,7 @@ namespace SmartControlLive
 
             _rawInput = new RawInput(mainWindowHandle, false);
             _rawInput.AddMessageFilter();
-            _rawInput.KeyPressed += OnKeyPressed1;
+            _rawInput.KeyPressed += OnKeyPressedTrackShortcut;
 
             // Raw input starts disabled; it only delivers key events after Enable, which the
             // application context calls once the executor listens to this listener.
@@ -51,7 +51,7 @@ namespace SmartControlLive
             Console.WriteLine(e.KeyPressEvent.VKeyName + "   " + e.KeyPressEvent.KeyPressState);
         }
 
-        private void OnKeyPressed1(object sender, RawInputEventArg e)
+        private void OnKeyPressedTrackShortcut(object sender, RawInputEventArg e)
         {
             // "BREAK" is a key release. The shortcut fires on release, once the first key and, if
             // one was pressed, the second key are both up.

@@ -101,17 +101,17 @@ namespace LibEvremex.Sim_DisplayDash
         /// </summary>
         public override bool Equals(object? obj)
         {
-            if (!(obj is RotaryEncoder isCastAble))
+            if (!(obj is RotaryEncoder other))
                 return false;
 
-            return EncoderId == isCastAble.EncoderId
-                   && IncrementInputDeviceType == isCastAble.IncrementInputDeviceType
-                   && IncrementInputDeviceValue == isCastAble.IncrementInputDeviceValue
-                   && DecrementInputDeviceType == isCastAble.DecrementInputDeviceType
-                   && DecrementInputDeviceValue == isCastAble.DecrementInputDeviceValue
-                   && Active == isCastAble.Active
-                   && PulseDuration == isCastAble.PulseDuration
-                   && RateLimitEnabled == isCastAble.RateLimitEnabled;
+            return EncoderId == other.EncoderId
+                   && IncrementInputDeviceType == other.IncrementInputDeviceType
+                   && IncrementInputDeviceValue == other.IncrementInputDeviceValue
+                   && DecrementInputDeviceType == other.DecrementInputDeviceType
+                   && DecrementInputDeviceValue == other.DecrementInputDeviceValue
+                   && Active == other.Active
+                   && PulseDuration == other.PulseDuration
+                   && RateLimitEnabled == other.RateLimitEnabled;
         }
 
         /// <summary>

@@ -136,8 +136,8 @@ namespace LibEvremex.Sim_MagShift_Shared
         public override int GetHashCode()
         {
             var isSingle = SecondaryFunctionType.Equals(EFunction.Single);
-            var pairString = new { InputId, SecondaryFunctionType, SecondaryFunctionActivationTime = isSingle ? (ushort) 0 : SecondaryFunctionActivationTime, primaryInputConfigurationHashCode = PrimaryInputConfigurationHashCode, secondaryInputConfigurationHashCode = isSingle ? 0 : SecondaryInputConfigurationHashCode };
-            return pairString.GetHashCode();
+            var hashCode = new { InputId, SecondaryFunctionType, SecondaryFunctionActivationTime = isSingle ? (ushort) 0 : SecondaryFunctionActivationTime, primaryInputConfigurationHashCode = PrimaryInputConfigurationHashCode, secondaryInputConfigurationHashCode = isSingle ? 0 : SecondaryInputConfigurationHashCode };
+            return hashCode.GetHashCode();
         }
 
         public override bool Equals(object obj)
