@@ -187,7 +187,9 @@ namespace Tests.SmartControlWheelOne
         /// The clutch is pressed and released once (20 sensor readings out on a circle around
         /// (1500, -2500) of radius 12000, from its bottom to 30°, and 20 back); the calibration
         /// window fits the circle through the lowest reading, the farthest from it and a third,
-        /// and sends the centre as offsets with the travel's angles and dead regions.
+        /// and sends the centre as offsets with the travel's angles and dead regions. A reading
+        /// from before the capture and a finalize before the clutch moved take no part. A second
+        /// capture, from 1° left of the bottom to 29°, starts afresh and sends a start angle of 0.
         /// </summary>
         [Fact]
         public void TheClutchCalibrationSendsTheCircleFittedFromItsSamples()
@@ -195,26 +197,38 @@ namespace Tests.SmartControlWheelOne
             var dongle = PlugDongle();
             var calibration = new ClutchCalibrationWindowViewModel(dongle, EClutchId.Left);
             WaitFor(() => calibration.HasClutchCalibration);
-            calibration.StartCalibrationCommand.Execute(null);
             var samples = ((ScatterSeries)calibration.CalibrationPlotModel.Series[0]).Points;
-            var angles = Enumerable.Range(0, 20).Select(i => -90 + 120 * i / 19.0).ToList();
-            foreach (var angle in angles.Concat(Enumerable.Reverse(angles)))
+            _device.Dongle.SendSensorReadings(1500, -20000);
+            WaitFor(() => samples.Count == 1);
+
+            short[] Capture(double fromAngle)
             {
-                var count = samples.Count;
-                _device.Dongle.SendSensorReadings((short)Math.Round(1500 + 12000 * Math.Cos(angle * Math.PI / 180)),
-                                           (short)Math.Round(-2500 + 12000 * Math.Sin(angle * Math.PI / 180)));
-                WaitFor(() => samples.Count > count);
+                calibration.StartCalibrationCommand.Execute(null);
+                calibration.FinalizeCalibrationCommand.Execute(null);
+                var angles = Enumerable.Range(0, 20).Select(i => fromAngle + 120 * i / 19.0).ToList();
+                foreach (var angle in angles.Concat(Enumerable.Reverse(angles)))
+                {
+                    var count = samples.Count;
+                    _device.Dongle.SendSensorReadings((short)Math.Round(1500 + 12000 * Math.Cos(angle * Math.PI / 180)),
+                                               (short)Math.Round(-2500 + 12000 * Math.Sin(angle * Math.PI / 180)));
+                    WaitFor(() => samples.Count > count);
+                }
+
+                calibration.FinalizeCalibrationCommand.Execute(null);
+                dongle.SteerConfigurationInterface.AwaitMessageConfirmation(TimeSpan.FromSeconds(20));
+                var sent = _device.Sent(0x25, (int)EClutchId.Left);
+                return Enumerable.Range(0, 8).Select(i => BitConverter.ToInt16(sent, 5 + 2 * i)).ToArray();
             }
 
-            calibration.FinalizeCalibrationCommand.Execute(null);
-            dongle.SteerConfigurationInterface.AwaitMessageConfirmation(TimeSpan.FromSeconds(20));
-
-            var sent = _device.Sent(0x25, (int)EClutchId.Left);
-            var values = Enumerable.Range(0, 8).Select(i => BitConverter.ToInt16(sent, 5 + 2 * i)).ToArray();
+            var values = Capture(-90);
             Assert.Equal(new short[] { -13732, short.MinValue, short.MaxValue, 732 }, values.Take(4));
             Assert.InRange(values[4], -1501, -1499);
             Assert.InRange(values[5], 2499, 2501);
             Assert.Equal(new[] { 0, 20943 }, new[] { (ushort)values[6], (ushort)values[7] }.Select(a => (int)a));
+
+            values = Capture(-91);
+            Assert.Equal(0, (ushort)values[6]);
+            Assert.InRange((ushort)values[7], 20700, 20830);
         }
 
         /// <summary>

@@ -82,6 +82,14 @@ public class ClutchCalibrationWindowViewModel : ConfigurationViewModelBase, IDis
                 CalibrationPlotModel.Annotations.Remove(_ellipseAnnotation);
             }
 
+            // Points A, B and D and their running distances start over, so samples from before
+            // this capture take no part in the fit.
+            _xAnnotationPointA.X = _yAnnotationPointA.Y = ushort.MaxValue;
+            _xAnnotationPointB.X = _yAnnotationPointB.Y = ushort.MaxValue;
+            _xAnnotationPointD.X = _yAnnotationPointD.Y = ushort.MaxValue;
+            _distancePointAPointB = 0;
+            _avgDistancePointDPointAPointB = 0;
+
             // Sends a neutral calibration: both Y bounds at short.MinValue and both Z bounds at
             // short.MaxValue make zero-width dead regions, offsets are 0, and the angle range is 0
             // to 20000 (2 rad in the same units as the finalized angles). Together with raw output
@@ -114,14 +122,21 @@ public class ClutchCalibrationWindowViewModel : ConfigurationViewModelBase, IDis
                 CalibrationPlotModel.Annotations.Remove(_ellipseAnnotation);
             }
 
-            // An exception from FindCircleParams, for duplicate or collinear points, is thrown
-            // before SetClutchCalibration below, so nothing new is sent to the device in that
-            // case.
+            // FindCircleParams throws for duplicate or collinear points, which happens when the
+            // clutch has not moved far enough yet. Nothing is sent then, and the capture goes on.
             var z1 = new Complex(_xAnnotationPointA.X, _yAnnotationPointA.Y);
             var z2 = new Complex(_xAnnotationPointB.X, _yAnnotationPointB.Y);
             var z3 = new Complex(_xAnnotationPointD.X, _yAnnotationPointD.Y);
 
-            Circle circle = FindCircleParams(z1, z2, z3);
+            Circle circle;
+            try
+            {
+                circle = FindCircleParams(z1, z2, z3);
+            }
+            catch (ArgumentException)
+            {
+                return;
+            }
             _ellipseAnnotation = new EllipseAnnotation
                                  {
                                      X = circle.CenterX,
@@ -143,14 +158,15 @@ public class ClutchCalibrationWindowViewModel : ConfigurationViewModelBase, IDis
             double xx1 = _xAnnotationPointA.X - circle.CenterX;
             // Atan2 is measured from the fitted center, and adding π/2 makes a point straight
             // below the center read 0. The result is scaled to 1/10000 rad: a point straight to
-            // the right of the center gives (0 + π/2)·10000 ≈ 15707.
-            ushort angle1 = (ushort) ((Math.Atan2(
+            // the right of the center gives (0 + π/2)·10000 ≈ 15707. A point just left of straight
+            // below would give a negative angle, which is taken as 0.
+            ushort angle1 = (ushort) Math.Max(0.0, (Math.Atan2(
                                          _yAnnotationPointA.Y - circle.CenterY,
                                          xx1)
                                        + (Math.PI / 2.0)) * 10000.0);
 
             double xx2 = _xAnnotationPointB.X - circle.CenterX;
-            ushort angle2 = (ushort) ((Math.Atan2(
+            ushort angle2 = (ushort) Math.Max(0.0, (Math.Atan2(
                                          _yAnnotationPointB.Y - circle.CenterY,
                                          xx2)
                                        + (Math.PI / 2.0)) * 10000.0);
