@@ -278,9 +278,10 @@ namespace LibEvremex.Serial
             }
             catch (Exception exception)
             {
-                // Only the three protocol exceptions above are rethrown. Timeouts and IO errors
-                // are logged and the method returns.
+                // Timeouts and IO errors are logged and rethrown too, so firmware that was not
+                // validated is never taken as valid.
                 _instrumentation.ExceptionOccurredWhileValidatingFirmware(exception);
+                throw;
             }
         }
     }
