@@ -2,11 +2,14 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using EvremexDevices;
 using LibEvremex;
 using LibEvremex.Enum;
+using LibEvremex.Sim_Wheel_One.Enum;
+using LibEvremex.Sim_Wheel_One.Protocol.Models;
 using LibEvremex.Sim_Pedals_Sprint.Enum;
 using USBInterface;
 using Xunit;
@@ -115,6 +118,23 @@ namespace Tests.LibEvremex
             dongle.SteerConfigurationInterface.RequestGuid();
 
             WaitFor(() => dongle.SteerConfigurationInterface.Guid.GetValue() == profileId);
+        }
+
+        /// <summary>
+        /// A version 1 encoder message is written as it is read: decrement input first.
+        /// </summary>
+        [Fact]
+        public void AVersionOneEncoderMessageIsReadBackAsItWasWritten()
+        {
+            var message = new EncoderConfigurationMessageV1(EEncoderId.TopLeft);
+            message.PrimaryLayer.IncrementInputDeviceType = 1;
+            message.PrimaryLayer.IncrementInputDeviceValue = 0x0203;
+            message.PrimaryLayer.DecrementInputDeviceType = 4;
+            message.PrimaryLayer.DecrementInputDeviceValue = 0x0506;
+            var report = message.Serialize();
+
+            Assert.Equal(4, report[7]);
+            Assert.Equal(message, EncoderConfigurationMessageV1.Deserialize(new BinaryReader(new MemoryStream(report))));
         }
 
         /// <summary>

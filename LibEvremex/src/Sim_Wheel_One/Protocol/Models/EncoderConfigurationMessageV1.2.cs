@@ -58,10 +58,12 @@ namespace LibEvremex.Sim_Wheel_One.Protocol.Models
             // PulseDuration. Active with PulseDuration 50 and no rate limit gives 1 | 200 =
             // 0x00C9, sent as C9 00.
             report.Write((ushort)((layer.Active ? 1 : 0) | ((layer.RateLimitEnabled ? 1 : 0) << 1) | (layer.PulseDuration << 2)));
-            report.Write(layer.IncrementInputDeviceType);
-            report.Write(layer.IncrementInputDeviceValue);
+            // Version 1 puts the decrement input first, as ReadLayer reads it and
+            // SteerConfigurationInterfaceV1 sends it.
             report.Write(layer.DecrementInputDeviceType);
             report.Write(layer.DecrementInputDeviceValue);
+            report.Write(layer.IncrementInputDeviceType);
+            report.Write(layer.IncrementInputDeviceValue);
         }
 
         private static void ReadLayer(BinaryReader reader, Layer layer)

@@ -138,10 +138,12 @@ namespace LibEvremex.Sim_Wheel_One.Protocol.Models
             // example, active with pulse 50 gives 1 | (50 << 2) = 201. Pulses above 16383 lose
             // their top bits in the ushort cast.
             report.Write((ushort)((layer.Active ? 1 : 0) | ((layer.RateLimitEnabled ? 1 : 0) << 1) | (layer.PulseDuration << 2)));
-            report.Write(layer.IncrementInputDeviceType);
-            report.Write(layer.IncrementInputDeviceValue);
+            // Version 1 puts the decrement input first, as ReadLayer reads it and
+            // SteerConfigurationInterfaceV1 sends it.
             report.Write(layer.DecrementInputDeviceType);
             report.Write(layer.DecrementInputDeviceValue);
+            report.Write(layer.IncrementInputDeviceType);
+            report.Write(layer.IncrementInputDeviceValue);
         }
 
         private static void ReadLayer(BinaryReader reader, Layer layer)
