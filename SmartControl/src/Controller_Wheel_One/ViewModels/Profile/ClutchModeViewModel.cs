@@ -164,7 +164,9 @@ namespace SmartControl.Controller_Wheel_One.ViewModels.Profile
             _isCombined       = true;
             _clutchModeView   = _combinedClutchView;
             _dominantClutch   = _selectableRightClutch;
-            _slaveOutputScale = _leftClutch.OutputScale;
+            // The device's raw scale becomes the 0–1 fraction the slider shows, as
+            // HandleSlaveOutputScaleChanged takes it.
+            _slaveOutputScale = Conversions.RawValueToPercentage(_leftClutch.OutputScale) / 100.0;
             OnPropertyChanged(string.Empty);
         }
 
