@@ -77,6 +77,11 @@ namespace Tests.SmartControl.Pedals
                 return brake.SelectedElastomerStack == "Two_Soft" && brake.CalibratedMaximumKilogramValue == 30 && throttle.PedalOutputHundredInPercentage == 0.85;
             });
             Assert.Equal(30, brake.MaximumForceInKilogram);
+
+            // The top deadzone's marker sits where the pedal takes it, down from full scale.
+            throttle.DeadzoneTopValueInPercentage = 0.1;
+            WaitFor(() => this[ESimPedalsRacecenterCommand.HID_CMD_THROTTLE_DEADZONE_MAX] == 4095 - Converter.PercentageToTwelveBit(10)
+                          && throttle.InvertedDeadzoneTopValueInAdc == 4095 - Converter.PercentageToTwelveBit(10));
         }
 
         [Fact]

@@ -123,6 +123,9 @@ namespace Tests.SmartControl.Pedals
             WaitFor(() => _sim.SimPedalsUltimate.Throttle.ActiveProfile.DeadzoneBottomPercentage == 20);
             profile.ThrottlePedalSettingsViewModel.DeadzoneTopValueInPercentage = 0.9;
             WaitFor(() => _device[(int)ESimPedalsUltimateCommand.HID_CMD_THROTTLE_DEADZONE_MAX] == 4095 - Converter.PercentageToTwelveBit(80));
+            // The top deadzone's marker sits where the pedal takes it, down from full scale.
+            profile.ThrottlePedalSettingsViewModel.DeadzoneTopValueInPercentage = 0.1;
+            WaitFor(() => profile.ThrottlePedalSettingsViewModel.InvertedDeadzoneTopValueInAdc == 4095 - Converter.PercentageToTwelveBit(10));
         }
 
         [Fact]

@@ -247,8 +247,9 @@ namespace SmartControl.Controller_Racecenter.ViewModels
 
 		public int InvertedDeadzoneTopValueInAdc
 		{
-			// This puts the stored top percentage on the 12-bit scale used for the ADC displays.
-			get => Converter.PercentageToTwelveBit(_pedal.ActiveProfile.DeadzoneTopPercentage);
+			// This puts the stored top percentage on the 12-bit scale used for the ADC displays,
+			// measured down from full scale as the pedal takes it.
+			get => (int)Converter.TWELVE_BIT_MAXIMUM_VALUE - Converter.PercentageToTwelveBit(_pedal.ActiveProfile.DeadzoneTopPercentage);
 
 			set
 			{

@@ -283,9 +283,9 @@ namespace SmartControl.Controller_Ultimate.ViewModels
         {
             get
             {
-                // Scales the top deadzone percentage to the twelve-bit range through Converter.
-                // Writes are ignored.
-                return Converter.PercentageToTwelveBit(this._pedal.ActiveProfile.DeadzoneTopPercentage);
+                // The top deadzone on the twelve-bit scale, measured down from full scale as the
+                // pedal takes it. For example, top 20 gives 4095 - 819 = 3276. Writes are ignored.
+                return (int)Converter.TWELVE_BIT_MAXIMUM_VALUE - Converter.PercentageToTwelveBit(this._pedal.ActiveProfile.DeadzoneTopPercentage);
             }
             set
             {
