@@ -98,7 +98,8 @@ namespace LibEvremex.Sim_MagShift
 
         public override void ResetToDefaultSettings()
         {
-            // Disable output first
+            // The output-disabled command with no flag set turns both outputs back on, as the
+            // defaults have them.
             SendCommandRequestOutputDisabled(EOutputState.PrimaryAndSecondaryOutputEnabled);
 
             // Update Active profile object
