@@ -36,8 +36,8 @@ namespace LibEvremex.Sim_MagShift_Shared
         }
 
         /// <summary>
-        /// This starts in Press mode, while LoadDefaultSettings resets to Hold. The given value
-        /// also becomes the one LoadDefaultSettings restores.
+        /// This starts in Hold mode, as LoadDefaultSettings does. The given value also becomes the
+        /// one LoadDefaultSettings restores.
         /// </summary>
         public InputConfiguration(ushort inputDeviceValueDefaultValue) : this(EMode.Hold, EInputDeviceType.Gamepad,
             inputDeviceValueDefaultValue, EInputEvent.RisingEdge, PULSEDURATION_DEFAULT_VALUE,
